@@ -1,0 +1,5 @@
+public enum AdLocation
+{
+  GameList,
+  NextGame,
+}

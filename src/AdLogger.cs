@@ -1,0 +1,60 @@
+using UnityEngine;
+
+using CodeStage.AntiCheat.ObscuredTypes;
+
+
+/// <summary>
+/// Forwards ad cache and display events to analytics; the other handlers are subscribed but record
+/// nothing.
+/// </summary>
+public class AdLogger {
+
+    public AdLogger(){
+
+    }
+
+    /// <summary>
+    /// Each call adds the handlers again, so calling twice logs every event twice.
+    /// </summary>
+    public void SubscribeToEvents(){
+        BrivaVexManager.Instance.AdWillCache += AdWillCacheEventHandler;
+        BrivaVexManager.Instance.AdDidCache += AdDidCacheEventHandler;
+        BrivaVexManager.Instance.AdFailedToCache += AdFailedToCacheEventHandler;
+        BrivaVexManager.Instance.AdWillDisplay += AdWillDisplayEventHandler;
+        BrivaVexManager.Instance.AdWillHide += AdWillHideEventHandler;
+    }
+
+    public void AdDidCacheEventHandler(AdType adType, string adProviderName){
+    }
+
+
+    public void AdFailedToCacheEventHandler(AdType adType, string adProviderName){
+    }
+
+    public void AdWillHideEventHandler(AdType adType, string adProviderName){
+    }
+
+    public void AdWillCacheEventHandler(AdType adType, string adProviderName){
+        AnalyticsManager.Instance.TrackEvent( AnalyticsKey.RequestAd, AnalyticsKey.AdFormat, GetAdFormatKey(adType), AnalyticsKey.AdProvider, adProviderName);
+    }
+
+    public void AdWillDisplayEventHandler(AdType adType, string adProviderName){
+        AnalyticsManager.Instance.TrackEvent( AnalyticsKey.DisplayAd, AnalyticsKey.AdFormat, GetAdFormatKey(adType), AnalyticsKey.AdProvider, adProviderName);
+    }
+
+    // Ad format for analytics
+    private string GetAdFormatKey(AdType adType){
+        switch (adType)
+        {
+            case AdType.Banner:
+                return AnalyticsKey.AdFormatBanner;
+            case AdType.Interstitial:
+                return AnalyticsKey.AdFormatInterstitial;
+            case AdType.Video:
+                return AnalyticsKey.AdFormatVideo;
+            // Ad types with no analytics format are logged with a null format value.
+            default:
+                return null;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+public enum AdPlacement
+{
+  TopCenter,
+  BottomCenter,
+  FullScreen,
+  TopLeft,
+  TopRight,
+  Centered,
+  BottomLeft,
+  BottomRight,
+}

@@ -1,0 +1,10 @@
+namespace BestHTTP.Decompression.Zlib
+{
+  internal enum BlockState
+  {
+    NeedMore,
+    BlockDone,
+    FinishStarted,
+    FinishDone,
+  }
+}

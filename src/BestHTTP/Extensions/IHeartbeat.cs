@@ -1,0 +1,9 @@
+using System;
+
+namespace BestHTTP.Extensions
+{
+  public interface IHeartbeat
+  {
+    void OnHeartbeatUpdate(TimeSpan dif);
+  }
+}

@@ -1,0 +1,10 @@
+namespace BestHTTP.Forms
+{
+  public enum HTTPFormUsage
+  {
+    Automatic,
+    UrlEncoded,
+    Multipart,
+    Unity,
+  }
+}

@@ -1,0 +1,9 @@
+namespace BestHTTP
+{
+  public interface IProtocol
+  {
+    bool IsClosed { get; }
+
+    void HandleEvents();
+  }
+}

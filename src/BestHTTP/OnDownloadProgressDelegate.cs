@@ -1,0 +1,4 @@
+namespace BestHTTP
+{
+  public delegate void OnDownloadProgressDelegate(HTTPRequest originalRequest, int downloaded, int downloadLength);
+}

@@ -1,0 +1,4 @@
+namespace BestHTTP
+{
+  public delegate void OnRequestFinishedDelegate(HTTPRequest originalRequest, HTTPResponse response);
+}

@@ -1,0 +1,4 @@
+namespace BestHTTP
+{
+  public delegate void OnUploadProgressDelegate(HTTPRequest originalRequest, long uploaded, long uploadLength);
+}

@@ -1,0 +1,4 @@
+namespace BestHTTP.ServerSentEvents
+{
+  public delegate void OnStateChangedDelegate(EventSource eventSource, States oldState, States newState);
+}

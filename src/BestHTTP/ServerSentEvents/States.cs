@@ -1,0 +1,12 @@
+namespace BestHTTP.ServerSentEvents
+{
+  public enum States
+  {
+    Initial,
+    Connecting,
+        Open,
+        Retrying,
+        Closing,
+        Closed,
+  }
+}

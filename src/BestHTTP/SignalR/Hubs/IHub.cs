@@ -1,0 +1,19 @@
+using BestHTTP.SignalR.Messages;
+
+namespace BestHTTP.SignalR.Hubs
+{
+    public interface IHub
+    {
+        Connection Connection { get; set; }
+
+        void Call(ClientMessage msg);
+
+        bool HasSentMessageId(ulong id);
+
+        void Close();
+
+        void OnMethod(MethodCallMessage msg);
+
+        void OnMessage(IServerMessage msg);
+    }
+}

@@ -1,0 +1,14 @@
+namespace BestHTTP.SignalR
+{
+  public enum RequestTypes
+  {
+    Negotiate,
+    Connect,
+    Start,
+    Poll,
+    Send,
+    Reconnect,
+    Abort,
+    Ping,
+  }
+}

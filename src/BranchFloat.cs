@@ -1,0 +1,7 @@
+public struct BranchFloat
+{
+  public float n;
+  public float e;
+  public float s;
+  public float w;
+}

@@ -1,0 +1,9 @@
+public enum BranchSide
+{
+  North,
+  East,
+  South,
+  West,
+  Spinner,
+  None,
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds the name labels shown in the pre-match countdown.
+/// </summary>
+public class Countdown : MidaVel
+{
+    public DoubleLabel playerNameDoubleLabel;
+    public DoubleLabel opponentNameDoubleLabel;
+    public DoubleLabel vsDoubleLabel;
+
+    public void Awake()
+    {
+    }
+}

@@ -1,0 +1,35 @@
+using UnityEngine;
+
+/// <summary>
+/// The collider lets NGUI deliver press, drag and scroll events here. Each one is forwarded only
+/// while enabled and linked. OnDrag passes no delta.
+/// </summary>
+[RequireComponent(typeof(BoxCollider))]
+public class DragView : MidaVel 
+{
+	public DraggableView DraggableView;
+	
+	private void OnPress(bool pressed)
+	{
+		if (enabled && DraggableView != null)
+		{
+			DraggableView.OnPress(pressed);
+		}
+	}
+	
+	private void OnDrag(Vector2 delta)
+	{
+		if (enabled && DraggableView != null)
+		{
+			DraggableView.OnDrag();
+		}
+	}
+	
+	private void OnScroll(float delta)
+	{
+		if (enabled && DraggableView != null)
+		{
+			DraggableView.OnScroll(delta);
+		}
+	}
+}

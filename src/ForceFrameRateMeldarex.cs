@@ -1,0 +1,12 @@
+using UnityEngine;
+
+/// <summary>
+/// Sets the target frame rate once at startup from the inspector value.
+/// </summary>
+public class ForceFrameRateMeldarex : MonoBehaviour {
+	public int frameRate = 60;
+
+	public void Awake() {
+		Application.targetFrameRate = frameRate;
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds the section title label for list headers.
+/// </summary>
+public class GameListHeader : MidaVel
+{
+	public Label titleLabel;
+}

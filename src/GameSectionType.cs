@@ -1,0 +1,10 @@
+public enum GameSectionType
+{
+  Feature,
+  MyTurn,
+  NativeAdThumbnail,
+  NativeAd,
+  Social,
+  TheirTurn,
+  Completed,
+}

@@ -1,0 +1,6 @@
+public enum MoPubLocationAwareness
+{
+  TRUNCATED,
+  DISABLED,
+  NORMAL,
+}

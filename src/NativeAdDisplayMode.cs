@@ -1,0 +1,7 @@
+public enum NativeAdDisplayMode
+{
+  Empty,
+  Loading,
+  HouseAd,
+  NativeAd,
+}

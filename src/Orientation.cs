@@ -1,0 +1,7 @@
+public enum Orientation
+{
+  TopUp,
+  TopRight,
+  TopDown,
+  TopLeft,
+}

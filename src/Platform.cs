@@ -1,0 +1,7 @@
+public enum Platform
+{
+  Other,
+  Mobile,
+  Web,
+  Editor,
+}
