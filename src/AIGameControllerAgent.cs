@@ -1,8 +1,6 @@
 using System;
-using Game;
 
 
-using CGP;
 using LitJson;
 
 public class AIGameControllerAgent : BaseAIGameControllerAgent

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ModelBase;
 
 public class AIMatch : Match
 {
@@ -72,7 +71,9 @@ public class AIMatch : Match
     }
 
     public AIMatch(Dictionary<string, object> dict) : base(dict) {
-		createdDate = DateTime.UtcNow;
+		if (createdDate == null) {
+			createdDate = DateTime.UtcNow;
+		}
     }
 
     public enum DifficultyType

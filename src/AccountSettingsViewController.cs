@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Meldarex.UICore;
 
 /// <summary>
 /// Account screen for a player's name, e-mail, phone, social link and password, laid out by login

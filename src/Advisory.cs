@@ -34,19 +34,19 @@ public class Advisory: ModelBase
         return false;
     }
 
-    [Serializable("guid", Serializable.Mode.Both)]
+    [@Serializable("guid", Serializable.Mode.Both)]
     public string guid;
-    [Serializable("title", Serializable.Mode.Both)]
+    [@Serializable("title", Serializable.Mode.Both)]
     public string title;
-    [Serializable("message", Serializable.Mode.Both)]
+    [@Serializable("message", Serializable.Mode.Both)]
     public string message;
-    [Serializable("dismissButtonTitle", Serializable.Mode.Both)]
+    [@Serializable("dismissButtonTitle", Serializable.Mode.Both)]
     public string dismissButtonTitle;
-    [Serializable("actionButtonTitle", Serializable.Mode.Both)]
+    [@Serializable("actionButtonTitle", Serializable.Mode.Both)]
     public string actionButtonTitle;
-    [Serializable("actionURL", Serializable.Mode.Both)]
+    [@Serializable("actionURL", Serializable.Mode.Both)]
     public string actionURLString;
-    [Serializable("advisoryAction", Serializable.Mode.Both)]
+    [@Serializable("advisoryAction", Serializable.Mode.Both)]
     public CalloutAction.Action action;
 
 

@@ -7,6 +7,15 @@ public class Alert : MonoBehaviour
   /// </summary>
   public delegate void OnPress(int buttonIndex);
 
+  /// <summary>
+  /// Button indices as OnPress gets them.
+  /// </summary>
+  public enum Button
+  {
+    One,
+    Two
+  }
+
   private static Alert _instance;
 
   [Header("Alert Views")]

@@ -1,4 +1,3 @@
-using DaikonForge.Tween;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System.Collections;
-using DaikonForge.Tween;
 using UnityEngine;
 
 /// <summary>

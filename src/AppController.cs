@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using P31.Networking;
 using CodeStage.AntiCheat.ObscuredTypes;
 
 public class AppController : MidaVel {
@@ -103,7 +102,7 @@ public class AppController : MidaVel {
 				// openedFromPushNotification before the game list is shown.
 				DelayedLambda(0.5f, () => {
 					if (! PushNotificationReceiptHandler.Instance.openedFromPushNotification) {
-						RootView.Instance.GoToGameListView();
+						RootView.Instance.GoToGameListView(false);
 					}
 				});
 			} else {
@@ -173,7 +172,7 @@ public class AppController : MidaVel {
 				LocalUser.Instance.BlitzMatchID = null;
 				if (! PushNotificationReceiptHandler.Instance.openedFromPushNotification) {
 					Alert.Instance.Show("Expired", "The blitz match you were in has expired.", (buttonIndex) => {
-						RootView.Instance.GoToGameListView();
+						RootView.Instance.GoToGameListView(false);
 					});
 				}
 			}
@@ -292,7 +291,7 @@ public class AppController : MidaVel {
 	}
 
 	public void LikeFacebook (Button button) {
-		EtceteraWrapper.ShowWebPage ("http://www.facebook.com/pages/ExampleGame/1000000000000000");
+		EtceteraWrapper.ShowWebPage ("http://www.facebook.com/pages/ExampleGame/1000000000000000", false, false);
 	}
 
 	public void RateAppStore (Button button) {

@@ -198,7 +198,7 @@ public class BlitzMultiplayerMatch : MultiplayerMatch {
 					if (playerData != null)
 					{
 						string uuidFromServer = null;
-						if (playerData.GetValueIfExists("player_uuid", out uuidFromServer))
+						if (playerData.GetValueIfExists("player_uuid", ref uuidFromServer))
 						{
 							Participant participant = new Participant(playerData);
 

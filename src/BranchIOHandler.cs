@@ -21,7 +21,7 @@ public class BranchIOHandler : MonoBehaviour {
     }
 
     void Start () {
-        Branch.initSession(OnBranchIOInit);
+        com.branchmetrics.Branch.initSession(OnBranchIOInit);
         StartCoroutine(AddListeners());
     }
 

@@ -1,4 +1,3 @@
-using PlayerIO.GameLeap;
 using UnityEngine;
 
 using Ads.NativeAds;

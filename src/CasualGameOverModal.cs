@@ -1,6 +1,5 @@
 using System;
 
-using DG.Tweening;
 using UnityEngine;
 
 [RequireComponent(typeof(ViewFrame))]

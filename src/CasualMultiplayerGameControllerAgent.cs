@@ -382,7 +382,7 @@ public class CasualMultiplayerGameControllerAgent : MultiplayerGameControllerAge
 				return;
 			}
 
-			if (_nextMatch.status == MultiplayerMatch.Status.Idle) {
+			if (_nextMatch.status == MultiplayerMatch.Status.Challenged) {
 				GameView.SetupNextGameLayout();
 				GameView.ctaViewManager.Show(CTAViewManager.CTAView.ChallengeGame, _nextMatch);
 			} else {

@@ -92,7 +92,7 @@ public class CasualMultiplayerMatch : MultiplayerMatch {
 						if (data != null)
 						{
 							string uuidFromServer = null;
-							if (data.GetValueIfExists("player_uuid", out uuidFromServer))
+							if (data.GetValueIfExists("player_uuid", ref uuidFromServer))
 							{
 								Participant participant = new Participant(data);
 
@@ -125,10 +125,10 @@ public class CasualMultiplayerMatch : MultiplayerMatch {
 	private void SetIsLocalParticipantsTurn(Dictionary<string, object> dict)
 	{
 		string currentTurnUUID = string.Empty;
-		dict.GetValueIfExists("current_player_uuid", out currentTurnUUID);
+		dict.GetValueIfExists("current_player_uuid", ref currentTurnUUID);
 	
-		// When the key is missing the turn uuid stays as the output value left by
-		// GetValueIfExists, which normally matches neither player and so hits the assert below.
+		// When the key is missing the turn uuid stays empty, which normally matches neither player
+		// and so hits the assert below.
 		bool currentPlayerIsLocalUser = currentTurnUUID == LocalUser.Instance.uuid;
 		bool currentPlayerIsOpponent = currentTurnUUID == opponentParticipant.userUUID;
 		

@@ -1,4 +1,3 @@
-using PlayerIO.GameLeap;
 using UnityEngine;
 
 public class ChallengeGameCTAView : ExistingGameCTAView

@@ -30,7 +30,7 @@ public class ChangePasswordViewController : ViewController {
 		LocalUser.Instance.password = OldPasswordInput.Text;
 		LocalUser.Instance.AuthCredentials(delegate(ModelResponse response, EmailAuthStatus authCode) {
 			if (response.IsSuccess) {
-				if (authCode == EmailAuthStatus.AUTHENTICATED) {
+				if (authCode == EmailAuthStatus.OK) {
 					// Set only after authentication succeeds; ChangePassword sends whatever is
 					// stored here.
 					LocalUser.Instance.password = NewPasswordInput.Text;

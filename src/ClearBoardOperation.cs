@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using DaikonForge.Tween;
 using UnityEngine;
 
 /// <summary>
@@ -59,7 +58,7 @@ public class ClearBoardOperation : DataDependentGameViewOperation
         _depth = BoneView.DepthOrder.ClearGame;
 
         // Boneyard tiles snap into place; IsABoneyardSpace entries have no tile view.
-        foreach (var bone in _gameData.Boneyard)
+        foreach (Bone bone in _gameData.Boneyard)
         {
             if(bone.IsABoneyardSpace)
             {

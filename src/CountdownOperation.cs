@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using DaikonForge.Tween;
 
 /// <summary>
 /// Pre-match intro: player name, "vs", opponent name, then "GO!", each fading in and shrinking from

@@ -31,7 +31,7 @@ public class DealGameOperation : DataDependentGameViewOperation
 	{
 		AudioManager.Instance.PlaySound(AudioManager.Sound.HandDealt);
 
-		_gameView.ZoomBoardForGameData(_gameData, animated: false);
+		_gameView.ZoomBoardForGameData(_gameData, animate: false);
 		_gameView.playerHand.UpdateWithGameData(_gameData);
 
 		for (int i = 0; i < _gameData.GoodGuy.Bones.Count; i++)

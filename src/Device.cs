@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Melvenex;
-using Hydra;
 using LanroRia;
 using CodeStage.AntiCheat.ObscuredTypes;
 

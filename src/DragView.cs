@@ -13,7 +13,7 @@ public class DragView : MidaVel
 	{
 		if (enabled && DraggableView != null)
 		{
-			DraggableView.OnPress(pressed);
+			if (pressed) DraggableView.OnDown(); else DraggableView.OnRelease();
 		}
 	}
 	

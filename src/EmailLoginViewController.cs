@@ -39,7 +39,7 @@ public class EmailLoginViewController : EmailRegistrationViewController
 			{
 				if (response.IsSuccess)
 				{
-					if (authCode == EmailAuthStatus.AllowLogin)
+					if (authCode == EmailAuthStatus.OK)
 					{
 						AnalyticsManager.Instance.TrackEvent(AnalyticsKey.Login, AnalyticsKey.AuthType, AnalyticsKey.AuthTypeEmail);
 						// Mobile logs in straight away; other platforms first try to link the

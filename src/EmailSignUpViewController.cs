@@ -30,7 +30,7 @@ public class EmailSignUpViewController : EmailRegistrationViewController
 			{
 				// A correct email and password mean the account exists, so the user is offered a
 				// log-in instead of a new account.
-				if (authCode == EmailAuthStatus.AllowLogin)
+				if (authCode == EmailAuthStatus.OK)
 				{
 					Successometer.Instance.Hide();
 					ExistingUsernamePassword();

@@ -22,7 +22,7 @@ public class EndRoundAnimationOperation : AnimationOperation
 		// Passing null clears the player's hand layout so revealed tiles are not laid out by it
 		// again.
 		_gameView.playerHand.UpdateWithGameData(null);
-		_sound = _isGoodGuy ? AudioManager.Sound.PlayerScoredASet : AudioManager.Sound.OpponentScoredASet;
+		_sound = _isGoodGuy ? AudioManager.Sound.WonRoundScore : AudioManager.Sound.ScoreOpponent;
 		// The modal starts at half scale and fully transparent, matching the state the fade-out in
 		// AnimateFinalScore returns it to.
 		this._modal.CachedGameObject.SetActive(true);

@@ -1,5 +1,4 @@
 using System.Collections;
-using Prime31;
 using UnityEngine;
 
 /// <summary>

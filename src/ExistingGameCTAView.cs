@@ -1,8 +1,5 @@
 using System;
-using DG.Tweening;
 using Melvenex;
-using PlayerIO.GameLeap;
-using Tween = DG.Tweening.Tween;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using P31RestKit;
 
 /// <summary>
 /// Pages through playing Facebook friends in batches of 50 and stops at 5 requests or 200 friends,

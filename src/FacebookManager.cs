@@ -325,7 +325,7 @@ public static class FacebookManager
 	
 			if (!NetworkUtility.IsNetworkReachable())
 			{
-				Alert.Instance.Show("Network Unavailable", "You are not currently able to connect to the internet", "OK");
+				Alert.Instance.Show("Network Unavailable", "You are not currently able to connect to the internet", "OK", null);
 				_loginCompletionHandler(ModelResponse.Fail, false);
 				_loginCompletionHandler = null;
 				return;

@@ -187,9 +187,9 @@ public class ForgotLoginViewController : ViewController
 			{
 				if (response.IsSuccess)
 				{
-					// Any auth status other than Login is handled as a new signup that still needs
+					// Any auth status other than OK is handled as a new signup that still needs
 					// a username.
-					if (authStatus == FacebookAuthStatus.Login)
+					if (authStatus == FacebookAuthStatus.OK)
 					{
 						Successometer.Instance.Hide();
 

@@ -21,7 +21,7 @@ public class Game : GameData {
   public Game(Match match) {
     WinScore = match.WinScore;
     Variant = match.Variant;
-    if (Variant == Match.VariantType.Standard) {
+    if (Variant == Match.VariantType.Fives) {
       UsesSpinner = true;
     }
     else {
@@ -79,13 +79,13 @@ public class Game : GameData {
 
     Step++;
 
-    // The highest bone decides who starts in round 1, and after a locked Standard round. Otherwise
-    // Standard keeps whoever is current, and the other variants alternate.
-    if (Round == 1 || (gameLocked && Variant == Match.VariantType.Standard)) {
+    // The highest bone decides who starts in round 1, and after a locked Fives round. Otherwise
+    // Fives keeps whoever is current, and the other variants alternate.
+    if (Round == 1 || (gameLocked && Variant == Match.VariantType.Fives)) {
       DetermineFirstPlayerByHighestBone();
       MustPlayHighestBoneThisTurn = true;
     }
-    else if (Variant != Match.VariantType.Standard) {
+    else if (Variant != Match.VariantType.Fives) {
       IsGoodGuysTurn = !DidGoodGuyStartThisRound;
     }
 
@@ -160,7 +160,7 @@ public class Game : GameData {
     foreach (Bone bone in loser.Bones) {
       points += bone.ValueTotal;
     }
-    if (Variant == Match.VariantType.Standard) {
+    if (Variant == Match.VariantType.Fives) {
       points = RoundToNearestFive(points);
     }
 
@@ -255,7 +255,7 @@ public class Game : GameData {
 
   public override void CalculateAll() {
     base.CalculateAll();
-    if (Round == 1 || (gameLocked && Variant == Match.VariantType.Standard)) {
+    if (Round == 1 || (gameLocked && Variant == Match.VariantType.Fives)) {
       MustPlayHighestBoneThisTurn = true;
     }
   }
@@ -270,7 +270,7 @@ public class Game : GameData {
     MustPlayHighestBoneThisTurn = false;
     if (played) {
       // handle board count scoring
-      if (Variant == Match.VariantType.Standard) {
+      if (Variant == Match.VariantType.Fives) {
         Board.CalculateBoardCount();
         // A board count that is a positive multiple of five scores at once and may end the game
         // before the went-out check.
@@ -431,7 +431,7 @@ public class Game : GameData {
     // The lighter hand scores the difference. A tie scores 0 but still posts the GoodGuy
     // notification.
     int points = Mathf.Abs(points1 - points2);
-    if (Variant == Match.VariantType.Standard) {
+    if (Variant == Match.VariantType.Fives) {
       points = RoundToNearestFive(points);
     }
 

@@ -1,10 +1,8 @@
-using ca.bridevex.melroren_dominoes;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Prime31;
 
-public class GameController : MonoBehaviour
+public class GameController : MidaVel
 {
     public static GameController Instance;
     public event Action AnimationQueueHasCompleted;

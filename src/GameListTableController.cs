@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Services;
 using UnityEngine;
 using Ads.NativeAds;
-using Wellezo.Core.Util;
 
 /// <summary>
 /// Cell kinds used to pick a prefab; the int value of each member is the reuse id handed to the
@@ -663,7 +661,7 @@ public class GameListTableController : TableController
 
         // The order of these checks matters. A pending invite wins over everything else, and a
         // quit acknowledgement wins over the ended and expired states.
-        if(match.status == MultiplayerMatch.Status.Invited && match.isLocalParticipantsTurn)
+        if(match.status == MultiplayerMatch.Status.Challenged && match.isLocalParticipantsTurn)
         {
             cell.CellPressed = () =>
                 {

@@ -163,8 +163,8 @@ public class GameSetupViewController : ViewController
 
     // Content height is the background plus 48; the offset centres it against a 436-high viewport,
     // e.g. height 398 gives offset 19.
-    _draggableView.ContentView.Size = new Vector2(_draggableView.ContentView.Size.x, BGSprite.dimensions.y + 48);
-    _draggableView.ContentView.Offset = new Vector2(0, -(_draggableView.ContentView.Size.y - 436)/2);
+    _draggableView.contentView.Size = new Vector2(_draggableView.contentView.Size.x, BGSprite.dimensions.y + 48);
+    _draggableView.contentView.Offset = new Vector2(0, -(_draggableView.contentView.Size.y - 436)/2);
   }
   
 	/// <summary>

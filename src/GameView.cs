@@ -358,7 +358,7 @@ public class GameView : MonoBehaviour {
 		Button chatButton = navBarChatButtonGO.GetComponent<Button>();
 		
 		if (chatButton != null) {
-			chatButton.State = (isMuted) ? Button.StateType.DownSelected : Button.StateType.Up;
+			chatButton.State = (isMuted) ? Button.StateType.ToggledOn : Button.StateType.Normal;
 		}
 		
 		navBarChatBadge.IsHidden = isMuted;

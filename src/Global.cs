@@ -20,7 +20,8 @@ using System;
 	{
 		Development = 0,
 		Staging,
-		Production
+		Production,
+		Local
 	}
 
 	public enum InternetConnectionType
@@ -47,7 +48,9 @@ using System;
 		false;
 #endif
 	
-	public static readonly ServerType Server = ServerType.Production;
+	// DOMINO_SERVER, when set, is the base URL of a local game server that every API, config and ad address starts with.
+	static readonly string LocalServerURL = Environment.GetEnvironmentVariable("DOMINO_SERVER");
+	public static readonly ServerType Server = string.IsNullOrEmpty(LocalServerURL) ? ServerType.Production : ServerType.Local;
 	
 	public static string AppID {
 		get {
@@ -125,6 +128,8 @@ using System;
 				return "https://stage-api.example";
 			case ServerType.Production:
 				return "https://api.example";
+			case ServerType.Local:
+				return LocalServerURL.TrimEnd('/');
 			}
 			
 			return string.Empty;
@@ -134,6 +139,7 @@ using System;
 	public static string ChatURL {
 		get {
 			switch (Server) {
+			case ServerType.Local:
 			case ServerType.Development:
 				return "https://static.example/domino/webchat/dev/index.htm";
 			case ServerType.Staging:
@@ -149,6 +155,7 @@ using System;
 	public static string BlitzChatURL {
 		get {
 			switch (Server) {
+			case ServerType.Local:
 			case ServerType.Development:
 				return "https://static.example/domino/webchat/dev/blitz.htm";
 			case ServerType.Staging:
@@ -168,6 +175,7 @@ using System;
 	private static string FAQURLBase {
 		get {
 			switch (Server) {
+			case ServerType.Local:
 			case ServerType.Development:
 			case ServerType.Staging:
 				return "https://static.example/domino/faq/faq-stage.html";
@@ -195,6 +203,7 @@ using System;
 	private static string ContactFormURLBase {
 		get {
 			switch (Server) {
+			case ServerType.Local:
 			case ServerType.Development:
 				return "https://contact-dev.example/domino";
 			case ServerType.Staging:
@@ -269,6 +278,8 @@ using System;
 			return "https://api-stage.example/";
 		case ServerType.Production:
 			return "https://api.example/";
+		case ServerType.Local:
+			return LocalServerURL.TrimEnd('/') + "/";
 		}
 		return string.Empty;
 	}

@@ -52,10 +52,10 @@ public class HouseAdWrapper : AdWrapper
         // Views are looked up once and kept. A null view leaves TryCache and IsAvailable returning
         // false.
         if (_bannerAd == null)
-            _bannerAd = RootView.Instance.MainView.HouseBannerAd;
+            _bannerAd = RootView.Instance.MainView.houseBannerAd;
 
         if (_interstitialAd == null)
-            _interstitialAd = RootView.Instance.MainView.HouseInterstitialAd;
+            _interstitialAd = RootView.Instance.MainView.houseInterstitialAd;
 
         SetHouseAdPositions();
 
@@ -64,7 +64,7 @@ public class HouseAdWrapper : AdWrapper
     
     private void SetHouseAdPositions()
     {
-        Vector2 screenSize = RootView.Instance.ScreenSize;
+        Vector2 screenSize = ScreenManager.instance.screenSize;
 
         // The rect is centred on the origin, so yMin is the bottom edge. For a 960-high screen
         // yMin = -480: banner visible at -455, hidden at -505. Interstitial visible at 0, hidden

@@ -25,9 +25,14 @@ public class InviteSchemeHandler : MidaVel
 	}
 
 	/// <summary>
-	/// The parameter is optional so the same method also serves as the session event handler.
+	/// The session events pass no notification, so they come through this overload.
 	/// </summary>
-	void CheckForInvite(Notification note = null)
+	void CheckForInvite()
+	{
+		CheckForInvite(null);
+	}
+
+	void CheckForInvite(Notification note)
 	{
 		BranchUniversalObject linkProps = BranchIOHandler.DeepLink;
 		if (linkProps != null)

@@ -176,10 +176,10 @@ public class Label : MidaVel
 		string res; 
 		
 		DynamicTextFormatter formatter = new DynamicTextFormatter(this, DText);
-		if (overflow == DynamicTextFormatter.Overflow.Visible || maxSize.x <= 0) formatter.rectWidth = 1000000; // a million pixels per text frame to not limit the text
+		if (overflow == DynamicTextFormatter.Overflow.FreeWidth || maxSize.x <= 0) formatter.rectWidth = 1000000; // a million pixels per text frame to not limit the text
 
 		// unlimited lines if wrapping (no max lines limit can be set)
-		if (overflow == DynamicTextFormatter.Overflow.Visible || 
+		if (overflow == DynamicTextFormatter.Overflow.FreeWidth || 
 			overflow == DynamicTextFormatter.Overflow.Wrap || 
 			maxSize.y <= 0)
 		{

@@ -19,7 +19,7 @@ public class LayoutGameOperation : DataDependentGameViewOperation
 
 	private List<GoTween> _tweens;
 
-	public LayoutGameOperation(GameData gameData, GameView gameView, LayoutFlags flags, bool animated, bool playSoundForDroppedBone = false) : base(gameData, gameView)
+	public LayoutGameOperation(GameData gameData, GameView gameView, LayoutFlags flags, bool animated = false, bool playSoundForDroppedBone = false) : base(gameData, gameView)
 	{
 		if ((flags & LayoutFlags.GoodGuy) == LayoutFlags.GoodGuy) {
 			_layoutGoodGuy = true;

@@ -734,7 +734,7 @@ public sealed class LocalUser: User
 		var matchIDs = new List<string>();
 		// Throws if CompletedMultiplayerMatches is still null, that is, before a successful
 		// FetchMultiplayerMatches.
-		foreach (var match in CompletedMultiplayerMatches)
+		foreach (MultiplayerMatch match in CompletedMultiplayerMatches)
 		{
 			matchIDs.Add(match.uuid);
 		}

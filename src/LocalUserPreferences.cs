@@ -131,7 +131,7 @@ public class LocalUserPreferences
 		}
 		else if (isAdFreeValue.GetType() == typeof(bool))
 		{
-			adFree = (!(bool)isAdFreeValue ? AdFreeStatus.No : AdFreeStatus.Yes);
+			adFree = (!(bool)isAdFreeValue ? AdFreeStatus.Ads : AdFreeStatus.NoAds);
 		}
 		this.SetAdFree(adFree);
 	}

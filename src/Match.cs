@@ -22,6 +22,12 @@ public class Match : ModelBase
         Tutorial
     }
 
+    public enum SyncState
+    {
+        NotSynced,
+        Synced
+    }
+
     /// <summary>
     /// Bits 0-7 of the mask hold the variant flag and bits 8-15 the win-score level flag.
     /// </summary>
@@ -41,6 +47,8 @@ public class Match : ModelBase
 
     [@Serializable(MaskKey, Serializable.Mode.Both)]
     public int MatchTypeMask;
+
+    public SyncState syncState;
 
     /// <summary>
     /// Target scores per variant and level, e.g. Draw at High is 200 and Block at Blitz is 30.

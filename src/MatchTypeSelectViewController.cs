@@ -79,7 +79,7 @@ public class MatchTypeSelectViewController : ViewController
             }
         };
 
-        LanroRia.GetRequest request = new LanroRia.GetRequest("blitz/available");
+        LanroRia.GetRequest request = new LanroRia.GetRequest("blitz/available", null);
 
         LanroRia.Client.MakeRequest(request, callback);
     }

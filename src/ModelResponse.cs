@@ -154,7 +154,7 @@ public class ModelResponse : IEquatable<ModelResponse>
 
 	public bool Equals (ModelResponse response)
 	{
-		if (response == null)
+		if (((object)response) == null)
 		{
 			return false;
 		}

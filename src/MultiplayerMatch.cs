@@ -131,7 +131,7 @@ public abstract class MultiplayerMatch : Match, IEquatable<MultiplayerMatch>
 	
 	/// <summary>
 	/// Values are explicit, not in declaration order, because they mirror the server's numbers.
-	/// Starting is 6, not the first value, and 4 is unused.
+	/// Starting is 6, not the first value. Challenged (4) is a challenge not yet accepted.
 	/// </summary>
 	public enum Status
 	{
@@ -140,6 +140,7 @@ public abstract class MultiplayerMatch : Match, IEquatable<MultiplayerMatch>
 		Open = 1,
 		Ended = 2,
 		Declined = 3,
+		Challenged = 4,
 		TimeExpired = 5,
 		Muted = 7,
 		Quit = 8
@@ -307,12 +308,12 @@ public abstract class MultiplayerMatch : Match, IEquatable<MultiplayerMatch>
 			body.Add("challenged_players", opp_uuid);
 		}
 
-		body.Add(MatchModel.DataKey, this.data);
+		body.Add(Match.DataKey, this.data);
 
-		// The type mask is left out when Unknown so the server applies its default.
-		if (this.MatchTypeMask != (int)SharedMatch.MatchType.Unknown)
+		// The type mask is left out when unset (0) so the server applies its default.
+		if (this.MatchTypeMask != 0)
 		{
-			body.Add(MatchModel.MaskKey, this.MatchTypeMask);
+			body.Add(Match.MaskKey, this.MatchTypeMask);
 		}
         
         Action<LanroRia.JsonResponse> onComplete = delegate(LanroRia.JsonResponse response) 
@@ -468,7 +469,7 @@ public abstract class MultiplayerMatch : Match, IEquatable<MultiplayerMatch>
 		body.Add(MatchUUIDKey, this.uuid);
 		body.Add(MatchPrivateKey, this.privateKey);
 		
-		body.Add (MatchModel.DataKey, this.data);
+		body.Add (Match.DataKey, this.data);
 		
 		body.Add (StepKey, this.step);
         
@@ -580,7 +581,7 @@ public abstract class MultiplayerMatch : Match, IEquatable<MultiplayerMatch>
         body.Add(MatchPrivateKey, this.privateKey);
         // The opponent is named as the next player, which hands the turn over.
         body.Add("next_player_uuid", this.opponentParticipant.userUUID);
-        body.Add(MatchModel.DataKey, this.data);
+        body.Add(Match.DataKey, this.data);
 		body.Add(StepKey, this.step);
         
 		Dictionary<string, int> scores = new Dictionary<string, int>(2);
@@ -694,7 +695,7 @@ public abstract class MultiplayerMatch : Match, IEquatable<MultiplayerMatch>
         body.Add(MatchPrivateKey, this.privateKey);
 		
 		body.Add(StatusKey, (int)Status.Ended);
-        body.Add(MatchModel.DataKey, this.data);
+        body.Add(Match.DataKey, this.data);
 		
 		Dictionary<string, object> players = new Dictionary<string, object>();
 		
@@ -927,7 +928,7 @@ public abstract class MultiplayerMatch : Match, IEquatable<MultiplayerMatch>
 		// and never calls Equals on null.
 		if (((object)match1 == null) || ((object)match2 == null))
 		{
-			return Object.Equals(match1, match2);
+			return object.Equals(match1, match2);
 		}
 
 		return match1.Equals(match2);
@@ -937,7 +938,7 @@ public abstract class MultiplayerMatch : Match, IEquatable<MultiplayerMatch>
 	{
 		if (((object)match1 == null) || ((object)match2 == null))
 		{
-			return ! Object.Equals(match1, match2);
+			return ! object.Equals(match1, match2);
 		}
 		
 		return ! match1.Equals(match2);

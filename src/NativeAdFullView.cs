@@ -1,5 +1,4 @@
 using UnityEngine;
-using tk2dUI;
 
 /// <summary>
 /// Full width native ad card: the main image is scaled to the sizer's width and the card height

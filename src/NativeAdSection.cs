@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using tk2dUI;
 
 /// <summary>
 /// Controls for one visual state of an ad cell, filled for either a native ad or a house ad.

@@ -22,7 +22,7 @@ public class NextGameExitHandler : MidaVel
         }
 
         // The box is sized to the whole screen, so a tap anywhere it is hit closes the panel.
-        ExitCollider.size = new Vector3(RootView.Instance.ScreenSize.x, RootView.Instance.ScreenSize.y, ExitCollider.size.z);
+        ExitCollider.size = new Vector3(ScreenManager.instance.screenSize.x, ScreenManager.instance.screenSize.y, ExitCollider.size.z);
         // Centred at the world origin so the screen-sized box lines up with the screen. Then local
         // z is set to 1.
         CachedTransform.position = Vector3.zero;

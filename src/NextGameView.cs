@@ -218,11 +218,10 @@ public class NextGameView : MidaVel
         Atlases.Instance.SetSpriteToAvatarPlaceholder(AvatarSprite);
         if (facebookUser != null && !string.IsNullOrEmpty(facebookUser.ImageURL))
         {
-            AvatarSprite.Atlas = DynamicAtlas.Instance;
     		AvatarSprite.SetImageURL(facebookUser.ID, facebookUser.ImageURL);
         }
 
-        if (!string.IsNullOrEmpty(opponent.onlineStatus))
+        if (!string.IsNullOrEmpty(opponent.rawOnlineStatus))
         {
             OnlineStatusGO.SetActive(true);
         }

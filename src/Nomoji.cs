@@ -13,6 +13,11 @@ public static class NomojiExtension
         var charsWithoutEmoji = s.ToCharArray().Where(c => !Nomoji.IsEmoji(c));
         s =  new string(charsWithoutEmoji.ToArray());
     }
+
+    public static bool IsOfCategory(this char c, UnicodeCategory[] categories)
+    {
+        return Nomoji.IsOfCategory(c, categories);
+    }
 }
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Norterix.Time;
 
 public class OpponentTableCell : UserTableCell
 {

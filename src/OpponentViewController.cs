@@ -1,6 +1,4 @@
 using System;
-using Norterix.Time;
-using P31.RestKit;
 using UnityEngine;
 
 public class OpponentViewController : ViewController

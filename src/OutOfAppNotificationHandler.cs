@@ -62,7 +62,7 @@ public class OutOfAppNotificationHandler : NotificationHandlerBase
 	private void HandleOpenURLPushEvent()
 	{
 		if(!string.IsNullOrEmpty(_pushNotification.url)) {
-			EtceteraWrapper.ShowWebPage(_pushNotification.url);
+			EtceteraWrapper.ShowWebPage(_pushNotification.url, false, false);
 		}
 	}
 

@@ -3,7 +3,6 @@ using LanroRia;
 using System.Collections.Generic;
 using System.Text;
 
-using Game;
 
 /// <summary>
 /// Holds one device's notification choices and keeps them in step with the server and the push

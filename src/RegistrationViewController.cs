@@ -1,5 +1,4 @@
 using UnityEngine;
-using RestKit;
 
 /// <summary>
 /// Shared Facebook and email entry for the login and signup screens; subclasses override the login,
@@ -38,11 +37,11 @@ public abstract class RegistrationViewController : ViewController
 				{
 					Successometer.Instance.Hide();
 
-					if (authStatus == FacebookAuthStatus.Login)
+					if (authStatus == FacebookAuthStatus.OK)
 					{
 						HandleFacebookLogin();
 					}
-					else // authStatus == FacebookAuthStatus.Signup
+					else // authStatus == FacebookAuthStatus.NoUserForFacebookID
 					{
 						HandleFacebookSignup();
 					}

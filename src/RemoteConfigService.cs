@@ -522,7 +522,7 @@ public class RemoteConfigService : BaseConfigService
     protected List<object> ListForKey(Dictionary<string, object> dictionary, string key)
     {
         List<object> list = null;
-        dictionary.GetValueIfExists(key, out list);
+        dictionary.GetValueIfExists(key, ref list);
         return list;
     }
 }

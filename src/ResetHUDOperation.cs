@@ -12,7 +12,7 @@ public class ResetHUDOperation : DataDependentGameViewOperation
 	private bool _layoutBoneyardCount;
 	private bool _animate;
 
-	public ResetHUDOperation(GameData gameData, GameView gameView, LayoutFlags flags, bool animate) : base(gameData, gameView)
+	public ResetHUDOperation(GameData gameData, GameView gameView, LayoutFlags flags, bool animate = false) : base(gameData, gameView)
 	{
 		if ((flags & LayoutFlags.Player) == LayoutFlags.Player) {
 			_layoutPlayer = true;

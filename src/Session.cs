@@ -1,11 +1,7 @@
 using System;
 using UnityEngine;
-using P31RestKit;
-using DynamicText;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Melvenex;
-using Melvenex.Statistics;
-using Melvenex.Analytics;
 
 /// <summary>
 /// Process-wide singleton holding the player's login status, the Facebook session and the ad-free

@@ -8,7 +8,7 @@ public static class StringExtensions
 	/// <param name="stringToMask"></param>
 	/// <param name="startIndex"></param>
 	/// <returns></returns>
-	public static string Mask(string stringToMask, int startIndex)
+	public static string Mask(this string stringToMask, int startIndex = 0)
 	{
 		if (string.IsNullOrEmpty(stringToMask)) {
 			return string.Empty;
@@ -24,7 +24,7 @@ public static class StringExtensions
 	/// <param name="startIndex"></param>
 	/// <param name="length"></param>
 	/// <returns></returns>
-	public static string Mask(string stringToMask, int startIndex, int length) 
+	public static string Mask(this string stringToMask, int startIndex, int length) 
 	{
 		if (string.IsNullOrEmpty(stringToMask)) {
 			return string.Empty;

@@ -6,7 +6,7 @@ public class TutorialMatch : AIMatch {
 	/// <summary>
 	/// Sent to and read from the server with the match.
 	/// </summary>
-	[Serializable("tutorial_step", Serializable.Mode.Both)]
+	[@Serializable("tutorial_step", Serializable.Mode.Both)]
 	public int TutorialStep;
 	
 	/// <summary>

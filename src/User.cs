@@ -26,23 +26,23 @@ public class User : ModelBase, IEquatable<User> {
 	
 	const string GamePackageName = "com.melvenex.domino";
 	
-	[Serializable(UUIDKey, Serializable.Mode.DownOnly)]
+	[@Serializable(UUIDKey, Serializable.Mode.DownOnly)]
 	public string uuid;
-	[Serializable(UsernameKey, Serializable.Mode.Both)]
+	[@Serializable(UsernameKey, Serializable.Mode.Both)]
 	public string username;
-	[Serializable(FacebookIDKey, Serializable.Mode.Both)]
+	[@Serializable(FacebookIDKey, Serializable.Mode.Both)]
 	public string facebookID;
-	[Serializable(EmailKey, Serializable.Mode.Both)]
+	[@Serializable(EmailKey, Serializable.Mode.Both)]
 	public string email;
-	[Serializable(PhoneNumberKey, Serializable.Mode.Both)]
+	[@Serializable(PhoneNumberKey, Serializable.Mode.Both)]
 	public string phone;
 	public OnlineStatus onlineStatus;
 	public string onlineStatusMatchID;
-	[Serializable("is_online", Serializable.Mode.DownOnly)]
+	[@Serializable("is_online", Serializable.Mode.DownOnly)]
 	public string rawOnlineStatus;
-	[Serializable("has_password", Serializable.Mode.DownOnly)]
+	[@Serializable("has_password", Serializable.Mode.DownOnly)]
 	public bool hasPassword;
-	[Serializable("last_update", Serializable.Mode.Both)]
+	[@Serializable("last_update", Serializable.Mode.Both)]
 	public DateTime? lastUpdate;
 	public int appVersion;
 	
@@ -433,7 +433,8 @@ public class User : ModelBase, IEquatable<User> {
 		Online,
 		InApp,
 		InCasualGame,
-		InBlitzFlow
+		InBlitzFlow,
+		Unknown
 	}
 	
 	public void FetchOnlineStatus(Action<ModelResponse> completion) {

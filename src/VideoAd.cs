@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Interstitial variant that drives the video waterfall and the video methods of the ad managers.
@@ -38,11 +37,11 @@ public class VideoAd : InterstitialAd {
 	}
 
 	protected override void RemoveAdThatIsShowing(){
-		_currentAdManager.RemoveVideoAd(removeUI: true);
+		_currentAdManager.RemoveVideoAd(true);
 	}
 
 	protected override void RemoveIncorrectAd(AdManagerBase adManager)
 	{
-		adManager.RemoveVideoAd(removeUI: true);
+		adManager.RemoveVideoAd(true);
 	}
 }

@@ -1,6 +1,5 @@
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Counts rewards earned by watching video ads, held in obscured types and capped at

@@ -1,5 +1,4 @@
 using UnityEngine;
-using RestKit;
 
 public class WelcomeViewController : RegistrationViewController 
 {

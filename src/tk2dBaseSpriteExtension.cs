@@ -71,4 +71,18 @@ public static class tk2dBaseSpriteExtension
         UnityEngine.Vector3 newPixelSize = new UnityEngine.Vector3(xSize, ySize, 1);
         return newPixelSize;
     }
+
+    /// <summary>
+    /// The sliced sprite's left border (a fraction of the sprite) in source pixels, the unit of
+    /// its dimensions.
+    /// </summary>
+    public static float BorderLeftInPixels(this tk2dSlicedSprite sprite)
+    {
+        return sprite.borderLeft * sprite.GetSourcePixelSize().x;
+    }
+
+    public static float BorderRightInPixels(this tk2dSlicedSprite sprite)
+    {
+        return sprite.borderRight * sprite.GetSourcePixelSize().x;
+    }
 }

@@ -167,7 +167,16 @@ namespace Ads.NativeAds
 
             var images = NativeAdResponseParser.GetImages(response);
 
-            // GetImages can return null, and Count would then throw.
+            // An ad without images could never finish loading, and its cell shows an image, so it
+            // counts as failed.
+            if (images == null || images.Count == 0)
+            {
+                if (AdLoadingFailed != null)
+                {
+                    AdLoadingFailed.Invoke();
+                }
+                return;
+            }
             _totalImages = images.Count;
             var instance = AutoInstantiatingSingleton<CoroutineProxy>.Instance;
             foreach (AdImage image in images)

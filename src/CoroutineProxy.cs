@@ -1,0 +1,18 @@
+using UnityEngine;
+
+/// <summary>
+/// One object that survives scene loads, for code that is not a MonoBehaviour to run coroutines
+/// and delayed lambdas on.
+/// </summary>
+public class CoroutineProxy : MidaVel
+{
+	public static CoroutineProxy Instance
+	{
+		get { return AutoInstantiatingSingleton<CoroutineProxy>.Instance; }
+	}
+
+	void Awake()
+	{
+		DontDestroyOnLoad(gameObject);
+	}
+}

@@ -1,0 +1,6 @@
+public enum NetworkStatus
+{
+	Success,
+	Failed,
+	TimedOut
+}

@@ -1,0 +1,26 @@
+// Stand-in for Prime31's AdMob plugin (Prime31.AdMob): a blank banner that loads and shows.
+using System;
+
+namespace Prime31
+{
+	public enum AdMobBanner { Phone_320x50, Tablet_300x250, Tablet_468x60, Tablet_728x90, SmartBanner }
+
+	public enum AdMobLocation { TopLeft, TopCenter, TopRight, Centered, BottomLeft, BottomCenter, BottomRight }
+
+	public static class AdMob
+	{
+		public static event Action receivedAdEvent;
+		public static event Action<string> failedToReceiveAdEvent;
+
+		static readonly BlankBanner _banner = new BlankBanner("AdMob");
+
+		public static void createBanner(string androidAdUnitId, string iosAdUnitId, AdMobBanner type, AdMobLocation placement)
+		{
+			_banner.Load(() => { if (receivedAdEvent != null) receivedAdEvent(); });
+		}
+
+		public static void hideBanner(bool shouldHide) { _banner.Show(!shouldHide); }
+
+		public static void destroyBanner() { _banner.Remove(); }
+	}
+}
