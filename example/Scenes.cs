@@ -54,20 +54,39 @@ public static class Scenes
 
         GameObject rootObject = Make("RootView", null, typeof(ViewFrame), typeof(RootView));
         var rootView = rootObject.GetComponent<RootView>();
-        rootView.MainView = Make("MainView", rootObject.transform, typeof(tk2dUIItem), typeof(MainView)).GetComponent<MainView>();
+        rootView.MainView = Make("MainView", rootObject.transform, typeof(tk2dUIItem), typeof(BoxCollider2D), typeof(MainView)).GetComponent<MainView>();
         rootView.AppNavController = Make("AppNavController", rootObject.transform, typeof(AppNavController)).GetComponent<AppNavController>();
+        rootView.AppNavController.NavBar = Make("NavBar", rootView.AppNavController.transform, typeof(AppNavBar)).GetComponent<AppNavBar>();
+        foreach (var field in typeof(NavBar).GetFields())
+            if (field.FieldType == typeof(Button))
+            {
+                GameObject button = Make(field.Name, rootView.AppNavController.NavBar.transform, typeof(Button));
+                button.SetActive(false);
+                field.SetValue(rootView.AppNavController.NavBar, button.GetComponent<Button>());
+            }
+        rootView.BurgerMenuMobile = Make("BurgerMenuMobile", rootObject.transform, typeof(DraggableView), typeof(BurgerMenu)).GetComponent<BurgerMenu>();
+        rootView.BurgerMenuWeb = Make("BurgerMenuWeb", rootObject.transform, typeof(DraggableView), typeof(BurgerMenu)).GetComponent<BurgerMenu>();
+        rootView.GameMenuMobile = Make("GameMenuMobile", rootObject.transform, typeof(GameMenu)).GetComponent<GameMenu>();
+        rootView.GameMenuWeb = Make("GameMenuWeb", rootObject.transform, typeof(GameMenu)).GetComponent<GameMenu>();
+        rootView.BurgerMenuWeb.gameObject.SetActive(false);
+        rootView.GameMenuWeb.gameObject.SetActive(false);
         rootView.GameViewController = Make("GameViewController", rootObject.transform, typeof(GameViewController)).GetComponent<GameViewController>();
         roots.Add(rootObject);
 
         GameObject gameObject = Make("GameController", null, typeof(GameController), typeof(OperationQueue));
         var game = gameObject.GetComponent<GameController>();
         game.gameViewController = rootView.GameViewController;
+        game.gameMenuMobile = rootView.GameMenuMobile;
+        game.gameMenuWeb = rootView.GameMenuWeb;
         game.gameView = Make("GameView", rootView.GameViewController.transform, typeof(GameView)).GetComponent<GameView>();
         game.gameView.boardFrame = Make("boardFrame", game.gameView.transform, typeof(tk2dSlicedSprite));
         game.animationQueue = gameObject.GetComponent<OperationQueue>();
         roots.Add(gameObject);
 
-        foreach (Type single in new[] { typeof(Alert), typeof(Successometer), typeof(AudioManager), typeof(DynamicAtlas),
+        GameObject successometer = Make("Successometer", null, typeof(Successometer));
+        Make("ColliderBlocker", successometer.transform, typeof(BoxCollider2D));
+        roots.Add(successometer);
+        foreach (Type single in new[] { typeof(Alert), typeof(AudioManager), typeof(DynamicAtlas),
             typeof(FacebookAtlas), typeof(PushNotificationReceiptHandler), typeof(Toast), typeof(ToastTip),
             typeof(InGameNetworkActivityIndicator), typeof(BranchIOHandler), typeof(StartAppAdWrapper) })
             roots.Add(Make(single.Name, null, single));

@@ -314,15 +314,16 @@ namespace UnityEngine
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
     }
 
+    /// <summary>The device's Java side: answers the android.os.Build facts that the code reads.</summary>
     public class AndroidJavaObject : IDisposable
     {
-        public AndroidJavaObject(string className, params object[] args) { }
-        public T Call<T>(string method, params object[] args) { return default(T); }
-        public void Call(string method, params object[] args) { }
-        public T Get<T>(string field) { return default(T); }
-        public T GetStatic<T>(string field) { return default(T); }
-        public T CallStatic<T>(string method, params object[] args) { return default(T); }
-        public void CallStatic(string method, params object[] args) { }
+        static readonly Dictionary<string, object> statics = new Dictionary<string, object>
+        {
+            { "android.os.Build.MODEL", "Stand-in Phone" }, { "android.os.Build.BRAND", "stand-in" }, { "android.os.Build$VERSION.SDK_INT", 24 },
+        };
+        readonly string className;
+        public AndroidJavaObject(string className, params object[] args) { this.className = className; }
+        public T GetStatic<T>(string field) { object v; return statics.TryGetValue(className + "." + field, out v) ? (T)v : default(T); }
         public void Dispose() { }
     }
     public class AndroidJavaClass : AndroidJavaObject

@@ -34,7 +34,7 @@ namespace UnityEngine
             using (Batch())
             {
                 roots = scenes[index]().ToList();
-                foreach (GameObject root in roots) Prefabs.FillBlanks(root);
+                Prefabs.FillBlanks(roots.ToArray());
                 foreach (GameObject root in roots) pendingAwake.AddRange(root.GetComponentsInChildren<Component>(true));
             }
         }

@@ -249,7 +249,7 @@ namespace UnityEngine
             });
         }
         public void Dispose() { }
-        public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
+        public static string EscapeURL(string s) { return s == null ? null : Uri.EscapeDataString(s).Replace("%20", "+"); }
     }
 
     public static class Network

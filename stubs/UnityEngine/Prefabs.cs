@@ -46,6 +46,7 @@ namespace UnityEngine
     internal static class Prefabs
     {
         static Dictionary<string, Type> componentTypes;
+        static readonly HashSet<string> keptNull = new HashSet<string>();
 
         internal static Type FindType(string name)
         {
@@ -100,6 +101,7 @@ namespace UnityEngine
                     string[] parts = f.Name.Split('.');
                     Component c = g.GetComponent(FindType(parts[0]));
                     MemberInfo m = (MemberInfo)FindField(c.GetType(), parts[1]) ?? c.GetType().GetProperty(parts[1]);
+                    if (f.Value.ValueKind == JsonValueKind.Null) { keptNull.Add(c.GetInstanceID() + "." + parts[1]); continue; }
                     if (m is FieldInfo) ((FieldInfo)m).SetValue(c, Convert(f.Value, ((FieldInfo)m).FieldType, root));
                     else ((PropertyInfo)m).SetValue(c, Convert(f.Value, ((PropertyInfo)m).PropertyType, root));
                 }
@@ -174,12 +176,18 @@ namespace UnityEngine
         /// <summary>
         /// What Unity would load from the scene or prefab and no file gives: null strings become "", null
         /// arrays and lists empty, serializable classes new, and each null GameObject or concrete Component
-        /// reference a new child object named after the field.
+        /// reference a new child object named after the field. A reference to a singleton (a class with a
+        /// static Instance of itself) points at the one the scene or prefab holds, and is never made blank.
         /// </summary>
-        internal static void FillBlanks(GameObject root) { Fill(root, new List<Type>()); }
+        internal static void FillBlanks(params GameObject[] roots)
+        {
+            var placed = roots.SelectMany(r => r.GetComponentsInChildren<Component>(true)).ToList();
+            foreach (GameObject root in roots) Fill(root, new List<Type>(), placed);
+        }
+
         const int MaxDepth = 3;
 
-        static void Fill(GameObject g, List<Type> chain)
+        static void Fill(GameObject g, List<Type> chain, List<Component> placed)
         {
             Transform[] children = g.transform.children.ToArray();
             foreach (Component c in g.components.ToArray())
@@ -188,14 +196,33 @@ namespace UnityEngine
                 foreach (FieldInfo f in Fields(c.GetType()))
                 {
                     if (!IsSerialized(f) || f.GetValue(c) != null && !(f.GetValue(c) is Object && (Object)f.GetValue(c) == null)) continue;
-                    object blank = Blank(f, c, chain);
+                    if (keptNull.Contains(c.GetInstanceID() + "." + f.Name)) continue;
+                    object blank = Blank(f, c, chain, placed);
                     if (blank != null) f.SetValue(c, blank);
                 }
             }
-            foreach (Transform child in children) Fill(child.gameObject, chain);
+            foreach (Transform child in children) Fill(child.gameObject, chain, placed);
         }
 
-        static object Blank(FieldInfo f, Component owner, List<Type> chain)
+        /// <summary>A child object that the file gives under the field's name, nearest first.</summary>
+        static Transform Named(Transform owner, string name)
+        {
+            var level = new List<Transform> { owner };
+            while (level.Count > 0)
+            {
+                foreach (Transform t in level) if (t != owner && t.name == name) return t;
+                level = level.SelectMany(t => t.children).ToList();
+            }
+            return null;
+        }
+
+        static bool IsSingleton(Type t)
+        {
+            return t.GetMembers(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+                .Any(m => m.Name.TrimStart('_').ToLowerInvariant() == "instance" && (m is FieldInfo && ((FieldInfo)m).FieldType == t || m is PropertyInfo && ((PropertyInfo)m).PropertyType == t));
+        }
+
+        static object Blank(FieldInfo f, Component owner, List<Type> chain, List<Component> placed)
         {
             Type t = f.FieldType;
             if (t == typeof(string)) return "";
@@ -204,13 +231,21 @@ namespace UnityEngine
             if (!typeof(Object).IsAssignableFrom(t))
                 return t.IsClass && t.GetConstructor(Type.EmptyTypes) != null && !chain.Contains(t) && chain.Count < MaxDepth ? Activator.CreateInstance(t) : null;
             if (t != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(t) || t.IsAbstract)) return null;
+            if (IsSingleton(t)) return placed.FirstOrDefault(p => p.GetType() == t);
+            if (t != typeof(GameObject) && t != typeof(Transform) && owner.go.GetComponent(t) != null) return owner.go.GetComponent(t);
+            Transform named = Named(owner.transform, f.Name);
+            if (named != null)
+            {
+                if (t == typeof(GameObject)) return named.gameObject;
+                return named.gameObject.GetComponent(t) ?? named.gameObject.AddComponent(t);
+            }
             if (chain.Contains(t) || chain.Count >= MaxDepth) return null;
             var child = new GameObject(f.Name, owner.go.isAsset);
             child.transform.SetParent(owner.transform, false);
             if (t == typeof(GameObject)) return child;
             Component added = t == typeof(Transform) ? child.transform : child.AddComponent(t);
             var next = new List<Type>(chain) { t };
-            Fill(child, next);
+            Fill(child, next, placed);
             return added;
         }
 
