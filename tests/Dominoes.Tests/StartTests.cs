@@ -1,0 +1,20 @@
+using Xunit;
+
+public class StartTests
+{
+    [Fact]
+    public void NewDeviceLandsOnWelcomeAfterTheConfigIsFetched()
+    {
+        using (var server = new ServerProcess())
+        using (var device = new GameProcess(server))
+        {
+            Assert.True(device.Type("view: WelcomeViewController", 30, "wait 6", "screen"), device.Output);
+            string screen = device.Screen();
+            Assert.Contains("\"Play Now\"", screen);
+            Assert.Contains("\"Sign Up\"", screen);
+            Assert.Contains("\"Log In\"", screen);
+            Assert.True(server.WaitFor("GET /config/v1.0/domino/config"), server.Log);
+            Assert.DoesNotContain("Exception", device.Log);
+        }
+    }
+}
