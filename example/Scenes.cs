@@ -71,6 +71,8 @@ public static class Scenes
         rootView.BurgerMenuWeb.gameObject.SetActive(false);
         rootView.GameMenuWeb.gameObject.SetActive(false);
         rootView.GameViewController = Make("GameViewController", rootObject.transform, typeof(GameViewController)).GetComponent<GameViewController>();
+        rootView.bannerBackground = Make("bannerBackground", rootObject.transform, typeof(ViewFrame)).GetComponent<ViewFrame>();
+        rootView.houseAdsViewFrame = Make("houseAdsViewFrame", rootObject.transform, typeof(ViewFrame)).GetComponent<ViewFrame>();
         roots.Add(rootObject);
 
         GameObject gameObject = Make("GameController", null, typeof(GameController), typeof(OperationQueue));
@@ -80,6 +82,21 @@ public static class Scenes
         game.gameMenuWeb = rootView.GameMenuWeb;
         game.gameView = Make("GameView", rootView.GameViewController.transform, typeof(GameView)).GetComponent<GameView>();
         game.gameView.boardFrame = Make("boardFrame", game.gameView.transform, typeof(tk2dSlicedSprite));
+        Transform view = game.gameView.transform;
+        GameObject hand = Make("playerHand", view, typeof(tk2dUIItem), typeof(BoxCollider2D), typeof(PlayerHand));
+        hand.transform.localPosition = new Vector3(0, -244, 0);
+        hand.GetComponent<tk2dUIItem>().registerPressFromChildren = true;
+        GameObject cta = Make("ctaViewManager", view, typeof(CTAViewManager));
+        cta.GetComponent<CTAViewManager>().playerHand = hand.GetComponent<PlayerHand>();
+        Make("nextGameAdView", cta.transform, typeof(NativeAdThumbnailView), typeof(NextGameAdView));
+        GameObject board = Make("BoardView", view, typeof(tk2dUIItem), typeof(BoxCollider2D), typeof(DraggableView), typeof(Zoomable), typeof(BoardView));
+        board.transform.localPosition = new Vector3(0, 20, 0);
+        GameObject boneParent = Make("BoneParent", board.transform, typeof(ViewFrame));
+        board.GetComponent<Zoomable>().ContentTransform = boneParent.transform;
+        var boardDrag = board.GetComponent<DraggableView>();
+        boardDrag.contentView = boneParent.GetComponent<ViewFrame>();
+        boardDrag.constraintSize = new Vector2(320, 360);
+        boardDrag.scrollHorizontal = boardDrag.scrollVertical = true;
         game.animationQueue = gameObject.GetComponent<OperationQueue>();
         roots.Add(gameObject);
 
@@ -88,12 +105,23 @@ public static class Scenes
         roots.Add(successometer);
         foreach (Type single in new[] { typeof(Alert), typeof(AudioManager), typeof(DynamicAtlas),
             typeof(FacebookAtlas), typeof(PushNotificationReceiptHandler), typeof(Toast), typeof(ToastTip),
-            typeof(InGameNetworkActivityIndicator), typeof(BranchIOHandler), typeof(StartAppAdWrapper) })
+            typeof(InGameNetworkActivityIndicator), typeof(BranchIOHandler), typeof(InviteSchemeHandler), typeof(RatePromptView), typeof(StartAppAdWrapper) })
             roots.Add(Make(single.Name, null, single));
+        // The alert's one-, two- and three-button views; each button's label shows its text.
+        Transform alert = roots.Find(r => r.name == "Alert").transform;
+        Type[] alertViews = { typeof(AlertView), typeof(TwoButtonsAlertView), typeof(ChallengeAlertView) };
+        string[] alertNames = { "_oneButtonAlert", "_twoButtonAlert", "_challengeAlert" }, buttonNames = { "_button", "_secondButton", "_muteButton" };
+        for (int i = 0; i < 3; i++)
+        {
+            Transform alertView = Make(alertNames[i], alert, alertViews[i]).transform;
+            for (int b = 0; b <= i; b++)
+                Make("Label", Make("NormalGameObject", Make(buttonNames[b], alertView, typeof(StandardButton)).transform).transform, typeof(Label));
+        }
         roots.Add(Make(AppLovinAdManager.ListenerObjectName, null, typeof(AppLovinEventListener)));
 
         GameObject bones = Make("BoneViews", null, typeof(BoneViews));
-        for (int i = 0; i < 28; i++) Make("BoneView-" + i, bones.transform, typeof(tk2dUIItem), typeof(Draggable), typeof(BoneView));
+        for (int i = 0; i < 28; i++)
+            Make("BoneView-" + i, bones.transform, typeof(tk2dUIItem), typeof(BoxCollider2D), typeof(Draggable), typeof(BoneView)).GetComponent<tk2dUIItem>().isChildOfAnotherUIItem = true;
         roots.Add(bones);
         for (int i = 1; i < 22; i++) roots.Add(Make("OpponentBone-" + i, null));
         roots.Add(Make("PlayerReveal", null));

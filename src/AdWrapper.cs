@@ -4,7 +4,7 @@ using UnityEngine;
 /// Base for per-network ad wrappers. Subclasses override the Try/IsAvailable hooks, and each cache
 /// attempt reports exactly one load or failure to BrivaVexManager.
 /// </summary>
-public class AdWrapper
+public class AdWrapper : AdManagerBase
 {
     protected enum AdType
     {

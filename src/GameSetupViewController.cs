@@ -44,17 +44,19 @@ public class GameSetupViewController : ViewController
 	private static string DifficultyKey = "GameSetupViewController.DifficultyKey";
 
   /// <summary>
-  /// The match being set up is shared through AppController and cleared when this view disappears.
+  /// The match being set up is handed in through matchToStart before the view appears and cleared
+  /// when this view disappears.
   /// </summary>
+  [HideInInspector] public Match matchToStart;
   private Match Match
   {
     get
     {
-      return AppController.Instance.matchToStart;
+      return matchToStart;
     }
     set
     {
-      AppController.Instance.matchToStart = value;
+      matchToStart = value;
     }
   }
   /// <summary>
@@ -82,7 +84,7 @@ public class GameSetupViewController : ViewController
 
 	public void Start()
 	{
-		StartGameButton.OnButtonClick += StartGame;
+		StartGameButton.OnTap += StartGame;
 		VariantToggle.OnToggleChanged += this.UpdateWinScores;
 	}
 
@@ -227,9 +229,9 @@ public class GameSetupViewController : ViewController
       
       Successometer.Instance.Show("Matching...");
       
-      multiplayerMatch.FetchRandom(delegate(NetworkStatus networkStatus)
+      multiplayerMatch.FetchRandom(delegate(ModelResponse networkStatus)
                                    {
-        if (networkStatus == NetworkStatus.Success) {
+        if (networkStatus.IsSuccess) {
           if ( multiplayerMatch.opponentParticipant.userUUID == null) {
           // still no match, create a normal match with a nil opponent
             this.StartNewMultiplayerGame();
@@ -237,7 +239,7 @@ public class GameSetupViewController : ViewController
           this.ShowGame();
         }
       } else {
-        if (networkStatus == NetworkStatus.TimedOut) {
+        if (networkStatus.IsTimeout) {
           Successometer.Instance.TimeoutAndHide();
         } else {
           Successometer.Instance.FailAndHide();
@@ -257,12 +259,12 @@ public class GameSetupViewController : ViewController
     MultiplayerMatch multiplayerMatch = this.Match as MultiplayerMatch;
     Successometer.Instance.Show("Starting...");
 
-    multiplayerMatch.Start(delegate(NetworkStatus networkStatus)
+    multiplayerMatch.Start(delegate(ModelResponse networkStatus)
                         {
-      if (networkStatus == NetworkStatus.Success) {
+      if (networkStatus.IsSuccess) {
         this.ShowGame();
       } else {
-        if (networkStatus == NetworkStatus.TimedOut) {
+        if (networkStatus.IsTimeout) {
           Successometer.Instance.TimeoutAndHide();
         } else {
           Successometer.Instance.FailAndHide();
@@ -274,8 +276,7 @@ public class GameSetupViewController : ViewController
   private void ShowGame()
   {
     Successometer.Instance.Hide();
-    RootView.Instance.GameViewController.GameController.Match = this.Match;
-    RootView.Instance.ShowGame ();
+    GameController.Instance.ShowGame(this.Match);
   }
 
 	/// <summary>

@@ -128,7 +128,7 @@ public class HouseAdWrapper : AdWrapper
     }
 
     public void DismissInterstitialAd(){
-        _interstitialAd.Dismiss();
+        _interstitialAd.Dismiss(null);
     }
     
     /// <summary>

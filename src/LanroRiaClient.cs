@@ -121,7 +121,7 @@ public class LanroRiaClient
 	    if (!_hasRefetchedMissingOAuthToken) {
 		    _hasRefetchedMissingOAuthToken = true;
 
-	      Device.Instance.Authorize(delegate(NetworkStatus status) {
+	      Device.Instance.Authorize(delegate(ModelResponse status) {
 	        this.Post(path, body, isOAuth, completion);
 	      });
 	    } else {
@@ -253,8 +253,8 @@ public class LanroRiaClient
         }
       }
 
-      Device.Instance.Authorize(delegate (NetworkStatus authStatus) {
-        if (authStatus == NetworkStatus.Success)
+      Device.Instance.Authorize(delegate (ModelResponse authStatus) {
+        if (authStatus.IsSuccess)
         {
           _hasRefetchedBadOAuthToken = true;
         }

@@ -21,12 +21,12 @@ public class NewGameViewController : ViewController
 	/// </summary>
 	public void Start()
 	{
-		PlayFacebookFriendButton.OnButtonClick += PlayFacebookFriend;
-		SearchPlayerButton.OnButtonClick += SearchPlayer;
-		PlayRandomButton.OnButtonClick += PlayRandom;
-		PlayComputerButton.OnButtonClick += PlayComputer;
-		PlayPreviousOpponentButton.OnButtonClick += PlayPreviousOpponent;
-		EnableMultiplayerButton.OnButtonClick += EnableMultiplayer;
+		PlayFacebookFriendButton.OnTap += PlayFacebookFriend;
+		SearchPlayerButton.OnTap += SearchPlayer;
+		PlayRandomButton.OnTap += PlayRandom;
+		PlayComputerButton.OnTap += PlayComputer;
+		PlayPreviousOpponentButton.OnTap += PlayPreviousOpponent;
+		EnableMultiplayerButton.OnTap += EnableMultiplayer;
 	}
 	
 	public override void ViewWillAppear ()
@@ -54,7 +54,7 @@ public class NewGameViewController : ViewController
 	
 	public void PlayFacebookFriend(Button button)
 	{
-		if (Session.Instance.IsLoggedIntoFacebook) {
+		if (Session.Instance.IsFacebookAuthed) {
 			Push(RootView.Instance.AppNavController.FacebookFriendsViewController);
 		} else {
 			// When not yet connected, a tap only connects and re-lays out the screen; a second tap
@@ -72,24 +72,20 @@ public class NewGameViewController : ViewController
 
 	public void PlayRandom(Button button)
 	{
-		// The match kind is set before pushing, so the shared setup screen always has a match in
-		// place, random or AI.
-		AppController.Instance.matchToStart = new MultiplayerMatch();
-		Push(RootView.Instance.AppNavController.GameSetupViewController);
+		// The match kind is handed to the shared setup screen as it is pushed, so it always has a
+		// match in place, random or AI.
+		Push(RootView.Instance.AppNavController.MatchSetupViewController, vc => ((MatchSetupViewController)vc).match = new CasualMultiplayerMatch { isRandom = true });
 	}
 	
 	public void PlayComputer(Button button)
 	{
-		AppController.Instance.matchToStart = new AIMatch();
-		Push(RootView.Instance.AppNavController.GameSetupViewController);
+		Push(RootView.Instance.AppNavController.MatchSetupViewController, vc => ((MatchSetupViewController)vc).match = new AIMatch());
 	}
 
 	public void PlayPreviousOpponent(Button button)
 	{
-		// The static flag is cleared on every visit, so opening from here always shows the picking
-		// mode.
-		PreviousOpponentsViewController.IsInStatsMode = false;
-		Push(RootView.Instance.AppNavController.PreviousOpponentsViewController);
+		// The view mode is set on every visit, so opening from here always shows the picking mode.
+		Push(RootView.Instance.AppNavController.PreviousOpponentsViewController, vc => ((PreviousOpponentsViewController)vc).viewMode = PreviousOpponentsViewController.ViewMode.Challenge);
 	}
 	
 	public void EnableMultiplayer(Button button)
@@ -99,12 +95,12 @@ public class NewGameViewController : ViewController
 	}
 		
 	/// <summary>
-	/// Keyed on IsMultiplayer, not on the Facebook login. The unused note argument lets this be
+	/// Keyed on IsRegisteredUser, not on the Facebook login. The unused note argument lets this be
 	/// called with null.
 	/// </summary>
 	private void LayoutForLoginStatus(Notification note)
 	{
-		bool loggedIn = Session.Instance.IsMultiplayer;
+		bool loggedIn = Session.Instance.IsRegisteredUser;
 		if (loggedIn) {
 			PlayFacebookFriendButton.CachedGameObject.SetActive(true);
 			SearchPlayerButton.CachedGameObject.SetActive(true);

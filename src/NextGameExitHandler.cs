@@ -34,7 +34,7 @@ public class NextGameExitHandler : MidaVel
         // The OnClick subscription stays, so a disabled component must ignore clicks here.
         if (enabled)
         {
-            NextGameView.Hide();
+            NextGameView.Hide(true, false);
         }
     }
 }

@@ -151,9 +151,9 @@ public class NextGameView : MidaVel
 
         ConfigureView(match);
 
-        if (LocalUser.Instance.ShouldShowAds)
+        if (!BrivaVexManager.Instance.IsAdFree)
         {
-            BrivaVexManager.Instance.ShouldShowBannerAd = true;
+            BrivaVexManager.Instance.SetShowBannerAd(true);
         }
         SetViewVisible(true, true);
     }
@@ -169,9 +169,9 @@ public class NextGameView : MidaVel
             _keepHidden = true;
         }
 
-        if (LocalUser.Instance.ShouldShowAds)
+        if (!BrivaVexManager.Instance.IsAdFree)
         {
-            BrivaVexManager.Instance.ShouldShowBannerAd = false;
+            BrivaVexManager.Instance.SetShowBannerAd(false);
         }
         SetViewVisible(false, animated);
 
@@ -241,7 +241,7 @@ public class NextGameView : MidaVel
         Vector3 pos;
         if (visible)
         {
-          pos = GameLayout.NextGameVisiblePos;
+          pos = GameLayout.NextGameCTAVisiblePos;
           if (BrivaVexManager.Instance.IsBannerAdShowing)
           {
               pos.y += BrivaVexManager.CurrentBannerAdHeight;
@@ -249,7 +249,7 @@ public class NextGameView : MidaVel
         }
         else
         {
-          pos = GameLayout.NextGameHiddenPos;
+          pos = GameLayout.NextGameCTAHiddenPos;
         }
         pos.z = CachedTransform.localPosition.z;
 

@@ -64,17 +64,17 @@ public class PushNotificationReceiptHandler : UnityEngine.MonoBehaviour
 			On iOS when a remote or local notification are received while the app is closed 'CheckForNotifications' is called in app launch and triggers 'IOSOutOfAppNotificationReceived' or 'IOSOutOfAppLocalNotificationReceived'
 		*/
 		
-		_receivedPushNotificationOutOfApp = true;
-		// Set before these checks because on launch they can fire the out-of-app handlers
-		// synchronously.
-		PushNotificationWrapper.Instance.CheckForNotifications();
-		PushNotificationWrapper.Instance.CheckForLocalNotifications();
-		
 		PushNotificationWrapper.Instance.AndroidNotificationReceived += AndroidNotificationReceivedEventHandler;
 		
 		PushNotificationWrapper.Instance.IOSInAppNotificationReceived += IOSInAppNotificationReceivedEventHandler;
 		PushNotificationWrapper.Instance.IOSOutOfAppNotificationReceived += IOSOutOfAppNotificationReceivedEventHandler;
 		PushNotificationWrapper.Instance.IOSOutOfAppLocalNotificationReceived += IOSOutOfAppLocalNotificationReceivedEventHandler;
+
+		_receivedPushNotificationOutOfApp = true;
+		// Set before these checks, and the handlers above attached before them, because on launch
+		// they can fire the out-of-app handlers synchronously.
+		PushNotificationWrapper.Instance.CheckForNotifications();
+		PushNotificationWrapper.Instance.CheckForLocalNotifications();
 	}
 	
 	void DisableNotificationEvents()

@@ -19,9 +19,9 @@ public class TutorialViewController : ViewController
 
 	public void Start()
 	{
-		FivesTutorialButton.OnButtonClick += ShowFivesTutorial;
-		DrawTutorialButton.OnButtonClick += ShowDrawTutorial;
-		BlockTutorialButton.OnButtonClick += ShowBlockTutorial;
+		FivesTutorialButton.OnTap += ShowFivesTutorial;
+		DrawTutorialButton.OnTap += ShowDrawTutorial;
+		BlockTutorialButton.OnTap += ShowBlockTutorial;
 	}
 
 	public void ShowFivesTutorial(Button button)

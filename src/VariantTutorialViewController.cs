@@ -8,7 +8,7 @@ public class VariantTutorialViewController : ViewController
 	public void Start()
 	{
 		// Variant is read when the button is clicked, after the subclass's Awake has set it.
-		StartGameButton.OnButtonClick += (button) => {
+		StartGameButton.OnTap += (button) => {
 
 			AIMatch match = new AIMatch();
 			match.Variant = this.Variant;
@@ -19,8 +19,7 @@ public class VariantTutorialViewController : ViewController
 			LocalUser.Instance.AIMatches.Add(match);
 			LocalUser.Instance.SaveAIMatches();
 			
-			RootView.Instance.GameViewController.GameController.Match = match;
-			RootView.Instance.ShowGame();
+			GameController.Instance.ShowGame(match);
 		};
 	}
 

@@ -14,6 +14,9 @@ namespace DominoServer
 {
     static class Ads
     {
+        /// <summary>Waterfalls the operator set at the start (SetWaterfall), by ad type: tiers of provider keys.</summary>
+        static readonly Dictionary<string, string[][]> setTiers = new Dictionary<string, string[][]>();
+
         /// <summary>
         /// The remote config document (RemoteConfigService.cs reads the "-android" keys). The blitz clock of the
         /// server reads blitzTimePerTurn and blitzInitialGracePeriod from here too.
@@ -46,16 +49,26 @@ namespace DominoServer
         static D Waterfall(string type)
         {
             string[][] tiers;
-            switch (type)
-            {
-                case "banner": tiers = new[] { new[] { "mopub" }, new[] { "admob" }, new[] { "housead" } }; break;
-                case "interstitial": tiers = new[] { new[] { "applovin", "startapp" }, new[] { "housead" } }; break;
-                case "video": tiers = new[] { new[] { "applovin" } }; break;
-                default: tiers = new[] { new[] { "abner" } }; break;
-            }
+            if (!setTiers.TryGetValue(type, out tiers))
+                switch (type)
+                {
+                    case "banner": tiers = new[] { new[] { "mopub" }, new[] { "admob" }, new[] { "housead" } }; break;
+                    case "interstitial": tiers = new[] { new[] { "applovin", "startapp" }, new[] { "housead" } }; break;
+                    case "video": tiers = new[] { new[] { "applovin" } }; break;
+                    default: tiers = new[] { new[] { "abner" } }; break;
+                }
             var entries = tiers.Select(tier => (object)tier.Select(key => (object)new D { { "key", key }, { "weight", 1 },
                 { "campaign", type + "-" + key }, { "wfeid", type + "-" + key } }).ToList()).ToList();
             return new D { { "wfid", "wf-" + type }, { "entries", entries } };
+        }
+
+        /// <summary>Replaces the banner, interstitial or video waterfall: "lifestreet/mopub,admob" is two tiers.</summary>
+        public static void SetWaterfall(string type, string tiers)
+        {
+            var waterfalls = (D)Config["waterfalls"];
+            if (!waterfalls.ContainsKey(type)) throw new ArgumentException("Unknown setting: " + type);
+            setTiers[type] = tiers.Split('/').Select(tier => tier.Split(',')).ToArray();
+            waterfalls[type] = Waterfall(type);
         }
 
         /// <summary>Answers the config and ad paths, or null for a path it doesn't know.</summary>

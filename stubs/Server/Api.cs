@@ -13,8 +13,9 @@ namespace DominoServer
     {
         public string Id, Username, Email, Phone, FacebookId, PasswordHash, PipPack, InviteCode, OnlineMatch;
         public bool Online;
-        // The server-side ad-free preference: nothing the client sends sets it (purchases never validate here).
-        public bool AdFree = false;
+        // The server-side ad-free preference: nothing the client sends sets it (purchases never validate here);
+        // the operator names ad-free players at the start (Api.AdFreeUsernames).
+        public bool AdFree { get { return Username != null && Api.AdFreeUsernames.Contains(Username); } }
         public int InviteUses;
         public DateTime LastSeen = DateTime.UtcNow;
         public HashSet<string> Blocked = new HashSet<string>();
@@ -73,6 +74,8 @@ namespace DominoServer
             "updateDevicePushToken", "getWebChatToken", "blitz/getWebChatToken", "getPlayerOnlineStatus", "matchLastUpdate",
             "blitz/getMatchLastUpdate", "blitz/available" };
 
+        /// <summary>The players the server's operator made ad-free (the start's adfree= arguments).</summary>
+        public static readonly HashSet<string> AdFreeUsernames = new HashSet<string>();
         public readonly Dictionary<string, Device> Devices = new Dictionary<string, Device>();
         readonly Dictionary<string, Player> players = new Dictionary<string, Player>();
         readonly Dictionary<string, Game> games = new Dictionary<string, Game>();

@@ -229,7 +229,14 @@ namespace UnityEngine
             if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
             if (t.IsGenericType) return Activator.CreateInstance(t);
             if (!typeof(Object).IsAssignableFrom(t))
-                return t.IsClass && t.GetConstructor(Type.EmptyTypes) != null && !chain.Contains(t) && chain.Count < MaxDepth ? Activator.CreateInstance(t) : null;
+            {
+                if (!t.IsClass || t.GetConstructor(Type.EmptyTypes) == null || chain.Contains(t) || chain.Count >= MaxDepth) return null;
+                object made = Activator.CreateInstance(t);
+                var inner = new List<Type>(chain) { t };
+                foreach (FieldInfo g in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
+                    if (IsSerialized(g) && g.GetValue(made) == null) g.SetValue(made, Blank(g, owner, inner, placed));
+                return made;
+            }
             if (t != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(t) || t.IsAbstract)) return null;
             if (IsSingleton(t)) return placed.FirstOrDefault(p => p.GetType() == t);
             if (t != typeof(GameObject) && t != typeof(Transform) && owner.go.GetComponent(t) != null) return owner.go.GetComponent(t);
