@@ -64,6 +64,8 @@ public static class Scenes
                 button.SetActive(false);
                 field.SetValue(rootView.AppNavController.NavBar, button.GetComponent<Button>());
             }
+        // The nav bar's sort toggle of the previous-opponents screen (its button's name follows the sort), hidden until that screen.
+        Make("previousOpponentsToggle", rootView.AppNavController.NavBar.transform, typeof(Toggle), typeof(ButtonNameChange)).SetActive(false);
         rootView.BurgerMenuMobile = Make("BurgerMenuMobile", rootObject.transform, typeof(DraggableView), typeof(BurgerMenu)).GetComponent<BurgerMenu>();
         rootView.BurgerMenuWeb = Make("BurgerMenuWeb", rootObject.transform, typeof(DraggableView), typeof(BurgerMenu)).GetComponent<BurgerMenu>();
         rootView.GameMenuMobile = Make("GameMenuMobile", rootObject.transform, typeof(GameMenu)).GetComponent<GameMenu>();
@@ -83,12 +85,68 @@ public static class Scenes
         game.gameView = Make("GameView", rootView.GameViewController.transform, typeof(GameView)).GetComponent<GameView>();
         game.gameView.boardFrame = Make("boardFrame", game.gameView.transform, typeof(tk2dSlicedSprite));
         Transform view = game.gameView.transform;
+        game.gameView.RegularTextFont = new Font();
+        game.gameView.BoldTextFont = new Font();
+        // The names and scores at the top; the bullet marks whose turn it is.
+        Transform scores = Make("scoresTrans", view).transform;
+        scores.localPosition = new Vector3(0, 250, 0);
+        Make("PlayerNameText", scores).transform.localPosition = new Vector3(-60, 10, 0);
+        Make("PlayerScoreText", scores).transform.localPosition = new Vector3(40, 10, 0);
+        Make("OpponentNameText", scores).transform.localPosition = new Vector3(-60, -10, 0);
+        Make("OpponentScoreText", scores).transform.localPosition = new Vector3(40, -10, 0);
+        Make("BulletPoint", scores, typeof(tk2dSprite)).GetComponent<tk2dSprite>().spriteName = "bullet";
+        scores.Find("BulletPoint").localPosition = new Vector3(-120, 0, 0);
         GameObject hand = Make("playerHand", view, typeof(tk2dUIItem), typeof(BoxCollider2D), typeof(PlayerHand));
         hand.transform.localPosition = new Vector3(0, -244, 0);
         hand.GetComponent<tk2dUIItem>().registerPressFromChildren = true;
         GameObject cta = Make("ctaViewManager", view, typeof(CTAViewManager));
         cta.GetComponent<CTAViewManager>().playerHand = hand.GetComponent<PlayerHand>();
         Make("nextGameAdView", cta.transform, typeof(NativeAdThumbnailView), typeof(NextGameAdView));
+        Make("closeCollider", cta.transform, typeof(tk2dUIItem), typeof(BoxCollider2D));
+        Make("revealCTAView", cta.transform, typeof(Button), typeof(RevealCTAView));
+        foreach (string hidden in new[] { "nextGameCTAView", "challengeGameCTAView" }) Make(hidden, cta.transform).SetActive(false);
+        var matchType = Make("matchTypeView", view, typeof(ViewFrame), typeof(MatchTypeView)).GetComponent<MatchTypeView>();
+        Make("blitzTimersViewController", view, typeof(BlitzTimers)).GetComponent<BlitzTimers>().matchTypeView = matchType;
+        Make("juiceBox", view, typeof(AlphaGroup), typeof(BoxCollider2D), typeof(JuiceBox)).SetActive(false);
+        foreach (string modal in new[] { "dominoModal", "lockedRoundModal", "aiGameOverModal", "casualGameOverModal", "blitzGameOverModal", "tutorialGameOverModal" })
+            Make(modal, view, typeof(AlphaGroup)).SetActive(false);
+        // The blitz countdown ("alice" "vs" "bob", then "GO!"): labels that fade as groups, hidden until it runs.
+        GameObject countdown = Make("countdown", view, typeof(Countdown));
+        foreach (string label in new[] { "playerNameDoubleLabel", "vsDoubleLabel", "opponentNameDoubleLabel" }) Make(label, countdown.transform, typeof(AlphaGroup), typeof(DoubleLabel));
+        countdown.SetActive(false);
+        Make("blitzGoDoubleLabel", view, typeof(AlphaGroup), typeof(DoubleLabel)).SetActive(false);
+        // The casual game-over modal's rematch rows: ask for a rematch, or answer the one the other player asked for.
+        string[][] rematchRows = { new[] { "createRematchGameObject", "createRematchButton", "Rematch", "dontCreateRematchButton", "No Thanks" },
+            new[] { "rematchedGameObject", "acceptRematchButton", "Accept Rematch", "declineRematchButton", "Decline Rematch" } };
+        foreach (string[] row in rematchRows)
+        {
+            Transform rowObject = Make(row[0], view.Find("casualGameOverModal"), typeof(AlphaGroup), typeof(AnimateRematchButtons)).transform;
+            for (int b = 1; b < 5; b += 2) Make("Label", Make(row[b], rowObject, typeof(Button)).transform, typeof(Label)).GetComponent<Label>().text = row[b + 1];
+        }
+        // The first-play arrow is placed in the hand's coordinates, above a tile of the hand.
+        Transform overHand = Make("overHand", view).transform;
+        overHand.localPosition = hand.transform.localPosition;
+        Make("ArrowGO", overHand, typeof(tk2dSprite)).GetComponent<tk2dSprite>().spriteName = "arrow";
+        overHand.Find("ArrowGO").gameObject.SetActive(false);
+        Make("boneyardCountText", Make("boneyardStatus", view).transform);
+        Make("boardCountText", Make("boardCount", view).transform);
+        Make("GlowGO", view, typeof(tk2dSprite)).GetComponent<tk2dSprite>().spriteName = "glow";
+        view.Find("GlowGO").gameObject.SetActive(false);
+        var gameNavBar = Make("GameNavBar", rootView.GameViewController.transform, typeof(GameNavBar)).GetComponent<GameNavBar>();
+        rootView.GameViewController.OverrideNavBar = gameNavBar;
+        Engine.KeepNull(rootView.GameViewController, "NavigationController");
+        foreach (var field in typeof(NavBar).GetFields())
+            if (field.FieldType == typeof(Button))
+            {
+                GameObject button = Make(field.Name, gameNavBar.transform, typeof(Button));
+                button.SetActive(false);
+                field.SetValue(gameNavBar, button.GetComponent<Button>());
+            }
+        // The game's nav bar: its chat button (with the unread badge inside) and its game-menu button.
+        game.gameView.navBarChatButtonGO = gameNavBar.RightChatButton.gameObject;
+        game.gameView.navBarChatBadge = Make("navBarChatBadge", gameNavBar.RightChatButton.transform, typeof(NumberedBadge)).GetComponent<NumberedBadge>();
+        game.gameView.gameMenuButtonGO = gameNavBar.RightBurgerButton.gameObject;
+        rootView.GameViewController.RightButtonMode = NavBar.RightButtonModeType.Burger;
         GameObject board = Make("BoardView", view, typeof(tk2dUIItem), typeof(BoxCollider2D), typeof(DraggableView), typeof(Zoomable), typeof(BoardView));
         board.transform.localPosition = new Vector3(0, 20, 0);
         GameObject boneParent = Make("BoneParent", board.transform, typeof(ViewFrame));
@@ -117,11 +175,17 @@ public static class Scenes
             for (int b = 0; b <= i; b++)
                 Make("Label", Make("NormalGameObject", Make(buttonNames[b], alertView, typeof(StandardButton)).transform).transform, typeof(Label));
         }
+        Make("highlightPrefab", roots.Find(r => r.name == "ToastTip").transform, typeof(tk2dSlicedSprite));
         roots.Add(Make(AppLovinAdManager.ListenerObjectName, null, typeof(AppLovinEventListener)));
 
         GameObject bones = Make("BoneViews", null, typeof(BoneViews));
         for (int i = 0; i < 28; i++)
-            Make("BoneView-" + i, bones.transform, typeof(tk2dUIItem), typeof(BoxCollider2D), typeof(Draggable), typeof(BoneView)).GetComponent<tk2dUIItem>().isChildOfAnotherUIItem = true;
+        {
+            GameObject bone = Make("BoneView-" + i, bones.transform, typeof(tk2dUIItem), typeof(BoxCollider2D), typeof(Draggable), typeof(BoneView));
+            bone.GetComponent<tk2dUIItem>().isChildOfAnotherUIItem = true;
+            Engine.KeepNull(bone.GetComponent<Draggable>(), "TransformToDrag");
+            foreach (string highlight in new[] { "topHighlight", "bottomHighlight", "doubleHighlight" }) Make(highlight, bone.transform, typeof(BoneHighlight)).SetActive(false);
+        }
         roots.Add(bones);
         for (int i = 1; i < 22; i++) roots.Add(Make("OpponentBone-" + i, null));
         roots.Add(Make("PlayerReveal", null));

@@ -17,12 +17,14 @@ public class BaseOperation
     public IEnumerator Start()
     {
         var run = Run();
+UnityEngine.Debug.Log("OPSTART " + GetType().Name);
         while (!Canceled && !Completed)
         {
             run.MoveNext();
             yield return run.Current;
         }
 
+UnityEngine.Debug.Log("OPEND " + GetType().Name + " " + Canceled);
         Complete();
     }
 

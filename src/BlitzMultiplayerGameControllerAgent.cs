@@ -458,12 +458,14 @@ public class BlitzMultiplayerGameControllerAgent : MultiplayerGameControllerAgen
         }
 
         if (BlitzMultiplayerMatch == null || BlitzMultiplayerMatch.IsActiveStatus(BlitzMultiplayerMatch.status) == false) {
-            ExitBlitzGameToViewController(null);
+            LocalUser.Instance.BlitzMatchID = null;
             GoToInvitation(match);
         } else {
             Alert.Instance.Show("Accept & Resign?", "You have an invitation! Accepting the invitation will resign the game, which will result of a loss. Are you sure you want to resign the match?", "Exit", "Play On!", delegate(int buttonIndex) {
                 if (buttonIndex == 0) {
-                    QuitAndExitGame(null, delegate() {
+                    BlitzMultiplayerMatch.Quit(delegate(ModelResponse response) {
+                        BlitzMultiplayerMatch.status = BlitzMultiplayerMatch.Status.Quit;
+                        LocalUser.Instance.BlitzMatchID = null;
                         GoToInvitation(match);
                     });
                 } else if (buttonIndex == 1) {

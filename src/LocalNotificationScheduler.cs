@@ -97,9 +97,9 @@ public class LocalNotificationScheduler
 		
 	private void CreateFireDateAndMessage()
 	{
-		// Under 6 days passed: fire at update plus 5 days (2 days left); exactly 6: fire at update
+		// Under 5 days passed: fire at update plus 5 days (2 days left); 5 or 6: fire at update
 		// plus 6 days. E.g. updated 3 days ago gives a reminder in 2 days.
-		if (_daysPassedSinceLastPlayed < OneDayBeforeGameExpries) {
+		if (_daysPassedSinceLastPlayed < TwoDaysBeforeGameExpries) {
 			_fireDate = _fireDate.AddDays(TwoDaysBeforeGameExpries);
 			_message = string.Format("Your game with {0} will expire in 2 days. Play now!", _match.OpponentUsername);
 		}

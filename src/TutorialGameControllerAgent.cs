@@ -220,7 +220,7 @@ public class TutorialGameControllerAgent : BaseAIGameControllerAgent {
 		// A finished tutorial exits without asking; otherwise accepting the invitation needs
 		// confirmation.
 		if (TutorialGame.IsOver) {
-			ExitToViewController(null);
+			ToastTip.Instance.Dismiss();
 			GoToInvitation(match);
 		}
 		else {
@@ -228,7 +228,7 @@ public class TutorialGameControllerAgent : BaseAIGameControllerAgent {
 				delegate(int buttonIndex) {
 					if (buttonIndex == (int)Alert.Button.Two) {
 						AnalyticsManager.Instance.TrackEvent(AnalyticsKey.TutorialQuit);
-						ExitToViewController(null);
+						ToastTip.Instance.Dismiss();
 						GoToInvitation(match);
 					}
 				}

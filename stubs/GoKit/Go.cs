@@ -124,7 +124,7 @@ public abstract class AbstractGoTween
             Fire(onBeginHandler);
         }
         float run = t - delay;
-        bool done = iterations >= 0 && run >= duration * iterations;
+        bool done = iterations >= 0 && (t >= TotalDuration || run >= duration * iterations);
         int it = done ? Math.Max(iterations - 1, 0) : duration > 0 ? (int)(run / duration) : 0;
         float local = done ? duration : run - it * duration;
         if (it != iteration)

@@ -578,6 +578,8 @@ namespace DominoServer
             if (g.Current != null && g.Current != c.Player.Id) throw new ApiError(409, "It is not your turn");
             string next = Str(c, "next_player_uuid");
             if (next != null && g.SeatOf(next) == null) throw new ApiError(400, "The next player is not in this match");
+            // A random match's starter may not know yet who joined it: no next player hands the turn to whoever sits opposite.
+            if (next == null && g.Other(c.Player.Id) != null) next = g.Other(c.Player.Id).PlayerId;
             g.Data = Value(c, "match_data") as D;
             g.Step = Int(c, "step") ?? g.Step;
             foreach (var score in (Value(c, "scores") as D) ?? new D())
@@ -663,7 +665,9 @@ namespace DominoServer
             if (target == null || target.PlayerId == c.Player.Id || !IsActive(g.Status) || g.Current != target.PlayerId || target.Nudged)
                 throw new ApiError(409, "That player can't be nudged now");
             target.Nudged = true;
-            Console.WriteLine("  push to " + players[target.PlayerId].Username + ": " + c.Player.Username + " nudged you");
+            // The push the server sends (PushNotification.cs: a game-move action for the match), as the device's typed "push" takes it.
+            var push = new D { { "action", 1 }, { "match_uuid", g.Id }, { "tickerText", c.Player.Username + " nudged you" } };
+            Console.WriteLine("  push to " + players[target.PlayerId].Username + ": " + System.Text.Json.JsonSerializer.Serialize(push, Program.JsonOptions));
             return new D();
         }
 

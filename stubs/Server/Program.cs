@@ -40,12 +40,14 @@ namespace DominoServer
             // The port comes from the first argument, else from DOMINO_SERVER's URL, else 5080.
             string port = args.Length > 0 && !args[0].Contains('=') ? args[0] : null;
             // The operator's settings of this stand-in, as NAME=VALUE arguments (no client call can set them):
-            // adfree=USERNAME gives that player the server's ad_free preference; banner=, interstitial= or video=
-            // TIERS replaces that waterfall, tiers split by '/', providers in a tier by ',' (banner=lifestreet/mopub).
+            // adfree=USERNAME gives that player the server's ad_free preference; a number setting of the remote config
+            // takes a new value (multiplayerMovesPerInterstitial-android=1); banner=, interstitial= or video=TIERS
+            // replaces that waterfall, tiers split by '/', providers in a tier by ',' (banner=lifestreet/mopub).
             foreach (string arg in args.Where(a => a.Contains('=')))
             {
                 string name = arg.Substring(0, arg.IndexOf('=')), value = arg.Substring(arg.IndexOf('=') + 1);
                 if (name == "adfree") Api.AdFreeUsernames.Add(value);
+                else if (Ads.Config.ContainsKey(name)) Ads.Config[name] = double.Parse(value, CultureInfo.InvariantCulture);
                 else Ads.SetWaterfall(name, value);
             }
             string env = Environment.GetEnvironmentVariable("DOMINO_SERVER");

@@ -25,6 +25,9 @@ namespace UnityEngine
         /// <summary>Registers the root objects a scene index creates (what Unity reads from the scene file).</summary>
         public static void RegisterScene(int index, Func<IEnumerable<GameObject>> build) { scenes[index] = build; }
 
+        /// <summary>A scene object's reference field that the scene leaves empty: the blank fill keeps it null.</summary>
+        public static void KeepNull(Component component, string field) { Prefabs.KeepNull(component, field); }
+
         /// <summary>Builds a registered scene: creates its objects, fills blank references, then wakes them.</summary>
         public static void LoadScene(int index)
         {

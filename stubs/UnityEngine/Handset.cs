@@ -121,7 +121,7 @@ namespace UnityEngine
         {
             if (depth > 0 || filter == "" || g.name == filter)
             {
-                Console.WriteLine(new string(' ', depth * 2) + g.name + (g.activeSelf ? "" : " [off]") + " " + g.transform.position + " : " + string.Join(",", g.components.Select(c => c.GetType().Name)));
+                Console.WriteLine(new string(' ', depth * 2) + g.name + (g.GetComponent<tk2dBaseSprite>() != null ? "<" + g.GetComponent<tk2dBaseSprite>().spriteName + ">" : "") + (g.activeSelf ? "" : " [off]") + " " + g.transform.position + " : " + string.Join(",", g.components.Select(c => c.GetType().Name)));
                 foreach (Transform c in g.transform.children.ToArray()) DumpTree(c.gameObject, depth + 1, filter);
             }
         }
@@ -217,28 +217,44 @@ namespace UnityEngine
             foreach (Transform c in g.transform.children.ToArray()) Walk(c.gameObject, all);
         }
 
+        /// <summary>The named sprites drawn on an object and its own children (e.g. a tile's face and pips).</summary>
+        static IEnumerable<string> Sprites(Transform t)
+        {
+            return new[] { t }.Concat(t.children.Where(c => c.gameObject.activeSelf && c.GetComponent<tk2dUIItem>() == null))
+                .Select(c => c.GetComponent<tk2dBaseSprite>()).Where(s => s != null && s.spriteName != "").Select(s => s.spriteName);
+        }
+
         /// <summary>What `screen` prints: the top view controllers, then each shown label, button, input and toggle.</summary>
         public static string Describe()
         {
             var s = new StringBuilder();
             foreach (NavigationController nav in Object.FindObjectsOfType<NavigationController>())
                 if (nav.CurrentViewController != null) s.AppendLine("view: " + nav.CurrentViewController.GetType().Name + " (" + nav.CurrentViewController.name + ")");
+            foreach (ViewController shown in Object.FindObjectsOfType<ViewController>())
+                if (shown.GetComponentInParent<NavigationController>() == null) s.AppendLine("view: " + shown.GetType().Name + " (" + shown.name + ")");
             foreach (GameObject g in Ordered())
             {
                 string what = null;
                 var label = g.GetComponent<Label>();
                 var input = g.GetComponent<TextInput>();
+                var sprite = g.GetComponent<tk2dBaseSprite>();
                 if (input != null) what = "input \"" + input.Text + "\"";
                 else if (g.GetComponent<Button>() != null || g.GetComponent<tk2dUIItem>() != null)
                 {
                     var text = g.GetComponentsInChildren<Label>().Select(l => l.text).FirstOrDefault(t => !string.IsNullOrEmpty(t));
                     what = (g.GetComponent<Button>() != null ? "button" : "item") + (text == null ? "" : " \"" + text + "\"");
+                    if (g.GetComponent<Button>() != null && g.GetComponent<Button>().State == Button.StateType.ToggledOn) what += " selected";
                     var toggle = g.GetComponent<Toggle>();
                     if (toggle != null) what += " state " + toggle.State;
                     var sw = g.GetComponent<Switch>();
                     if (sw != null) what += sw.IsOn ? " on" : " off";
+                    var slider = g.GetComponent<Slider>();
+                    if (slider != null) what += " value " + slider.Value.ToString("0.00", CultureInfo.InvariantCulture);
+                    string drawn = string.Join(" ", Sprites(g.transform));
+                    if (drawn != "") what += " [" + drawn + "]";
                 }
                 else if (label != null && !string.IsNullOrEmpty(label.text) && g.GetComponentInParent<Button>() == null) what = "label \"" + label.text + "\"";
+                else if (sprite != null && sprite.spriteName != "" && g.GetComponentInParent<tk2dUIItem>() == null) what = "sprite \"" + sprite.spriteName + "\"";
                 if (what == null) continue;
                 Vector2 p = ScreenPoint(g.transform);
                 bool off = p.x < 0 || p.y < 0 || p.x > Screen.width || p.y > Screen.height;

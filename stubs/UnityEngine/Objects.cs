@@ -114,7 +114,13 @@ namespace UnityEngine
         {
             if (type.GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
                 return (Component)Activator.CreateInstance(type, true);
-            return (Component)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+            var c = (Component)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+            // The class's own constructors are skipped, but the engine's part (instance id, enabled) is set up.
+            System.Reflection.ConstructorInfo engine = null;
+            for (Type t = type.BaseType; engine == null; t = t.BaseType)
+                engine = t.GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+            engine.Invoke(c, null);
+            return c;
         }
 
         public T GetComponent<T>() { foreach (Component c in components) if (c is T && !c.isDestroyed) return (T)(object)c; return default(T); }

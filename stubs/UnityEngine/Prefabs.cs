@@ -48,6 +48,8 @@ namespace UnityEngine
         static Dictionary<string, Type> componentTypes;
         static readonly HashSet<string> keptNull = new HashSet<string>();
 
+        internal static void KeepNull(Component c, string field) { keptNull.Add(c.GetInstanceID() + "." + field); }
+
         internal static Type FindType(string name)
         {
             if (componentTypes == null)
@@ -72,8 +74,9 @@ namespace UnityEngine
             using (JsonDocument doc = JsonDocument.Parse(json))
             {
                 GameObject root = Build(Path.GetFileName(path), doc.RootElement, null);
-                ApplyFields(root, root, doc.RootElement);
+                ApplyFields(root, root, doc.RootElement, false);
                 FillBlanks(root);
+                ApplyFields(root, root, doc.RootElement, true);
                 return root;
             }
         }
@@ -92,21 +95,29 @@ namespace UnityEngine
             return g;
         }
 
-        static void ApplyFields(GameObject root, GameObject g, JsonElement e)
+        /// <summary>
+        /// "Type.field" sets a component's field; "Type.field.inner" (nested) sets a field of the serializable
+        /// class the blank fill made in that field, so nested fields are applied after the fill.
+        /// </summary>
+        static void ApplyFields(GameObject root, GameObject g, JsonElement e, bool nested)
         {
             JsonElement v;
             if (e.TryGetProperty("fields", out v))
                 foreach (JsonProperty f in v.EnumerateObject())
                 {
                     string[] parts = f.Name.Split('.');
+                    if (parts.Length > 2 != nested) continue;
                     Component c = g.GetComponent(FindType(parts[0]));
-                    MemberInfo m = (MemberInfo)FindField(c.GetType(), parts[1]) ?? c.GetType().GetProperty(parts[1]);
+                    object target = c;
+                    for (int i = 1; i < parts.Length - 1; i++) target = FindField(target.GetType(), parts[i]).GetValue(target);
+                    string name = parts[parts.Length - 1];
+                    MemberInfo m = (MemberInfo)FindField(target.GetType(), name) ?? target.GetType().GetProperty(name);
                     if (f.Value.ValueKind == JsonValueKind.Null) { keptNull.Add(c.GetInstanceID() + "." + parts[1]); continue; }
-                    if (m is FieldInfo) ((FieldInfo)m).SetValue(c, Convert(f.Value, ((FieldInfo)m).FieldType, root));
-                    else ((PropertyInfo)m).SetValue(c, Convert(f.Value, ((PropertyInfo)m).PropertyType, root));
+                    if (m is FieldInfo) ((FieldInfo)m).SetValue(target, Convert(f.Value, ((FieldInfo)m).FieldType, root));
+                    else ((PropertyInfo)m).SetValue(target, Convert(f.Value, ((PropertyInfo)m).PropertyType, root));
                 }
             if (e.TryGetProperty("children", out v))
-                foreach (JsonProperty child in v.EnumerateObject()) ApplyFields(root, g.transform.Find(child.Name).gameObject, child.Value);
+                foreach (JsonProperty child in v.EnumerateObject()) ApplyFields(root, g.transform.Find(child.Name).gameObject, child.Value, nested);
         }
 
         static FieldInfo FindField(Type t, string name)
@@ -239,13 +250,13 @@ namespace UnityEngine
             }
             if (t != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(t) || t.IsAbstract)) return null;
             if (IsSingleton(t)) return placed.FirstOrDefault(p => p.GetType() == t);
-            if (t != typeof(GameObject) && t != typeof(Transform) && owner.go.GetComponent(t) != null) return owner.go.GetComponent(t);
             Transform named = Named(owner.transform, f.Name);
             if (named != null)
             {
                 if (t == typeof(GameObject)) return named.gameObject;
                 return named.gameObject.GetComponent(t) ?? named.gameObject.AddComponent(t);
             }
+            if (t != typeof(GameObject) && t != typeof(Transform) && owner.go.GetComponent(t) != null) return owner.go.GetComponent(t);
             if (chain.Contains(t) || chain.Count >= MaxDepth) return null;
             var child = new GameObject(f.Name, owner.go.isAsset);
             child.transform.SetParent(owner.transform, false);

@@ -13,14 +13,15 @@ public sealed class ServerProcess : IDisposable
     public readonly string Url;
     readonly RunningProcess process;
 
-    public ServerProcess()
+    /// <summary>Settings are the server's NAME=VALUE start arguments (adfree=USERNAME, banner=TIERS, ...).</summary>
+    public ServerProcess(params string[] settings)
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         int port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
         Url = "http://127.0.0.1:" + port + "/";
-        process = new RunningProcess(Built("stubs/Server", "Server.dll"), port.ToString(), null);
+        process = new RunningProcess(Built("stubs/Server", "Server.dll"), port + " " + string.Join(" ", settings), null);
         process.WaitFor("game server stand-in on", 30);
     }
 
@@ -73,7 +74,11 @@ public sealed class GameProcess : IDisposable
     }
 
     public string Log { get { string f = Path.Combine(DataFolder, "Player.log"); return File.Exists(f) ? File.ReadAllText(f) : ""; } }
-    public void Dispose() { process.WriteLine("quit"); process.Dispose(); }
+    public void Dispose()
+    {
+        try { process.WriteLine("quit"); } catch (IOException) { } // the game may have quit already
+        process.Dispose();
+    }
 }
 
 sealed class RunningProcess : IDisposable
