@@ -179,6 +179,7 @@ public static class Scenes
         roots.Add(Make(AppLovinAdManager.ListenerObjectName, null, typeof(AppLovinEventListener)));
 
         GameObject bones = Make("BoneViews", null, typeof(BoneViews));
+        bones.transform.localPosition = new Vector3(320, 0, 0); // off to the right until dealt
         for (int i = 0; i < 28; i++)
         {
             GameObject bone = Make("BoneView-" + i, bones.transform, typeof(tk2dUIItem), typeof(BoxCollider2D), typeof(Draggable), typeof(BoneView));

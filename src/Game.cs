@@ -71,6 +71,7 @@ public class Game : GameData {
   }
 
   public void NewRound() {
+    PostNotification(NotificationType.NewRound);
     Board.Clear();
 
     Deal();

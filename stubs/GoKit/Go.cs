@@ -119,8 +119,8 @@ public abstract class AbstractGoTween
         if (!didInit)
         {
             didInit = true;
-            Init();
             Fire(onInitHandler);
+            Init();
             Fire(onBeginHandler);
         }
         float run = t - delay;

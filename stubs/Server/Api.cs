@@ -666,7 +666,7 @@ namespace DominoServer
                 throw new ApiError(409, "That player can't be nudged now");
             target.Nudged = true;
             // The push the server sends (PushNotification.cs: a game-move action for the match), as the device's typed "push" takes it.
-            var push = new D { { "action", 1 }, { "match_uuid", g.Id }, { "tickerText", c.Player.Username + " nudged you" } };
+            var push = new D { { "action", 1 }, { "match_uuid", g.Id }, { "tickerText", c.Player.Username + " nudged you" }, { "datestamp", Fmt(DateTime.UtcNow) } };
             Console.WriteLine("  push to " + players[target.PlayerId].Username + ": " + System.Text.Json.JsonSerializer.Serialize(push, Program.JsonOptions));
             return new D();
         }
