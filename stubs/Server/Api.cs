@@ -12,7 +12,9 @@ namespace DominoServer
     class Player
     {
         public string Id, Username, Email, Phone, FacebookId, PasswordHash, PipPack, InviteCode, OnlineMatch;
-        public bool Online;
+        // A player who just signed up or logged in is using the app: online until a client says otherwise
+        // (the client reports "online" only when the app opens and when a game is left).
+        public bool Online = true;
         // The server-side ad-free preference: nothing the client sends sets it (purchases never validate here);
         // the operator names ad-free players at the start (Api.AdFreeUsernames).
         public bool AdFree { get { return Username != null && Api.AdFreeUsernames.Contains(Username); } }
