@@ -10,6 +10,7 @@ using Xunit;
 /// The rules the ad, purchase and notification jobs rest on. The waterfall runs in the program against a
 /// server that names the waterfall; the rest runs here on the game's own classes.
 /// </summary>
+[Collection("InProcess")]
 public class AdsTests
 {
     static AdsTests()

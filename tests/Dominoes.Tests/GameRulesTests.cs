@@ -8,6 +8,7 @@ using Xunit;
 /// The game's rules through Game, AIGame and GameData as the game screen drives them. Positions are
 /// written in GameData's text form and loaded the way a saved game is loaded.
 /// </summary>
+[Collection("InProcess")]
 public class GameRulesTests
 {
     public GameRulesTests()
