@@ -101,7 +101,8 @@ public static class Scenes
         hand.GetComponent<tk2dUIItem>().registerPressFromChildren = true;
         GameObject cta = Make("ctaViewManager", view, typeof(CTAViewManager));
         cta.GetComponent<CTAViewManager>().playerHand = hand.GetComponent<PlayerHand>();
-        Make("nextGameAdView", cta.transform, typeof(NativeAdThumbnailView), typeof(NextGameAdView));
+        // The next-game ad comes from its prefab, which holds its five rating stars.
+        UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/NextGameAdView"), cta.transform).name = "nextGameAdView";
         Make("closeCollider", cta.transform, typeof(tk2dUIItem), typeof(BoxCollider2D));
         Make("revealCTAView", cta.transform, typeof(Button), typeof(RevealCTAView));
         foreach (string hidden in new[] { "nextGameCTAView", "challengeGameCTAView" }) Make(hidden, cta.transform).SetActive(false);

@@ -17,14 +17,12 @@ public class BaseOperation
     public IEnumerator Start()
     {
         var run = Run();
-UnityEngine.Debug.Log("OPSTART " + GetType().Name);
         while (!Canceled && !Completed)
         {
             run.MoveNext();
             yield return run.Current;
         }
 
-UnityEngine.Debug.Log("OPEND " + GetType().Name + " " + Canceled);
         Complete();
     }
 

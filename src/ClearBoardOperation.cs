@@ -70,6 +70,7 @@ public class ClearBoardOperation : DataDependentGameViewOperation
 
         var branches = _gameData.Board.BranchList;
         var boneCount = 0;  
+        var longestBranchBoneCount = 0;
 
         for (var i = 0; i < branches.Length; i++)
         {
@@ -83,14 +84,14 @@ public class ClearBoardOperation : DataDependentGameViewOperation
                 var delay = boneCount++ * _delayTime;
                 UpdateBoneViewWithAnimation(boneView, delay);
             }
+            longestBranchBoneCount = Mathf.Max(longestBranchBoneCount, boneCount);
         }
 
         var spinnerBoneView = BoneViews.instance.BoneViewForBone(_gameData.Board.Spinner);
         if (spinnerBoneView != null)
         {
-            // boneCount holds only the last branch's length, so the spinner waits for that branch
-            // rather than the longest.
-            UpdateBoneViewWithAnimation(spinnerBoneView, boneCount*_delayTime);
+            // The spinner waits for the longest branch.
+            UpdateBoneViewWithAnimation(spinnerBoneView, longestBranchBoneCount*_delayTime);
         }
     }
 

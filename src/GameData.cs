@@ -259,6 +259,7 @@ public class GameData {
     copy.Step = Step;
     copy.IsOver = IsOver;
     copy.gameLocked = gameLocked;
+    copy.IsAutoPlaying = IsAutoPlaying;
     copy.GoodGuy.Score = GoodGuy.Score;
     GoodGuy.Bones.CopyTo(copy.GoodGuy.Bones);
     copy.BadGuy.Score = BadGuy.Score;

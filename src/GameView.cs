@@ -857,7 +857,7 @@ public class GameView : MonoBehaviour {
             if (numberTurns >= 3 && boneView.LayoutTestPosition.x < BoardView.Center.x + (GameLayout.BoneViewWidth * 2.5f)) {
                 return true;
             }
-            if (numberTurns >= 4 && boneView.LayoutTestPosition.y < BoardView.Center.y - (GameLayout.BoneViewWidth * limits.s) - 6 * GameLayout.BoneViewWidth) {
+            if (numberTurns >= 4 && boneView.LayoutTestPosition.y < BoardView.Center.y - (GameLayout.BoneViewWidth * limits.s - 6 * GameLayout.BoneViewWidth)) {
                 return true;
             }
         }
@@ -868,9 +868,7 @@ public class GameView : MonoBehaviour {
             if (numberTurns >= 3 && boneView.LayoutTestPosition.y > BoardView.Center.y - (GameLayout.BoneViewWidth * 2.5f)) {
                 return true;
             }
-            // Unlike the other branches' fourth-turn checks, this compares against the centre plus
-            // the west limit.
-            if (numberTurns >= 4 && boneView.LayoutTestPosition.x < BoardView.Center.x + (GameLayout.BoneViewWidth * limits.w - 6 * GameLayout.BoneViewWidth)) {
+            if (numberTurns >= 4 && boneView.LayoutTestPosition.x < BoardView.Center.x - (GameLayout.BoneViewWidth * limits.w - 6 * GameLayout.BoneViewWidth)) {
                 return true;
             }
         }

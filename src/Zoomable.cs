@@ -198,7 +198,7 @@ public class Zoomable : MidaVel
             MinScale = zoomValue; 
         }
 
-        // After the tween, MinScale becomes zoomValue, so later pinches and spring-back treat it
+        // After the zoom, MinScale becomes zoomValue, so later pinches and spring-back treat it
         // as the floor.
         AnimateZoom(zoomValue, animated, () => MinScale = zoomValue);
     }
@@ -226,6 +226,7 @@ public class Zoomable : MidaVel
         else
         {
             Scale = desiredScale;
+            onComplete();
         }
     }
     

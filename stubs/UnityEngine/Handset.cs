@@ -95,9 +95,6 @@ namespace UnityEngine
                     Engine.Broadcast("OnApplicationPause", false);
                     Show("app in foreground");
                     break;
-                case "dump":
-                    foreach (GameObject root in Engine.LiveObjects().Where(g => g.transform.parent == null)) DumpTree(root, 0, rest);
-                    break;
                 case "quit":
                     Engine.Quit();
                     break;
@@ -117,15 +114,6 @@ namespace UnityEngine
         }
 
         // ------------------------------------------------------------ touches
-        static void DumpTree(GameObject g, int depth, string filter)
-        {
-            if (depth > 0 || filter == "" || g.name == filter)
-            {
-                Console.WriteLine(new string(' ', depth * 2) + g.name + (g.GetComponent<tk2dBaseSprite>() != null ? "<" + g.GetComponent<tk2dBaseSprite>().spriteName + ">" : "") + (g.activeSelf ? "" : " [off]") + " " + g.transform.position + " : " + string.Join(",", g.components.Select(c => c.GetType().Name)));
-                foreach (Transform c in g.transform.children.ToArray()) DumpTree(c.gameObject, depth + 1, filter);
-            }
-        }
-
         static tk2dUIItem Find(string name)
         {
             int index = 1;

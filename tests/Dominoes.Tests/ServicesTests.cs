@@ -53,8 +53,10 @@ public class ServicesTests
             if (tile != null)
             {
                 string to = board.Success ? board.Groups[2].Value + " " + (int.Parse(board.Groups[3].Value) + 90) : "320 608";
+                // A drag while the board still moves is ignored: then it is tried again.
                 device.Type("", 0, "drag " + tile.Groups[3].Value + " " + to, "wait 3");
-                return;
+                if (!Regex.IsMatch(device.Screen(), tile.Groups[3].Value + @" \(\d+, 80\)")) return;
+                continue;
             }
             var boneyard = Regex.Match(screen, @"\[dominoBack[^\]]*\] (BoneView-\d+)");
             if (boneyard.Success) device.Type("", 0, "tap " + boneyard.Groups[1].Value, "wait 2");
@@ -77,7 +79,7 @@ public class ServicesTests
             Assert.Contains("MoPub banner hidden", device.Output);
             Assert.DoesNotContain("interstitial shown", device.Output);
             PlayFirstMove(device);
-            Assert.True(device.Type("interstitial shown", 30), device.Output);
+            Assert.True(device.Output.Contains("interstitial shown") || device.Type("interstitial shown", 30), device.Output);
             Assert.True(server.WaitFor("makeAMove [nia]"), server.Log);
         }
     }
