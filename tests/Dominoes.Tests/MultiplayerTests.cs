@@ -86,8 +86,9 @@ public class MultiplayerTests
                     device.Type("", 0, "drag " + tile + " " + spot, "wait 2");
                     if (!Regex.IsMatch(device.Screen(), tile + @" \(\d+, 80\)")) return;
                 }
-            RegexMatch boneyard = Regex.Match(See(device, "dominoBackNS"), @"\[dominoBackNS[^\]]*\] (BoneView-\d+)");
-            device.Type("", 0, "tap " + boneyard.Groups[1].Value, "wait 2");
+            // A drag while the board still moves is ignored: with no boneyard shown, the tiles are tried again.
+            RegexMatch boneyard = Regex.Match(device.Screen(), @"\[dominoBackNS[^\]]*\] (BoneView-\d+)");
+            device.Type("", 0, boneyard.Success ? "tap " + boneyard.Groups[1].Value : "", "wait 2");
         }
         Assert.Fail("no tile played:\n" + device.Output);
     }
