@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xunit;
@@ -9,49 +8,29 @@ using Xunit;
 /// </summary>
 public class AccountTests
 {
-    /// <summary>A device on Welcome with the server's advisory dismissed.</summary>
-    static GameProcess Start(ServerProcess server, string data = null)
-    {
-        var device = new GameProcess(server, data);
-        Assert.True(device.Type("view: WelcomeViewController", 40, "wait 6", "screen"), device.Output);
-        device.Type("", 0, "tap _button", "wait 1");
-        return device;
-    }
-
-    /// <summary>Types the lines, then looks at the screen until it shows the text (messages that hide again included).</summary>
-    static string See(GameProcess device, string text, params string[] lines)
-    {
-        device.Type("", 0, lines);
-        var clock = Stopwatch.StartNew();
-        string screen = "";
-        while (clock.Elapsed.TotalSeconds < 40 && !screen.Contains(text)) screen = device.Screen();
-        Assert.True(screen.Contains(text), text + " not seen in:\n" + device.Output);
-        return screen;
-    }
-
     /// <summary>Welcome > Sign Up > Email, up to the Create Username screen.</summary>
     static void ToCreateUsername(GameProcess device, string email, string password)
     {
-        See(device, "\"Confirm\"", "tap SignupButton", "wait 1", "tap EmailButton", "wait 1",
+        device.See("\"Confirm\"", "tap SignupButton", "wait 1", "tap EmailButton", "wait 1",
             "type EmailInput " + email, "type PasswordInput " + password, "tap SubmitButton");
-        See(device, "view: MobileCreateUsernameViewController", "tap _secondButton", "wait 1");
+        device.See("view: MobileCreateUsernameViewController", "tap _secondButton", "wait 1");
     }
 
     static void SignUp(GameProcess device, string email, string password, string name)
     {
         ToCreateUsername(device, email, password);
-        See(device, "view: GameListViewController", "type UsernameInput " + name, "tap SubmitButton", "wait 2");
+        device.See("view: GameListViewController", "type UsernameInput " + name, "tap SubmitButton", "wait 2");
     }
 
     static void SignOut(GameProcess device)
     {
-        See(device, "\"Sign Out?\"", "tap LeftBurgerButton", "wait 1", "tap AccountSettingsButton", "wait 2", "tap SignoutButton");
-        See(device, "view: WelcomeViewController", "tap _secondButton", "wait 3");
+        device.See("\"Sign Out?\"", "tap LeftBurgerButton", "wait 1", "tap AccountSettingsButton", "wait 2", "tap SignoutButton");
+        device.See("view: WelcomeViewController", "tap _secondButton", "wait 3");
     }
 
     static void LogIn(GameProcess device, string login, string password)
     {
-        See(device, "view: EmailLoginViewController", "tap LoginButton", "wait 1", "tap EmailButton", "wait 1");
+        device.See("view: EmailLoginViewController", "tap LoginButton", "wait 1", "tap EmailButton", "wait 1");
         device.Type("", 0, "type EmailInput " + login, "type PasswordInput " + password, "tap SubmitButton");
     }
 
@@ -59,9 +38,9 @@ public class AccountTests
     public void Job2_PlayNowStartsTheTutorialGame()
     {
         using (var server = new ServerProcess())
-        using (var device = Start(server))
+        using (var device = GameProcess.OnWelcome(server))
         {
-            string screen = See(device, "Whoever has the highest double goes first", "tap PlayNowButton", "wait 3");
+            string screen = device.See("Whoever has the highest double goes first", "tap PlayNowButton", "wait 3");
             Assert.Contains("view: GameViewController", screen);
             Assert.Contains("label \"Easy Computer\" OpponentNameText", screen);
         }
@@ -71,10 +50,10 @@ public class AccountTests
     public void Job3_EmailSignUpLeadsThroughCreateUsernameToTheGameList()
     {
         using (var server = new ServerProcess())
-        using (var device = Start(server))
+        using (var device = GameProcess.OnWelcome(server))
         {
             SignUp(device, "ann@example.org", "secret1", "ann_plays");
-            See(device, "\"My Turns\"");
+            device.See("\"My Turns\"");
             Assert.True(server.WaitFor("setPlayer -> ok") && server.WaitFor("associateUserWithDevice [ann_plays] -> ok"), server.Log);
         }
     }
@@ -83,12 +62,12 @@ public class AccountTests
     public void Job4_SignOutReturnsToWelcomeAndLoggingInAgainOpensTheGameList()
     {
         using (var server = new ServerProcess())
-        using (var device = Start(server))
+        using (var device = GameProcess.OnWelcome(server))
         {
             SignUp(device, "ben@example.org", "secret2", "ben_plays");
             SignOut(device);
             LogIn(device, "ben@example.org", "secret2");
-            See(device, "view: GameListViewController", "wait 2");
+            device.See("view: GameListViewController", "wait 2");
         }
     }
 
@@ -96,22 +75,22 @@ public class AccountTests
     public void Job5_ForgotPasswordMailsANewOneAndForgotLoginShowsTheMaskedAddress()
     {
         using (var server = new ServerProcess())
-        using (var device = Start(server))
+        using (var device = GameProcess.OnWelcome(server))
         {
             SignUp(device, "cleo@example.org", "secret3", "cleo_plays");
             SignOut(device);
-            See(device, "view: ForgotPasswordViewController", "tap LoginButton", "wait 1", "tap HelpButton", "wait 1", "tap forgotPasswordButton", "wait 1");
-            See(device, "\"Reset Password?\"", "type emailInput cleo@example.org", "tap resetPasswordButton");
-            See(device, "\"A new password has been sent to cleo@example.org.\"", "tap _secondButton");
+            device.See("view: ForgotPasswordViewController", "tap LoginButton", "wait 1", "tap HelpButton", "wait 1", "tap forgotPasswordButton", "wait 1");
+            device.See("\"Reset Password?\"", "type emailInput cleo@example.org", "tap resetPasswordButton");
+            device.See("\"A new password has been sent to cleo@example.org.\"", "tap _secondButton");
             Assert.True(server.WaitFor("mail to cleo@example.org"), server.Log);
             string mailed = Regex.Match(server.Log, "your new password is (\\w+)").Groups[1].Value;
 
-            See(device, "view: ForgotLoginViewController", "tap _button", "wait 1", "back", "wait 1", "tap forgotLoginButton", "wait 1");
-            See(device, "here is a reminder: c***@*****le.org", "type usernameInput cleo_plays", "tap findLoginEmailButton");
+            device.See("view: ForgotLoginViewController", "tap _button", "wait 1", "back", "wait 1", "tap forgotLoginButton", "wait 1");
+            device.See("here is a reminder: c***@*****le.org", "type usernameInput cleo_plays", "tap findLoginEmailButton");
             // The mailed password opens the account.
-            See(device, "view: WelcomeViewController", "tap _button", "wait 1", "back", "wait 1", "back", "wait 1", "back", "wait 1");
+            device.See("view: WelcomeViewController", "tap _button", "wait 1", "back", "wait 1", "back", "wait 1", "back", "wait 1");
             LogIn(device, "cleo_plays", mailed);
-            See(device, "view: GameListViewController", "wait 2");
+            device.See("view: GameListViewController", "wait 2");
         }
     }
 
@@ -119,11 +98,11 @@ public class AccountTests
     public void Job6_FacebookLoginEndsCancelledAndLeavesTheLoginScreen()
     {
         using (var server = new ServerProcess())
-        using (var device = Start(server))
+        using (var device = GameProcess.OnWelcome(server))
         {
-            See(device, "\"Log In with Facebook\"", "tap LoginButton", "wait 1");
+            device.See("\"Log In with Facebook\"", "tap LoginButton", "wait 1");
             Assert.True(device.Type(": cancelled", 20, "tap FacebookButton"), device.Output);
-            string screen = See(device, "view: LoginViewController", "wait 1");
+            string screen = device.See("view: LoginViewController", "wait 1");
             Assert.DoesNotContain("Loading...", screen);
             Assert.DoesNotContain("authPlayer", server.Log);
         }
@@ -133,30 +112,30 @@ public class AccountTests
     public void Job7_ChangingThePasswordNeedsTheOldOneAndAMutedPlayerCanBeUnmuted()
     {
         using (var server = new ServerProcess())
-        using (var bob = Start(server))
-        using (var device = Start(server))
+        using (var bob = GameProcess.OnWelcome(server))
+        using (var device = GameProcess.OnWelcome(server))
         {
             Task.WaitAll(Task.Run(() => SignUp(device, "dora@example.org", "secret4", "dora_plays")),
                 Task.Run(() => SignUp(bob, "bob@example.net", "hunter22", "bob_rolls")));
-            See(bob, "view: GameViewController", "tap RightNewButton", "wait 2", "tap casualMultiplayerButton", "wait 2", "tap SearchPlayerButton",
+            bob.See("view: GameViewController", "tap RightNewButton", "wait 2", "tap casualMultiplayerButton", "wait 2", "tap SearchPlayerButton",
                 "wait 2", "type SearchInput dora_plays", "tap SearchButton", "wait 3", "tap NoGamesChallengeButton", "wait 2", "tap StartGameButton", "wait 3");
 
             // Away from the game list and back, which fetches the matches again.
-            See(device, "\"bob_rolls\"", "tap LeftBurgerButton", "wait 1", "tap GameSettingsButton", "wait 2", "tap LeftBurgerButton", "wait 1", "tap GameListButton", "wait 3");
-            See(device, "\"Mute!\"", "tap GameCell(Clone)", "wait 4", "tap RightBurgerButton", "wait 2", "tap MuteButton");
+            device.See("\"bob_rolls\"", "tap LeftBurgerButton", "wait 1", "tap GameSettingsButton", "wait 2", "tap LeftBurgerButton", "wait 1", "tap GameListButton", "wait 3");
+            device.See("\"Mute!\"", "tap GameCell(Clone)", "wait 4", "tap RightBurgerButton", "wait 2", "tap MuteButton");
             device.Type("", 0, "tap _secondButton", "wait 2", "tap LeftBackButton", "wait 3");
-            See(device, "\"bob_rolls\" [container-thick-up container-thick-down] BlockedUserCell(Clone)", "tap LeftBurgerButton", "wait 1",
+            device.See("\"bob_rolls\" [container-thick-up container-thick-down] BlockedUserCell(Clone)", "tap LeftBurgerButton", "wait 1",
                 "tap AccountSettingsButton", "wait 2", "tap ManageBlockedUsersButton", "wait 2");
-            See(device, "\"Unmute player?\"", "tap BlockedUserCell(Clone)");
-            See(device, "\"You haven't muted any players. If you do you can always unmute them here.\"", "tap _secondButton", "wait 2");
+            device.See("\"Unmute player?\"", "tap BlockedUserCell(Clone)");
+            device.See("\"You haven't muted any players. If you do you can always unmute them here.\"", "tap _secondButton", "wait 2");
             Assert.True(server.WaitFor("unblockPlayer [dora_plays] -> ok"), server.Log);
 
-            See(device, "view: ChangePasswordViewController", "back", "wait 2", "tap ChangePasswordButton", "wait 1");
-            See(device, "\"Failed\"", "type OldPasswordInput wrong12", "type NewPasswordInput secret5", "tap SubmitButton");
-            See(device, "\"Password Changed\"", "wait 2", "type OldPasswordInput secret4", "tap SubmitButton");
+            device.See("view: ChangePasswordViewController", "back", "wait 2", "tap ChangePasswordButton", "wait 1");
+            device.See("\"Failed\"", "type OldPasswordInput wrong12", "type NewPasswordInput secret5", "tap SubmitButton");
+            device.See("\"Password Changed\"", "wait 2", "type OldPasswordInput secret4", "tap SubmitButton");
             SignOut(device);
             LogIn(device, "dora_plays", "secret5");
-            See(device, "view: GameListViewController", "wait 2");
+            device.See("view: GameListViewController", "wait 2");
         }
     }
 
@@ -166,11 +145,11 @@ public class AccountTests
         using (var server = new ServerProcess())
         {
             string data;
-            using (var device = Start(server))
+            using (var device = GameProcess.OnWelcome(server))
             {
                 data = device.DataFolder;
                 SignUp(device, "eve@example.org", "secret6", "eve_plays");
-                string screen = See(device, "view: GameSettingsViewController", "tap LeftBurgerButton", "wait 1", "tap GameSettingsButton", "wait 2");
+                string screen = device.See("view: GameSettingsViewController", "tap LeftBurgerButton", "wait 1", "tap GameSettingsButton", "wait 2");
                 Assert.Contains("button \"White Pips\" selected WhitePipsButton", screen);
                 Assert.Contains("item value 1.00 VolumeSlider", screen);
                 Assert.Contains("button \"Sound\" selected on soundSwitch", screen);
@@ -179,8 +158,8 @@ public class AccountTests
             }
             using (var device = new GameProcess(server, data))
             {
-                See(device, "view: GameListViewController", "wait 8");
-                string screen = See(device, "view: GameSettingsViewController", "tap LeftBurgerButton", "wait 1", "tap GameSettingsButton", "wait 2");
+                device.See("view: GameListViewController", "wait 8");
+                string screen = device.See("view: GameSettingsViewController", "tap LeftBurgerButton", "wait 1", "tap GameSettingsButton", "wait 2");
                 Assert.Contains("button \"Color Pips\" selected ColorPipsButton", screen);
                 Assert.Contains("item value 0.50 VolumeSlider", screen);
                 Assert.Contains("button \"Sound\" off soundSwitch", screen);
@@ -193,16 +172,16 @@ public class AccountTests
     public void Job9_HelpOpensItsPagesAndTheTutorial()
     {
         using (var server = new ServerProcess())
-        using (var device = Start(server))
+        using (var device = GameProcess.OnWelcome(server))
         {
             // A guest: Play Now, leave the tutorial, and play on as a guest.
-            See(device, "\"Quit Tutorial?\"", "tap PlayNowButton", "wait 3", "tap LeftBackButton");
-            See(device, "\"Play as Guest\" cancelButton", "tap _secondButton", "wait 3");
-            See(device, "view: HelpViewController", "tap cancelButton", "wait 1", "tap LeftBurgerButton", "wait 1", "tap HelpButton", "wait 2");
+            device.See("\"Quit Tutorial?\"", "tap PlayNowButton", "wait 3", "tap LeftBackButton");
+            device.See("\"Play as Guest\" cancelButton", "tap _secondButton", "wait 3");
+            device.See("view: HelpViewController", "tap cancelButton", "wait 1", "tap LeftBurgerButton", "wait 1", "tap HelpButton", "wait 2");
             Assert.True(device.Type("[device] web https://game-files.example/rules.html", 10, "tap RulesButton"), device.Output);
             Assert.True(device.Type("[device] web https://static.example/domino/faq/", 10, "tap FAQButton"), device.Output);
             Assert.True(device.Type("[device] web https://static-files.example/legal/tos.html", 10, "tap PrivacyButton"), device.Output);
-            Assert.Contains("view: GameViewController", See(device, "Whoever has the highest double goes first", "tap TutorialButton", "wait 3"));
+            Assert.Contains("view: GameViewController", device.See("Whoever has the highest double goes first", "tap TutorialButton", "wait 3"));
         }
     }
 
@@ -211,25 +190,25 @@ public class AccountTests
     {
         using (var server = new ServerProcess())
         using (var again = new GameProcess(server))
-        using (var device = Start(server))
+        using (var device = GameProcess.OnWelcome(server))
         {
             SignUp(device, "fay@example.org", "secret7", "fay_plays");
             SignOut(device);
-            See(device, "view: EmailSignUpViewController", "tap SignupButton", "wait 1", "tap EmailButton", "wait 1");
-            See(device, "\"Please enter an email address.\"", "tap SubmitButton");
-            See(device, "\"Please enter a valid email address.\"", "tap _button", "wait 1", "type EmailInput fay@example", "tap SubmitButton");
-            See(device, "\"Password must be at least 6 characters.\"", "tap _button", "wait 1", "type EmailInput fay@example.org", "type PasswordInput abc", "tap SubmitButton");
-            See(device, "\"Someone is already using this email address.\"", "tap _button", "wait 1", "type PasswordInput wrong12", "tap SubmitButton");
-            See(device, "view: WelcomeViewController", "tap _secondButton", "wait 1", "back", "wait 1");
+            device.See("view: EmailSignUpViewController", "tap SignupButton", "wait 1", "tap EmailButton", "wait 1");
+            device.See("\"Please enter an email address.\"", "tap SubmitButton");
+            device.See("\"Please enter a valid email address.\"", "tap _button", "wait 1", "type EmailInput fay@example", "tap SubmitButton");
+            device.See("\"Password must be at least 6 characters.\"", "tap _button", "wait 1", "type EmailInput fay@example.org", "type PasswordInput abc", "tap SubmitButton");
+            device.See("\"Someone is already using this email address.\"", "tap _button", "wait 1", "type PasswordInput wrong12", "tap SubmitButton");
+            device.See("view: WelcomeViewController", "tap _secondButton", "wait 1", "back", "wait 1");
 
             ToCreateUsername(device, "gus@example.org", "secret8");
-            See(device, "\"Please enter a valid username\"", "tap SubmitButton");
-            See(device, "\"Username Taken\"", "tap _button", "wait 1", "type UsernameInput fay_plays", "tap SubmitButton");
+            device.See("\"Please enter a valid username\"", "tap SubmitButton");
+            device.See("\"Username Taken\"", "tap _button", "wait 1", "type UsernameInput fay_plays", "tap SubmitButton");
 
-            See(again, "view: WelcomeViewController", "tap _button", "wait 1");
-            See(again, "\"Please enter a username or email address.\"", "tap LoginButton", "wait 1", "tap EmailButton", "wait 1", "tap SubmitButton");
-            See(again, "\"No Player Found\"", "tap _button", "wait 1", "type EmailInput nobody@example.org", "type PasswordInput secret7", "tap SubmitButton");
-            See(again, "\"Invalid Password\"", "tap _button", "wait 1", "type EmailInput fay_plays", "type PasswordInput secret9", "tap SubmitButton");
+            again.See("view: WelcomeViewController", "tap _button", "wait 1");
+            again.See("\"Please enter a username or email address.\"", "tap LoginButton", "wait 1", "tap EmailButton", "wait 1", "tap SubmitButton");
+            again.See("\"No Player Found\"", "tap _button", "wait 1", "type EmailInput nobody@example.org", "type PasswordInput secret7", "tap SubmitButton");
+            again.See("\"Invalid Password\"", "tap _button", "wait 1", "type EmailInput fay_plays", "type PasswordInput secret9", "tap SubmitButton");
         }
     }
 
@@ -237,18 +216,18 @@ public class AccountTests
     public void AccountSettingsCheckTheNewValuesAndTheNewPassword()
     {
         using (var server = new ServerProcess())
-        using (var hal = Start(server))
-        using (var device = Start(server))
+        using (var hal = GameProcess.OnWelcome(server))
+        using (var device = GameProcess.OnWelcome(server))
         {
             Task.WaitAll(Task.Run(() => SignUp(hal, "hal@example.org", "secret1", "hal_plays")),
                 Task.Run(() => SignUp(device, "ivy@example.org", "secret2", "ivy_plays")));
-            See(device, "view: AccountSettingsViewController", "tap LeftBurgerButton", "wait 1", "tap AccountSettingsButton", "wait 2");
-            See(device, "\"Please enter a valid email\"", "type EmailInput ivy@example", "tap UpdateButton");
-            See(device, "\"Username Taken\"", "tap _button", "wait 1", "type EmailInput ivy@example.org", "type UsernameInput hal_plays", "tap UpdateButton");
-            See(device, "input \"ivy_plays\" UsernameInput", "wait 2");
+            device.See("view: AccountSettingsViewController", "tap LeftBurgerButton", "wait 1", "tap AccountSettingsButton", "wait 2");
+            device.See("\"Please enter a valid email\"", "type EmailInput ivy@example", "tap UpdateButton");
+            device.See("\"Username Taken\"", "tap _button", "wait 1", "type EmailInput ivy@example.org", "type UsernameInput hal_plays", "tap UpdateButton");
+            device.See("input \"ivy_plays\" UsernameInput", "wait 2");
 
-            See(device, "\"Please enter your current password\"", "tap ChangePasswordButton", "wait 1", "tap SubmitButton");
-            See(device, "\"Password must be at least 6 characters\"", "tap _button", "wait 1", "type OldPasswordInput secret2", "type NewPasswordInput abc", "tap SubmitButton");
+            device.See("\"Please enter your current password\"", "tap ChangePasswordButton", "wait 1", "tap SubmitButton");
+            device.See("\"Password must be at least 6 characters\"", "tap _button", "wait 1", "type OldPasswordInput secret2", "type NewPasswordInput abc", "tap SubmitButton");
             Assert.DoesNotContain("authPlayer [ivy_plays]", server.Log);
         }
     }

@@ -63,6 +63,28 @@ public sealed class GameProcess : IDisposable
         return process.WaitFor(expected, seconds, from);
     }
 
+    /// <summary>A new device on Welcome with the server's advisory dismissed.</summary>
+    public static GameProcess OnWelcome(ServerProcess server, string dataFolder = null)
+    {
+        var device = new GameProcess(server, dataFolder);
+        Xunit.Assert.True(device.Type("view: WelcomeViewController", 40, "wait 6", "screen"), device.Output);
+        device.Type("", 0, "tap _button", "wait 1");
+        return device;
+    }
+
+    /// <summary>Types the lines, then looks at the screen until it shows the text (messages that hide again included).</summary>
+    public string See(string text, params string[] lines) { return See(text, 40, lines); }
+
+    public string See(string text, double seconds, params string[] lines)
+    {
+        Type("", 0, lines);
+        var clock = Stopwatch.StartNew();
+        string screen = "";
+        while (clock.Elapsed.TotalSeconds < seconds && !screen.Contains(text)) screen = Screen();
+        Xunit.Assert.True(screen.Contains(text), text + " not seen in:\n" + Output);
+        return screen;
+    }
+
     /// <summary>Prints the screen and returns it.</summary>
     public string Screen()
     {

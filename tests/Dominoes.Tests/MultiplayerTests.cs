@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -18,12 +17,11 @@ public class MultiplayerTests
     /// <summary>A new device signed up as NAME (NAME@example.com), on its game list.</summary>
     static GameProcess SignedUp(ServerProcess server, string name)
     {
-        var device = new GameProcess(server);
-        Assert.True(device.Type("view: WelcomeViewController", 40, "wait 6", "screen"), device.Output);
-        See(device, "\"Confirm\"", "tap _button", "wait 1", "tap SignupButton", "wait 1", "tap EmailButton", "wait 1",
+        var device = GameProcess.OnWelcome(server);
+        device.See("\"Confirm\"", "tap SignupButton", "wait 1", "tap EmailButton", "wait 1",
             "type EmailInput " + name + "@example.com", "type PasswordInput secret1", "tap SubmitButton");
-        See(device, "view: MobileCreateUsernameViewController", "tap _secondButton", "wait 1");
-        See(device, "view: GameListViewController", "type UsernameInput " + name, "tap SubmitButton", "wait 2");
+        device.See("view: MobileCreateUsernameViewController", "tap _secondButton", "wait 1");
+        device.See("view: GameListViewController", "type UsernameInput " + name, "tap SubmitButton", "wait 2");
         return device;
     }
 
@@ -34,33 +32,20 @@ public class MultiplayerTests
         return new[] { a.Result, b.Result };
     }
 
-    /// <summary>Types the lines, then looks at the screen until it shows the text.</summary>
-    static string See(GameProcess device, string text, params string[] lines) { return See(device, text, 40, lines); }
-
-    static string See(GameProcess device, string text, double seconds, params string[] lines)
-    {
-        device.Type("", 0, lines);
-        var clock = Stopwatch.StartNew();
-        string screen = "";
-        while (clock.Elapsed.TotalSeconds < seconds && !screen.Contains(text)) screen = device.Screen();
-        Assert.True(screen.Contains(text), text + " not seen in:\n" + device.Output);
-        return screen;
-    }
-
     /// <summary>New > casual or blitz > search the player > their page > Challenge > Start Game.</summary>
     static void Challenge(GameProcess device, string kind, string name)
     {
-        See(device, "\"Search for a Player\"", "tap RightNewButton", "wait 2", "tap " + kind + "MultiplayerButton", "wait 2");
-        string page = See(device, "\"Challenge\"", "tap SearchPlayerButton", "wait 2", "type SearchInput " + name, "tap SearchButton");
-        See(device, "\"Start Game\"", "tap " + Regex.Match(page, @"\w+ChallengeButton").Value, "wait 2");
+        device.See("\"Search for a Player\"", "tap RightNewButton", "wait 2", "tap " + kind + "MultiplayerButton", "wait 2");
+        string page = device.See("\"Challenge\"", "tap SearchPlayerButton", "wait 2", "type SearchInput " + name, "tap SearchButton");
+        device.See("\"Start Game\"", "tap " + Regex.Match(page, @"\w+ChallengeButton").Value, "wait 2");
         device.Type("", 0, "tap StartGameButton");
     }
 
     /// <summary>New > casual or blitz > Random Opponent > Start Game.</summary>
     static void PlayRandom(GameProcess device, string kind)
     {
-        See(device, "\"Random Opponent\"", "tap RightNewButton", "wait 2", "tap " + kind + "MultiplayerButton", "wait 2");
-        See(device, "\"Start Game\"", "tap PlayRandomButton", "wait 2");
+        device.See("\"Random Opponent\"", "tap RightNewButton", "wait 2", "tap " + kind + "MultiplayerButton", "wait 2");
+        device.See("\"Start Game\"", "tap PlayRandomButton", "wait 2");
         device.Type("", 0, "tap StartGameButton");
     }
 
@@ -71,7 +56,7 @@ public class MultiplayerTests
     static void PlayATile(GameProcess device)
     {
         Func<string, int> pips = sprite => sprite == "blank" ? 0 : sprite[3] - '0';
-        See(device, "boneyardCountText");
+        device.See("boneyardCountText");
         for (int draw = 0; draw < 15; draw++)
         {
             string screen = device.Screen();
@@ -93,12 +78,21 @@ public class MultiplayerTests
         Assert.Fail("no tile played:\n" + device.Output);
     }
 
+    /// <summary>alice waits for a random casual opponent, then bob's random casual game pairs them.</summary>
+    static void PairRandomly(GameProcess a, GameProcess b)
+    {
+        PlayRandom(a, "casual");
+        a.See("label \"Matching...\" OpponentNameText");
+        PlayRandom(b, "casual");
+        b.See("label \"alice\" OpponentNameText");
+    }
+
     static string BoardCount(string screen) { return Regex.Match(screen, "\"(\\d+)\" boardCountText").Groups[1].Value; }
 
     /// <summary>In a game: the game menu's Resign, confirmed.</summary>
     static void Resign(GameProcess device)
     {
-        See(device, "\"Resign?\"", "tap RightBurgerButton", "wait 2", "tap ResignGameButton");
+        device.See("\"Resign?\"", "tap RightBurgerButton", "wait 2", "tap ResignGameButton");
         device.Type("", 0, "tap _secondButton", "wait 4");
     }
 
@@ -111,34 +105,34 @@ public class MultiplayerTests
             using (GameProcess a = devices[0], b = devices[1])
             {
                 Challenge(a, "casual", "bob");
-                See(a, "label \"bob\" OpponentNameText");
+                a.See("label \"bob\" OpponentNameText");
                 PlayATile(a);
                 // Bob's list shows the challenge under My Turns after a pull; accepting opens it with alice's tile.
-                string list = See(b, "\"Fives to 150\"", Refresh, "wait 3", "tap GameCell(Clone)");
+                string list = b.See("\"Fives to 150\"", Refresh, "wait 3", "tap GameCell(Clone)");
                 Assert.True(list.IndexOf("\"My Turns\"") < list.IndexOf("button \"alice\""), list);
-                string count = BoardCount(See(a, "boardCountText"));
-                See(b, "\"" + count + "\" boardCountText", "tap _secondButton", "wait 4");
+                string count = BoardCount(a.See("boardCountText"));
+                b.See("\"" + count + "\" boardCountText", "tap _secondButton", "wait 4");
                 PlayATile(b);
-                count = BoardCount(See(b, "boardCountText", "wait 2"));
-                See(a, "\"" + count + "\" boardCountText");
+                count = BoardCount(b.See("boardCountText", "wait 2"));
+                a.See("\"" + count + "\" boardCountText");
 
                 // Bob nudges from Their Turns; the server's push reaches alice's list as a toast, a chat push as the badge.
-                See(b, "\"Nudged\"", "tap LeftBackButton", "wait 3", "tap nudgeButton");
+                b.See("\"Nudged\"", "tap LeftBackButton", "wait 3", "tap nudgeButton");
                 string push = Regex.Match(server.Log, "push to alice: (\\{.*\\})").Groups[1].Value;
-                See(a, "\"bob nudged you\"", "tap LeftBackButton", "wait 3", "home", "return", "wait 1", "push " + push);
+                a.See("\"bob nudged you\"", "tap LeftBackButton", "wait 3", "home", "return", "wait 1", "push " + push);
                 string chat = "{\"action\":8,\"match_uuid\":\"" + Regex.Match(push, "\"match_uuid\":\"([^\"]+)").Groups[1].Value
                     + "\",\"tickerText\":\"bob: hi\",\"datestamp\":\"" + DateTime.UtcNow.AddMinutes(1).ToString("s", CultureInfo.InvariantCulture) + "\"}";
-                See(a, "button \"1\" RightChatButton", "tap GameCell(Clone)", "wait 4", "push " + chat);
+                a.See("button \"1\" RightChatButton", "tap GameCell(Clone)", "wait 4", "push " + chat);
 
                 // Alice resigns: the game ends for both, bob asks for a rematch, alice clears her completed games.
                 Resign(a);
-                See(a, "\"Completed\"");
-                See(b, "\"alice resigned the game.\"", Refresh, "wait 3", "tap GameCell(Clone)");
-                See(b, "\"Your opponent resigned the game\"", "tap _button", "wait 3", "tap GameCell(Clone)", "wait 4");
+                a.See("\"Completed\"");
+                b.See("\"alice resigned the game.\"", Refresh, "wait 3", "tap GameCell(Clone)");
+                b.See("\"Your opponent resigned the game\"", "tap _button", "wait 3", "tap GameCell(Clone)", "wait 4");
                 b.Type("", 0, "tap createRematchButton");
                 Assert.True(server.WaitFor("startMatch [bob] -> ok", 20), server.Log);
-                See(a, "\"Clear All Games?\"", Refresh, "wait 3", "tap DeleteAllButton");
-                string cleared = See(a, "\"My Turns\"", "tap _secondButton", "wait 4");
+                a.See("\"Clear All Games?\"", Refresh, "wait 3", "tap DeleteAllButton");
+                string cleared = a.See("\"My Turns\"", "tap _secondButton", "wait 4");
                 Assert.DoesNotContain("DeleteAllButton", cleared);
                 Assert.Contains("button \"bob\"", cleared);
             }
@@ -153,19 +147,16 @@ public class MultiplayerTests
             var devices = Two(server);
             using (GameProcess a = devices[0], b = devices[1])
             {
-                PlayRandom(a, "casual");
-                See(a, "label \"Matching...\" OpponentNameText");
-                PlayRandom(b, "casual");
-                See(b, "label \"alice\" OpponentNameText");
-                string mine = See(a, "button \"bob\"", "tap LeftBackButton", "wait 3");
+                PairRandomly(a, b);
+                string mine = a.See("button \"bob\"", "tap LeftBackButton", "wait 3");
                 Assert.True(mine.IndexOf("\"My Turns\"") < mine.IndexOf("button \"bob\""), mine);
-                string theirs = See(b, "button \"alice\"", "tap LeftBackButton", "wait 3");
+                string theirs = b.See("button \"alice\"", "tap LeftBackButton", "wait 3");
                 Assert.True(theirs.IndexOf("\"Their Turns\"") < theirs.IndexOf("button \"alice\""), theirs);
 
                 Challenge(a, "casual", "bob");
-                See(a, "label \"bob\" OpponentNameText");
+                a.See("label \"bob\" OpponentNameText");
                 PlayATile(a);
-                See(b, "\"Decline and Mute Player\"", Refresh, "wait 3", "tap GameCell(Clone)");
+                b.See("\"Decline and Mute Player\"", Refresh, "wait 3", "tap GameCell(Clone)");
                 b.Type("", 0, "tap _button");
                 Assert.True(server.WaitFor("acceptMatch [bob] -> ok", 20), server.Log);
                 Assert.True(b.Type("view:", 20, "wait 4", "screen"), b.Output);
@@ -183,13 +174,13 @@ public class MultiplayerTests
             using (GameProcess a = devices[0], b = devices[1])
             {
                 PlayRandom(a, "blitz");
-                See(a, "\"Waiting for random opponent...\"", 60);
+                a.See("\"Waiting for random opponent...\"", 60);
                 PlayRandom(b, "blitz");
-                See(b, "label \"vs\" label1", 60);
-                See(a, "label \"vs\" label1", 30);
-                See(a, "\"You let the game expire\"", 70);
-                See(b, "\"Your opponent let the game expire\"");
-                See(a, "view: MultiplayerOpponentSelectViewController", "tap rematchButton", "wait 3");
+                b.See("label \"vs\" label1", 60);
+                a.See("label \"vs\" label1", 30);
+                a.See("\"You let the game expire\"", 70);
+                b.See("\"Your opponent let the game expire\"");
+                a.See("view: MultiplayerOpponentSelectViewController", "tap rematchButton", "wait 3");
             }
         }
     }
@@ -203,14 +194,14 @@ public class MultiplayerTests
             using (GameProcess a = devices[0], b = devices[1])
             {
                 Challenge(a, "blitz", "bob");
-                See(a, "\"Challenge sent...\"", 60);
-                See(b, "\"Blitz Challenge!\"", Refresh, "wait 3");
+                a.See("\"Challenge sent...\"", 60);
+                b.See("\"Blitz Challenge!\"", Refresh, "wait 3");
                 b.Type("", 0, "tap _button");
-                See(a, "\"They declined the match!\"");
-                See(a, "\"Challenge sent...\"", 60, "tap _button", "wait 2", "tap StartGameButton");
-                See(b, "\"Blitz Challenge!\"", Refresh, "wait 3");
-                See(b, "label \"alice\" OpponentNameText", "tap _secondButton", "wait 5");
-                See(a, "label \"bob\" OpponentNameText");
+                a.See("\"They declined the match!\"");
+                a.See("\"Challenge sent...\"", 60, "tap _button", "wait 2", "tap StartGameButton");
+                b.See("\"Blitz Challenge!\"", Refresh, "wait 3");
+                b.See("label \"alice\" OpponentNameText", "tap _secondButton", "wait 5");
+                a.See("label \"bob\" OpponentNameText");
             }
         }
     }
@@ -223,25 +214,21 @@ public class MultiplayerTests
             var devices = Two(server);
             using (GameProcess a = devices[0], b = devices[1])
             {
-                PlayRandom(a, "casual");
-                See(a, "label \"Matching...\" OpponentNameText");
-                PlayRandom(b, "casual");
-                See(b, "label \"alice\" OpponentNameText");
+                PairRandomly(a, b);
                 Resign(a);
-                string stats = See(a, "\"1\" _lossesLabel", "tap LeftBurgerButton", "wait 1", "tap StatsButton", "wait 3");
+                string stats = a.See("\"1\" _lossesLabel", "tap LeftBurgerButton", "wait 1", "tap StatsButton", "wait 3");
                 Assert.Contains("label \"0%\" _winPercentageLabel", stats);
-                See(a, "\"You vs. bob\"", "tap _previousOpponentsButton", "wait 3", "tap statsTableCell(Clone)", "wait 3");
-                See(a, "\"bob's Overall\"");
-                See(a, "\"Classic Game vs. bob\"", "tap StatsVsPlayerChallengeButton", "wait 2");
+                a.See("\"You vs. bob\"", "tap _previousOpponentsButton", "wait 3", "tap statsTableCell(Clone)", "wait 3");
+                a.See("\"bob's Overall\"");
+                a.See("\"Classic Game vs. bob\"", "tap StatsVsPlayerChallengeButton", "wait 2");
 
                 // The account and its records live on the server: alice logs in by e-mail on a new device.
-                using (var c = new GameProcess(server))
+                using (var c = GameProcess.OnWelcome(server))
                 {
-                    Assert.True(c.Type("view: WelcomeViewController", 40, "wait 6", "screen"), c.Output);
-                    See(c, "view: EmailLoginViewController", "tap _button", "wait 1", "tap LoginButton", "wait 1", "tap EmailButton", "wait 1");
-                    See(c, "\"Invalid Password\"", "type EmailInput alice@example.com", "type PasswordInput wrong11", "tap SubmitButton");
-                    See(c, "view: GameListViewController", "tap _button", "wait 1", "type PasswordInput secret1", "tap SubmitButton", "wait 3");
-                    See(c, "\"1\" _lossesLabel", "tap LeftBurgerButton", "wait 1", "tap StatsButton", "wait 3");
+                    c.See("view: EmailLoginViewController", "tap LoginButton", "wait 1", "tap EmailButton", "wait 1");
+                    c.See("\"Invalid Password\"", "type EmailInput alice@example.com", "type PasswordInput wrong11", "tap SubmitButton");
+                    c.See("view: GameListViewController", "tap _button", "wait 1", "type PasswordInput secret1", "tap SubmitButton", "wait 3");
+                    c.See("\"1\" _lossesLabel", "tap LeftBurgerButton", "wait 1", "tap StatsButton", "wait 3");
                 }
             }
         }
@@ -256,7 +243,7 @@ public class MultiplayerTests
             using (GameProcess a = devices[0], b = devices[1])
             {
                 Challenge(a, "casual", "bob");
-                See(a, "label \"bob\" OpponentNameText");
+                a.See("label \"bob\" OpponentNameText");
                 Assert.True(a.Type("&token=", 20, "tap RightChatButton"), a.Output);
                 Assert.Matches(@"\[device\] web https://static\.example/domino/webchat/dev/index\.htm\?player_uuid=[0-9a-f-]+&token=[0-9a-f]+", a.Output);
                 Assert.True(server.WaitFor("getWebChatToken [alice] -> ok"), server.Log);
@@ -272,15 +259,15 @@ public class MultiplayerTests
             var devices = Two(server);
             using (GameProcess a = devices[0], b = devices[1])
             {
-                See(b, "\"Success\"", "tap LeftBurgerButton", "wait 1", "tap AccountSettingsButton", "wait 2",
+                b.See("\"Success\"", "tap LeftBurgerButton", "wait 1", "tap AccountSettingsButton", "wait 2",
                     "type PhoneInput 555-234-5678", "tap UpdateButton");
-                See(a, "view: SearchUsersViewController", "tap RightNewButton", "wait 2", "tap casualMultiplayerButton", "wait 2", "tap SearchPlayerButton");
-                See(a, "\"We couldn't find that player\"", "type SearchInput nobody", "tap SearchButton");
-                See(a, "label \"bob\" topHeaderLabel", "tap _button", "wait 1", "type SearchInput bob", "tap SearchButton");
+                a.See("view: SearchUsersViewController", "tap RightNewButton", "wait 2", "tap casualMultiplayerButton", "wait 2", "tap SearchPlayerButton");
+                a.See("\"We couldn't find that player\"", "type SearchInput nobody", "tap SearchButton");
+                a.See("label \"bob\" topHeaderLabel", "tap _button", "wait 1", "type SearchInput bob", "tap SearchButton");
                 foreach (string other in new[] { "bob@example.com", "(555) 234-5678" })
                 {
-                    See(a, "view: SearchUsersViewController", "tap LeftBackButton", "wait 2");
-                    See(a, "label \"bob\" topHeaderLabel", "type SearchInput " + other, "tap SearchButton");
+                    a.See("view: SearchUsersViewController", "tap LeftBackButton", "wait 2");
+                    a.See("label \"bob\" topHeaderLabel", "type SearchInput " + other, "tap SearchButton");
                 }
                 Assert.Equal(3, Regex.Matches(server.Log, "getRecordVsPlayer \\[alice\\]").Count);
             }

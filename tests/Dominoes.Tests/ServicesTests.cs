@@ -9,18 +9,9 @@ using Xunit;
 /// </summary>
 public class ServicesTests
 {
-    /// <summary>A device on Welcome with the server's advisory dismissed.</summary>
-    static GameProcess Start(ServerProcess server, string data = null)
-    {
-        var device = new GameProcess(server, data);
-        Assert.True(device.Type("view: WelcomeViewController", 40, "wait 6", "screen"), device.Output);
-        device.Type("", 0, "tap _button", "wait 1");
-        return device;
-    }
-
     static GameProcess SignedUp(ServerProcess server, string name, string data = null)
     {
-        GameProcess device = Start(server, data);
+        GameProcess device = GameProcess.OnWelcome(server, data);
         Assert.True(device.Type("\"Confirm\"", 20, "tap SignupButton", "wait 1", "tap EmailButton", "wait 1",
             "type EmailInput " + name + "@example.com", "type PasswordInput secret123", "tap SubmitButton", "wait 3", "screen"), device.Output);
         Assert.True(device.Type("view: GameListViewController", 40, "tap _secondButton", "wait 4", "type UsernameInput " + name,
@@ -213,7 +204,7 @@ public class ServicesTests
     public void Job28_TrackedActionsSendTheirAnalyticsEvents()
     {
         using (var server = new ServerProcess())
-        using (var device = Start(server))
+        using (var device = GameProcess.OnWelcome(server))
         {
             Assert.Contains("analytics Flurry first-open", device.Output);
             Assert.Contains("analytics GameAnalytics design first-open", device.Output);
@@ -249,7 +240,7 @@ public class ServicesTests
     public void Job30_BackGoesBackAndAsksToQuitOnTheRootScreen()
     {
         using (var server = new ServerProcess())
-        using (var device = Start(server))
+        using (var device = GameProcess.OnWelcome(server))
         {
             Assert.True(device.Type("view: SignUpViewController", 20, "tap SignupButton", "wait 1", "screen"), device.Output);
             Assert.True(device.Type("view: WelcomeViewController", 20, "back", "wait 1", "screen"), device.Output);

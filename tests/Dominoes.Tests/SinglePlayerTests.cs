@@ -15,17 +15,6 @@ public class SinglePlayerTests
 {
     const string Board = "320 608";
 
-    /// <summary>Types the lines, then looks at the screen until it shows the text.</summary>
-    static string See(GameProcess device, string text, params string[] lines)
-    {
-        device.Type("", 0, lines);
-        var clock = Stopwatch.StartNew();
-        string screen = "";
-        while (clock.Elapsed.TotalSeconds < 40 && !screen.Contains(text)) screen = device.Screen();
-        Assert.True(screen.Contains(text), text + " not seen in:\n" + device.Output);
-        return screen;
-    }
-
     /// <summary>Types the lines and returns the screen after them.</summary>
     static string After(GameProcess device, params string[] lines)
     {
@@ -36,9 +25,8 @@ public class SinglePlayerTests
     /// <summary>A new device: Welcome > Play Now starts the tutorial.</summary>
     static GameProcess Tutorial(ServerProcess server)
     {
-        var device = new GameProcess(server);
-        Assert.True(device.Type("view: WelcomeViewController", 40, "wait 6", "screen"), device.Output);
-        See(device, "Whoever has the highest double goes first", "tap _button", "wait 1", "tap PlayNowButton");
+        var device = GameProcess.OnWelcome(server);
+        device.See("Whoever has the highest double goes first", "tap PlayNowButton");
         return device;
     }
 
@@ -46,18 +34,18 @@ public class SinglePlayerTests
     static GameProcess Guest(ServerProcess server)
     {
         GameProcess device = Tutorial(server);
-        See(device, "\"Exit\"", "back");
-        See(device, "\"Play as Guest\"", "tap _secondButton");
-        See(device, "view: GameListViewController", "tap cancelButton", "wait 1");
+        device.See("\"Exit\"", "back");
+        device.See("\"Play as Guest\"", "tap _secondButton");
+        device.See("view: GameListViewController", "tap cancelButton", "wait 1");
         return device;
     }
 
     /// <summary>New > Single Player > Match Setup, the three choices, Start Game; returns the dealt game.</summary>
     static string NewGame(GameProcess device, string variant, string points, string difficulty)
     {
-        See(device, "view: MatchSetupViewController", "tap RightNewButton", "wait 2", "tap singlePlayerButton", "wait 2");
-        See(device, "view: GameViewController", "tap " + variant, "tap " + points, "tap " + difficulty, "tap StartGameButton");
-        return See(device, "PlayerScoreText", "wait 4");
+        device.See("view: MatchSetupViewController", "tap RightNewButton", "wait 2", "tap singlePlayerButton", "wait 2");
+        device.See("view: GameViewController", "tap " + variant, "tap " + points, "tap " + difficulty, "tap StartGameButton");
+        return device.See("PlayerScoreText", "wait 4");
     }
 
     /// <summary>The face-up tiles in the hand, the row at y 80.</summary>
@@ -87,16 +75,14 @@ public class SinglePlayerTests
     static string Turn(GameProcess device, string screen)
     {
         if (!MyTurn(screen)) return After(device, "wait 1");
-        var numbers = Regex.Matches(screen, @"\[domino(?:NS|EW) (\w+) (\w+) shadow").SelectMany(m => new[] { Pips(m.Groups[1].Value), Pips(m.Groups[2].Value) }).ToList();
-        var tiles = Regex.Matches(screen, @"\[dominoNS (\w+) (\w+)\] (BoneView-\d+) \(\d+, 80\)")
-            .Where(m => numbers.Count == 0 || numbers.Contains(Pips(m.Groups[1].Value)) || numbers.Contains(Pips(m.Groups[2].Value)))
-            .Select(m => m.Groups[3].Value).ToList();
-        // A dropped tile that goes back matches no open end, so neither of its numbers is tried again this turn.
-        var open = new HashSet<int>(Enumerable.Range(0, 7));
-        foreach (var m in Regex.Matches(screen, @"\[dominoNS (\w+) (\w+)\] (BoneView-\d+) \(\d+, 80\)").Where(m => tiles.Contains(m.Groups[3].Value)))
+        // The numbers on the board. A dropped tile that goes back matches no open end, so its numbers are not tried
+        // again this turn.
+        var open = new HashSet<int>(Regex.Matches(screen, @"\[domino(?:NS|EW) (\w+) (\w+) shadow").SelectMany(m => new[] { Pips(m.Groups[1].Value), Pips(m.Groups[2].Value) }));
+        bool empty = open.Count == 0;
+        foreach (System.Text.RegularExpressions.Match m in Regex.Matches(screen, @"\[dominoNS (\w+) (\w+)\] (BoneView-\d+) \(\d+, 80\)"))
         {
             int a = Pips(m.Groups[1].Value), b = Pips(m.Groups[2].Value);
-            if (numbers.Count > 0 && !open.Contains(a) && !open.Contains(b)) continue;
+            if (!empty && !open.Contains(a) && !open.Contains(b)) continue;
             screen = After(device, "drag " + m.Groups[3].Value + " " + Board, "wait 0.8");
             if (!Hand(screen).Contains(m.Groups[3].Value) || !MyTurn(screen)) return screen;
             open.Remove(a);
@@ -142,7 +128,7 @@ public class SinglePlayerTests
             Assert.Contains("label \"Hard Computer\" OpponentNameText", game);
             Assert.Equal(7, Hand(game).Count);
 
-            string setup = See(device, "view: MatchSetupViewController", "back", "wait 2", "tap RightNewButton", "wait 2", "tap singlePlayerButton");
+            string setup = device.See("view: MatchSetupViewController", "back", "wait 2", "tap RightNewButton", "wait 2", "tap singlePlayerButton");
             Assert.Contains("button \"Draw\" selected Draw", setup);
             Assert.Contains("button \"200\" selected High", setup);
             Assert.Contains("button \"Hard\" selected Hard", setup);
@@ -177,14 +163,14 @@ public class SinglePlayerTests
             SaveBlockGameNearItsEnd(folder);
             using (var device = new GameProcess(server, folder))
             {
-                string game = See(device, "PlayerScoreText", "wait 6", "tap GameCell(Clone)", "wait 5");
+                string game = device.See("PlayerScoreText", "wait 6", "tap GameCell(Clone)", "wait 5");
                 Assert.Contains("sprite \"matchType-block-50\"", game);
                 string over = PlayUntil(device, "rematchButton", game);
                 int mine = Number(over, "playerScoreLabel"), theirs = Number(over, "opponentScoreLabel");
                 Assert.True(System.Math.Max(mine, theirs) >= 50, over);
                 Assert.Contains(mine > theirs ? "\"YOU WIN!\" resultText" : "\"YOU LOSE!\" resultText", over);
 
-                string again = See(device, "\"0\" OpponentScoreText", "tap rematchButton", "wait 4");
+                string again = device.See("\"0\" OpponentScoreText", "tap rematchButton", "wait 4");
                 Assert.Contains("\"0\" PlayerScoreText", again);
                 Assert.DoesNotContain("rematchButton", again);
             }
@@ -204,12 +190,12 @@ public class SinglePlayerTests
                 List<string> dealt = Hand(screen);
                 screen = PlayUntil(device, s => Placed(s).Intersect(dealt).Any(), screen);
                 left = PlayUntil(device, s => MyTurn(s) && Placed(s).Count > Placed(screen).Count, After(device, "wait 2"));
-                See(device, "button \"Easy Computer\"", "back", "wait 2");
+                device.See("button \"Easy Computer\"", "back", "wait 2");
             }
             using (var device = new GameProcess(server, folder))
             {
-                See(device, "button \"Easy Computer\"", "wait 6");
-                string resumed = See(device, "PlayerScoreText", "tap GameCell(Clone)", "wait 5");
+                device.See("button \"Easy Computer\"", "wait 6");
+                string resumed = device.See("PlayerScoreText", "tap GameCell(Clone)", "wait 5");
                 Assert.Equal(Hand(left).OrderBy(t => t), Hand(resumed).OrderBy(t => t));
                 Assert.Equal(Placed(left), Placed(resumed));
             }
@@ -224,23 +210,23 @@ public class SinglePlayerTests
         {
             // The scripted deal: 6-6, 6-4, 4-2, 2-2, 2-1, 2-0, 1-1 (BoneView-27, 25, 12, 5, 4, 3, 2); the 3-0 is drawn.
             Assert.Contains("\"New Round\" juiceBoxText", device.Output);
-            See(device, "Now play a domino that matches one of the ends", "drag BoneView-27 " + Board);
-            See(device, "You score by making the ends of the board equal a multiple of five", "drag BoneView-25 " + Board);
-            string screen = See(device, "When you can't play, draw from the boneyard", "drag BoneView-12 " + Board);
+            device.See("Now play a domino that matches one of the ends", "drag BoneView-27 " + Board);
+            device.See("You score by making the ends of the board equal a multiple of five", "drag BoneView-25 " + Board);
+            string screen = device.See("When you can't play, draw from the boneyard", "drag BoneView-12 " + Board);
             Assert.Equal(5, Number(screen, "PlayerScoreText"));
-            See(device, "[dominoNS pip3ns blank] BoneView-6", "tap BoneView-6");
+            device.See("[dominoNS pip3ns blank] BoneView-6", "tap BoneView-6");
             Drop(device, "BoneView-6", At(screen, "BoneView-18", 1) + " " + Y(screen, "BoneView-18"));
-            See(device, "Doubles are played sideways", "wait 1");
+            device.See("Doubles are played sideways", "wait 1");
             Drop(device, "BoneView-3");
-            See(device, "The first double played each round is the Spinner", "wait 1");
+            device.See("The first double played each round is the Spinner", "wait 1");
             Drop(device, "BoneView-5");
             Drop(device, "BoneView-4");
-            See(device, "Play your last domino to end the round!", "wait 1");
+            device.See("Play your last domino to end the round!", "wait 1");
             Drop(device, "BoneView-2");
-            See(device, "You start the next round with any domino you want", "wait 1");
+            device.See("You start the next round with any domino you want", "wait 1");
             Drop(device, "BoneView-20");
-            See(device, "doneButton", "wait 1");
-            See(device, "view: GameListViewController", "tap doneButton");
+            device.See("doneButton", "wait 1");
+            device.See("view: GameListViewController", "tap doneButton");
         }
     }
 
@@ -251,12 +237,12 @@ public class SinglePlayerTests
         using (GameProcess device = Tutorial(server))
         {
             // The first play must be the highest tile: another one goes back and the arrow points at the 6-6.
-            string screen = See(device, "sprite \"arrow\" ArrowGO", "drag BoneView-25 " + Board);
+            string screen = device.See("sprite \"arrow\" ArrowGO", "drag BoneView-25 " + Board);
             Assert.Equal(At(screen, "BoneView-27", 1), At(screen, "ArrowGO", 1));
             Assert.Contains("BoneView-25", Hand(After(device, "wait 1")));
             // Let go over the hand, the 6-6 stays there.
             Assert.Contains("BoneView-27", Hand(After(device, "drag BoneView-27 60 150", "wait 1")));
-            See(device, "Now play a domino that matches one of the ends", "drag BoneView-27 " + Board);
+            device.See("Now play a domino that matches one of the ends", "drag BoneView-27 " + Board);
             // The 1-1 matches no open end.
             Assert.Contains("BoneView-2", Hand(After(device, "drag BoneView-2 " + Board, "wait 1.5")));
             Assert.Equal(new[] { "BoneView-26", "BoneView-27" }, Placed(device.Screen()));
