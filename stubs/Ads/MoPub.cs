@@ -2,7 +2,7 @@
 using System;
 using System.Collections.Generic;
 
-public enum MoPubAdPosition { TopLeft, TopCenter, TopRight, Centered, BottomLeft, BottomCenter, BottomRight }
+public enum MoPubAdPosition { BottomCenter }
 
 public static class MoPubManager
 {

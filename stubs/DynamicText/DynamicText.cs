@@ -2,7 +2,7 @@
 using System;
 using UnityEngine;
 
-public enum DynamicTextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight, BaselineLeft, BaselineCenter, BaselineRight }
+public enum DynamicTextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleRight, LowerLeft, LowerCenter, LowerRight, BaselineLeft, BaselineCenter, BaselineRight }
 
 [RequireComponent(typeof(MeshFilter))]
 public class DynamicText : MonoBehaviour

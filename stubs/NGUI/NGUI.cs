@@ -8,7 +8,7 @@ using UnityEngine;
 /// <summary>A bitmap font. Sizes are in units of the font's size (a label's scale is its font size).</summary>
 public class UIFont : MonoBehaviour
 {
-    public enum SymbolStyle { None, Uncolored, Colored }
+    public enum SymbolStyle { None }
     const int MeasureSize = 100;
     static readonly Font metrics = new Font();
     UIFont mReplacement;

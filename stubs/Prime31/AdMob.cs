@@ -3,9 +3,9 @@ using System;
 
 namespace Prime31
 {
-	public enum AdMobBanner { Phone_320x50, Tablet_300x250, Tablet_468x60, Tablet_728x90, SmartBanner }
+	public enum AdMobBanner { SmartBanner }
 
-	public enum AdMobLocation { TopLeft, TopCenter, TopRight, Centered, BottomLeft, BottomCenter, BottomRight }
+	public enum AdMobLocation { BottomCenter }
 
 	public static class AdMob
 	{

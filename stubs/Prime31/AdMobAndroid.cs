@@ -3,7 +3,7 @@ using System;
 
 public enum AdMobAndroidAd { Phone_320x50, Tablet_300x250, Tablet_468x60, Tablet_728x90, SmartBanner }
 
-public enum AdMobAdPlacement { TopLeft, TopCenter, TopRight, Centered, BottomLeft, BottomCenter, BottomRight }
+public enum AdMobAdPlacement { TopCenter, Centered, BottomCenter }
 
 public static class AdMobAndroidManager
 {

@@ -1,11 +1,11 @@
-// Stand-in for Prime31's Google in-app billing plugin: answers unpaid (nothing owned, purchases fail) unless a test marks a product owned.
+// Stand-in for Prime31's Google in-app billing plugin: answers unpaid (nothing owned, purchases fail).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 public class GooglePurchase
 {
-	public enum GooglePurchaseState { Purchased, Canceled, Refunded }
+	public enum GooglePurchaseState { Purchased }
 
 	public string productId;
 	public GooglePurchaseState purchaseState;
@@ -42,13 +42,6 @@ public static class GoogleIAB
 	const int ResultError = 6, ResultItemAlreadyOwned = 7;
 
 	static readonly Dictionary<string, GooglePurchase> _owned = new Dictionary<string, GooglePurchase>();
-
-	/// <summary>For tests only: marks a product owned (or not), as if it had been bought and paid for.</summary>
-	public static void SetOwnedForTest(string productId, bool owned)
-	{
-		_owned.Remove(productId);
-		if (owned) _owned[productId] = new GooglePurchase { productId = productId, purchaseState = GooglePurchase.GooglePurchaseState.Purchased, developerPayload = string.Empty, originalJson = "{\"productId\":\"" + productId + "\",\"purchaseState\":0}" };
-	}
 
 	public static void init(string publicKey)
 	{

@@ -8,20 +8,10 @@ namespace UnityEngine
     /// <summary>An orthographic camera mapping screen pixels to world points and back.</summary>
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5f;
         public float nearClipPlane = 0.3f;
         public float farClipPlane = 1000f;
         public float depth;
-        public float fieldOfView = 60f;
-        public int cullingMask = -1;
-        public Color backgroundColor;
-        public CameraClearFlags clearFlags;
-        public Rect rect = new Rect(0, 0, 1, 1);
-        public int pixelWidth { get { return Screen.width; } }
-        public int pixelHeight { get { return Screen.height; } }
-        public float aspect { get { return Screen.width / (float)Screen.height; } }
-        public Rect pixelRect { get { return new Rect(0, 0, Screen.width, Screen.height); } }
 
         public static Camera main
         {
@@ -35,7 +25,6 @@ namespace UnityEngine
         {
             get { return Object.FindObjectsOfType<Camera>().Where(c => c.enabled).OrderBy(c => c.depth).ToArray(); }
         }
-        public static int allCamerasCount { get { return allCameras.Length; } }
 
         float UnitsPerPixel { get { return 2f * orthographicSize / Screen.height; } }
         public Vector3 ScreenToWorldPoint(Vector3 p)
@@ -48,61 +37,30 @@ namespace UnityEngine
             Vector3 local = Quaternion.Inverse(transform.rotation) * (w - transform.position);
             return new Vector3(local.x / UnitsPerPixel + Screen.width / 2f, local.y / UnitsPerPixel + Screen.height / 2f, local.z);
         }
-        public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3(p.x / Screen.width, p.y / Screen.height, p.z); }
-        public Vector3 ViewportToWorldPoint(Vector3 v) { return ScreenToWorldPoint(new Vector3(v.x * Screen.width, v.y * Screen.height, v.z)); }
-        public Vector3 WorldToViewportPoint(Vector3 w) { Vector3 s = WorldToScreenPoint(w); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
         public Ray ScreenPointToRay(Vector3 p) { return new Ray(ScreenToWorldPoint(new Vector3(p.x, p.y, nearClipPlane)), transform.forward); }
     }
 
     public class Material : Object
     {
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        public Color color = Color.white;
-        public Texture mainTexture;
         public Shader shader;
         public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { color = source.color; mainTexture = source.mainTexture; shader = source.shader; foreach (var p in source.floats) floats[p.Key] = p.Value; }
         public void SetFloat(string property, float value) { floats[property] = value; }
         public float GetFloat(string property) { float v; return floats.TryGetValue(property, out v) ? v : 0f; }
-        public void SetColor(string property, Color value) { if (property == "_Color") color = value; }
-        public bool HasProperty(string property) { return true; }
     }
 
     public class Shader : Object
     {
-        public static Shader Find(string name) { return new Shader { name = name }; }
     }
 
     public class Renderer : Component
     {
-        public bool enabled = true;
         public Material material = new Material((Shader)null);
-        public Material sharedMaterial { get { return material; } set { material = value; } }
-        public Material[] materials { get { return new[] { material }; } set { material = value.FirstOrDefault(); } }
-        public Material[] sharedMaterials { get { return materials; } set { materials = value; } }
-        public int sortingOrder;
-        public string sortingLayerName = "Default";
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
-        public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
     }
     public class MeshRenderer : Renderer { }
 
     public class Mesh : Object
     {
-        public Vector3[] vertices = new Vector3[0];
-        public Vector2[] uv = new Vector2[0];
-        public Color[] colors = new Color[0];
-        public int[] triangles = new int[0];
-        public Bounds bounds;
-        public void Clear() { vertices = new Vector3[0]; uv = new Vector2[0]; colors = new Color[0]; triangles = new int[0]; }
-        public void RecalculateBounds()
-        {
-            if (vertices.Length == 0) { bounds = new Bounds(); return; }
-            var b = new Bounds(vertices[0], Vector3.zero);
-            foreach (Vector3 v in vertices) b.Encapsulate(v);
-            bounds = b;
-        }
-        public void RecalculateNormals() { }
     }
     public class MeshFilter : Component
     {
@@ -112,26 +70,19 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        public bool enabled = true;
-        public bool isTrigger;
-        public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
     }
     public class BoxCollider : Collider
     {
         public Vector3 size = Vector3.one;
-        public Vector3 center;
     }
     public class Collider2D : Behaviour
     {
-        public bool isTrigger;
         public Vector2 offset;
-        public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
         public virtual bool OverlapPoint(Vector2 point) { return false; }
     }
     public class BoxCollider2D : Collider2D
     {
         public Vector2 size = Vector2.one;
-        public Vector2 center { get { return offset; } set { offset = value; } }
         public override bool OverlapPoint(Vector2 point)
         {
             Vector3 local = transform.InverseTransformPoint(point);
@@ -140,16 +91,11 @@ namespace UnityEngine
     }
     public class Rigidbody : Component
     {
-        public bool isKinematic;
-        public bool useGravity = true;
-        public Vector3 velocity;
     }
 
     public struct RaycastHit
     {
         public Collider collider;
-        public Vector3 point;
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
     public static class Physics
     {
@@ -165,50 +111,29 @@ namespace UnityEngine
 
     public class AudioClip : Object
     {
-        public float length;
     }
     public class AudioSource : Behaviour
     {
-        public AudioClip clip;
-        public float volume = 1f;
-        public float pitch = 1f;
-        public bool loop;
-        public bool mute;
-        public bool playOnAwake = true;
         public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = clip != null; }
         public void Stop() { isPlaying = false; }
-        public void Pause() { isPlaying = false; }
         public void PlayOneShot(AudioClip clip) { }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
     public class AudioListener : Behaviour
     {
         public static float volume = 1f;
-        public static bool pause;
     }
 
     public class Animation : Behaviour
     {
-        public bool isPlaying { get { return false; } }
-        public bool Play() { return true; }
-        public bool Play(string animation) { return true; }
-        public void Stop() { }
     }
     public class Animator : Behaviour
     {
-        public float speed = 1f;
         public void SetTrigger(string name) { }
-        public void SetBool(string name, bool value) { }
-        public void Play(string stateName) { }
         public void StopPlayback() { }
     }
     public class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
-        public void Clear() { }
         public void Emit(int count) { }
     }
 
@@ -216,8 +141,6 @@ namespace UnityEngine
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode;
-        public TextureWrapMode wrapMode;
     }
     public class Texture2D : Texture
     {
@@ -236,12 +159,8 @@ namespace UnityEngine
             }
             return true;
         }
-        public byte[] EncodeToPNG() { return data; }
         public void Apply() { }
-        public void SetPixel(int x, int y, Color c) { }
-        public Color GetPixel(int x, int y) { return Color.white; }
         public void SetPixels(Color[] colors) { }
-        public Color[] GetPixels() { return new Color[width * height]; }
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight) { return new Color[blockWidth * blockHeight]; }
         /// <summary>Places the textures in rows (no pixels are copied), sizes this texture to fit, and returns each one's rect in 0..1 units.</summary>
         public Rect[] PackTextures(Texture2D[] textures, int padding, int maximumAtlasSize)
@@ -262,7 +181,6 @@ namespace UnityEngine
                 placed[i] = new Rect(placed[i].x / width, placed[i].y / height, placed[i].width / width, placed[i].height / height);
             return placed;
         }
-        public bool Resize(int w, int h) { width = w; height = h; return true; }
     }
 
     public class TextAsset : Object
@@ -270,7 +188,6 @@ namespace UnityEngine
         readonly string content;
         public TextAsset(string text) { content = text; }
         public string text { get { return content; } }
-        public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(content); } }
         public override string ToString() { return content; }
     }
 
@@ -282,19 +199,13 @@ namespace UnityEngine
         public FontStyle style;
         public Rect uv;
         public Rect vert;
-        public bool flipped;
         public int advance { get { return (int)width; } set { width = value; } }
     }
 
     /// <summary>A font with fixed glyph metrics: each character is about half the font size wide.</summary>
     public class Font : Object
     {
-        public Material material = new Material((Shader)null);
-        public CharacterInfo[] characterInfo = new CharacterInfo[0];
         public int fontSize = 16;
-        public int lineHeight { get { return fontSize; } }
-        public bool dynamic = true;
-        public static event Action<Font> textureRebuilt;
         public void RequestCharactersInTexture(string characters, int size = 0, FontStyle style = FontStyle.Normal) { }
         public bool GetCharacterInfo(char ch, out CharacterInfo info, int size = 0, FontStyle style = FontStyle.Normal)
         {
@@ -303,15 +214,12 @@ namespace UnityEngine
             info = new CharacterInfo { index = ch, width = w, size = s, style = style, vert = new Rect(0, 0, w, -s), uv = new Rect(0, 0, 0, 0) };
             return true;
         }
-        public bool HasCharacter(char c) { return true; }
-        internal static void RaiseRebuilt(Font f) { if (textureRebuilt != null) textureRebuilt(f); }
     }
 
     public static class Gizmos
     {
         public static Color color;
         public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
     }
 
     /// <summary>The device's Java side: answers the android.os.Build facts that the code reads.</summary>
@@ -331,30 +239,22 @@ namespace UnityEngine
         public AndroidJavaClass(string className) : base(className) { }
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum TextureFormat { RGB24 = 3 }
+    public enum FontStyle { Normal }
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum HideFlags { HideInHierarchy = 1, HideAndDontSave = 61 }
+    public enum LogType { Log }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class HeaderAttribute : Attribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class MultilineAttribute : Attribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class MultilineAttribute : Attribute { public MultilineAttribute() { } }
     [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
         public Type m_Type0, m_Type1, m_Type2;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
     }
 }

@@ -322,17 +322,9 @@ namespace UnityEngine
         // ---------------------------------------------------------------- invoke
         class InvokeEntry { public MonoBehaviour owner; public string method; public float at, repeat; }
 
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
-        {
-            invokes.Add(new InvokeEntry { owner = owner, method = method, at = Time.time + time, repeat = repeat });
-        }
         internal static void CancelInvoke(MonoBehaviour owner, string method)
         {
             invokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
-        }
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return invokes.Any(i => i.owner == (object)owner && (method == null || i.method == method));
         }
         static void RunInvokes()
         {
@@ -368,13 +360,9 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float unscaledTime { get { return (float)lastRealTime; } }
         public static float timeScale = 1f;
         public static float maximumDeltaTime = 1f / 3f;
-        public static float fixedDeltaTime = 0.02f;
         public static float realtimeSinceStartup { get { return (float)Engine.clock.Elapsed.TotalSeconds; } }
-        public static float timeSinceLevelLoad { get { return time; } }
-        public static int frameCount { get { return Engine.frame; } }
         internal static void Advance()
         {
             double now = Engine.clock.Elapsed.TotalSeconds;
@@ -427,7 +415,6 @@ namespace UnityEngine
         public bool allowSceneActivation = true;
         public bool isDone { get; internal set; }
         public float progress { get; internal set; }
-        public int priority;
 
         internal static AsyncOperation LoadScene(int index)
         {

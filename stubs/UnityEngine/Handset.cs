@@ -24,7 +24,6 @@ namespace UnityEngine
         }
 
         public static void Type(string line) { lock (lines) lines.Enqueue(line); }
-        public static bool Idle { get { lock (lines) return running == null && lines.Count == 0; } }
 
         internal static void BeginFrame()
         {

@@ -21,18 +21,13 @@ namespace UnityEngine
                 return path;
             }
         }
-        public static string temporaryCachePath { get { return persistentDataPath; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return true; } }
         public static int targetFrameRate = 60;
         public static string unityVersion { get { return "5.6.0f3"; } }
-        public static string version { get { return "1.0"; } }
         public static string bundleIdentifier { get { return "com.example.dominoes"; } }
         public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
         public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
-        public static bool runInBackground;
 
         public static void OpenURL(string url) { Handset.Show("open url " + url); }
         public static void ExternalCall(string functionName, params object[] args)
@@ -41,7 +36,6 @@ namespace UnityEngine
         }
         public static void Quit() { Engine.Quit(); }
         public static AsyncOperation LoadLevelAsync(int index) { return AsyncOperation.LoadScene(index); }
-        public static void LoadLevel(int index) { Engine.LoadScene(index); }
     }
 
     public static class Screen
@@ -49,11 +43,6 @@ namespace UnityEngine
         public static int width { get { return 640; } }
         public static int height { get { return 1136 - Handset.KeyboardHeight; } }
         public static float dpi { get { return 326f; } }
-        public static bool autorotateToPortrait = true;
-        public static bool autorotateToPortraitUpsideDown;
-        public static bool autorotateToLandscapeLeft;
-        public static bool autorotateToLandscapeRight;
-        public static int sleepTimeout;
     }
 
     public static class SystemInfo
@@ -69,9 +58,7 @@ namespace UnityEngine
             }
         }
         public static string deviceModel { get { return "Stand-in Phone"; } }
-        public static string deviceName { get { return "stand-in"; } }
         public static string operatingSystem { get { return "Android OS 7.0 / API-24"; } }
-        public static int systemMemorySize { get { return 2048; } }
     }
 
     /// <summary>Preferences kept in a JSON file in the device's storage folder, written on every change.</summary>
@@ -112,14 +99,12 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "") { object v; return Values.TryGetValue(key, out v) && v is string ? (string)v : defaultValue; }
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
     }
 
     /// <summary>Logs go to Player.log in the device's storage folder; errors also to standard error.</summary>
     public static class Debug
     {
         static readonly object gate = new object();
-        public static bool isDebugBuild { get { return false; } }
         static void Write(string kind, object message, bool toConsole)
         {
             string line = DateTime.Now.ToString("HH:mm:ss.fff") + " " + kind + " " + message;
@@ -127,18 +112,11 @@ namespace UnityEngine
             if (toConsole) Console.Error.WriteLine(line);
         }
         public static void Log(object message) { Write("Log", message, false); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Write("Warning", message, false); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
-        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
         public static void LogError(object message) { Write("Error", message, true); }
-        public static void LogError(object message, Object context) { LogError(message); }
         public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void LogException(Exception e) { Write("Exception", e, true); }
-        public static void Assert(bool condition, string message = null) { if (!condition) LogError("Assertion failed " + message); }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c = default(Color), float t = 0) { }
-        public static void Break() { }
     }
 
     public struct Touch
@@ -157,18 +135,11 @@ namespace UnityEngine
         internal static Touch? touch;
         internal static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
         internal static readonly HashSet<KeyCode> keysNext = new HashSet<KeyCode>();
-        public static bool multiTouchEnabled;
         public static string inputString { get; internal set; }
         public static Touch[] touches { get { return touch.HasValue ? new[] { touch.Value } : new Touch[0]; } }
         public static int touchCount { get { return touch.HasValue ? 1 : 0; } }
-        public static Touch GetTouch(int index) { return touch.Value; }
         public static Vector3 mousePosition { get { return touch.HasValue ? (Vector3)touch.Value.position : Vector3.zero; } }
-        public static bool GetMouseButton(int button) { return touch.HasValue && touch.Value.phase != TouchPhase.Ended; }
-        public static bool GetMouseButtonDown(int button) { return touch.HasValue && touch.Value.phase == TouchPhase.Began; }
-        public static bool GetMouseButtonUp(int button) { return touch.HasValue && touch.Value.phase == TouchPhase.Ended; }
         public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
-        public static bool GetKey(KeyCode key) { return keysDown.Contains(key); }
-        public static float GetAxis(string axis) { return 0f; }
         internal static void BeginFrame()
         {
             keysDown.Clear();
@@ -179,24 +150,21 @@ namespace UnityEngine
         internal static void EndFrame() { inputString = ""; }
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32 }
-    public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
+    public enum TouchPhase { Began, Moved, Ended }
+    public enum KeyCode { Escape = 27 }
+    public enum TouchScreenKeyboardType { Default }
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, OSXWebPlayer = 3, WindowsWebPlayer = 5, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, WebGLPlayer = 17 }
+    public enum RuntimePlatform { OSXEditor = 0, OSXWebPlayer = 3, WindowsWebPlayer = 5, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, WebGLPlayer = 17 }
     public enum SystemLanguage { English = 10 }
 
     /// <summary>The on-screen keyboard; the device's typed `type` line fills it and presses Done.</summary>
     public class TouchScreenKeyboard
     {
         public static bool hideInput;
-        public static bool visible { get { return Current != null && Current.active && !Current.done; } }
-        public static Rect area { get { return visible ? new Rect(0, 0, Screen.width, 400) : new Rect(); } }
         internal static TouchScreenKeyboard Current;
         public string text;
         public bool done;
         public bool active = true;
-        public bool wasCanceled;
 
         public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType type = TouchScreenKeyboardType.Default, bool autocorrection = true, bool multiline = false, bool secure = false, bool alert = false, string placeholder = "")
         {
@@ -215,8 +183,6 @@ namespace UnityEngine
         public byte[] bytes { get; private set; }
         public string text { get { return bytes == null ? "" : System.Text.Encoding.UTF8.GetString(bytes); } }
         public Dictionary<string, string> responseHeaders { get; private set; }
-        public bool isDone { get { return finished; } }
-        public float progress { get { return finished ? 1f : 0f; } }
         public override bool keepWaiting { get { return !finished; } }
         public Texture2D texture
         {
@@ -224,7 +190,6 @@ namespace UnityEngine
         }
 
         public WWW(string url) : this(url, null, null) { }
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             this.url = url;

@@ -121,7 +121,7 @@ namespace tk2dRuntime
 /// </summary>
 public class tk2dBaseSprite : MonoBehaviour
 {
-    public enum Anchor { LowerLeft, LowerCenter, LowerRight, MiddleLeft, MiddleCenter, MiddleRight, UpperLeft, UpperCenter, UpperRight }
+    public enum Anchor { LowerLeft, LowerCenter, LowerRight, MiddleLeft, MiddleRight, UpperLeft, UpperCenter, UpperRight }
 
     tk2dSpriteCollectionData collection;
     [SerializeField] string _spriteName = "";

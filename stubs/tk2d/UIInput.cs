@@ -19,11 +19,10 @@ public struct tk2dUITouch
 /// <summary>A touchable item: raises OnDown when pressed, then OnUp, OnClick and OnRelease when let go over it.</summary>
 public class tk2dUIItem : MonoBehaviour
 {
-    public event Action OnDown, OnUp, OnClick, OnRelease, OnHoverOver, OnHoverOut;
+    public event Action OnDown, OnUp, OnClick, OnRelease;
     public event Action<tk2dUIItem> OnDownUIItem, OnUpUIItem, OnClickUIItem, OnReleaseUIItem;
     public bool isChildOfAnotherUIItem;
     public bool registerPressFromChildren;
-    public bool isHoverEnabled;
     tk2dUIItem parentUIItem;
 
     public tk2dUITouch Touch { get; private set; }
@@ -41,7 +40,6 @@ public class tk2dUIItem : MonoBehaviour
             if (item != null) { parentUIItem = item; return; }
         }
     }
-    public void ManuallySetParent(tk2dUIItem parent) { parentUIItem = parent; }
     public void RemoveParent() { parentUIItem = null; }
     public bool InternalGetIsChildOfAnotherUIItem() { return parentUIItem != null; }
 
@@ -98,9 +96,7 @@ public class tk2dUIManager : MonoBehaviour
     static tk2dUIManager instance;
     public event Action OnAnyPress;
     public event Action OnInputUpdate;
-    public event Action<bool> OnScrollWheelChange;
     public tk2dUIItem PressedUIItem { get; private set; }
-    public bool InputEnabled = true;
 
     public static tk2dUIManager Instance
     {
@@ -132,7 +128,6 @@ public class tk2dUIManager : MonoBehaviour
 
 public class tk2dUIBaseItemControl : MonoBehaviour
 {
-    public tk2dUIItem uiItem;
     public static void ChangeGameObjectActiveState(GameObject go, bool isActive) { go.SetActive(isActive); }
     public static void ChangeGameObjectActiveStateWithNullCheck(GameObject go, bool isActive) { if (go != null) go.SetActive(isActive); }
 }
