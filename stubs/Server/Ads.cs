@@ -34,9 +34,7 @@ namespace DominoServer
             { "houseAdInterstitialFrequency-android", 4 },
             { "adswitches-android", new D { { "banner", true }, { "interstitial", true }, { "video", true }, { "native", true } } },
             { "waterfalls", new D { { "banner", Waterfall("banner") }, { "interstitial", Waterfall("interstitial") }, { "video", Waterfall("video") } } },
-            { "advisories-android", new List<object> { new D { { "guid", "local-server-advisory-1" }, { "title", "Local server" },
-                { "message", "This game talks to a local stand-in of the game server." }, { "dismissButtonTitle", "OK" },
-                { "actionButtonTitle", "More" }, { "actionURL", "http://domino.example" }, { "advisoryAction", 2 } } } },
+            { "advisories-android", new List<object>() },
         };
 
         static readonly Dictionary<string, int> counts = new Dictionary<string, int>();
@@ -69,6 +67,13 @@ namespace DominoServer
             if (!waterfalls.ContainsKey(type)) throw new ArgumentException("Unknown setting: " + type);
             setTiers[type] = tiers.Split('/').Select(tier => tier.Split(',')).ToArray();
             waterfalls[type] = Waterfall(type);
+        }
+
+        /// <summary>Puts in an advisory with TEXT as its message (advisory=TEXT); the game shows each guid once.</summary>
+        public static void AddAdvisory(string text)
+        {
+            ((List<object>)Config["advisories-android"]).Add(new D { { "guid", "advisory-" + text }, { "title", "Advisory" }, { "message", text },
+                { "dismissButtonTitle", "OK" }, { "actionButtonTitle", "More" }, { "actionURL", "http://domino.example" }, { "advisoryAction", 2 } });
         }
 
         /// <summary>Answers the config and ad paths, or null for a path it doesn't know.</summary>

@@ -42,11 +42,13 @@ namespace DominoServer
             // The operator's settings of this stand-in, as NAME=VALUE arguments (no client call can set them):
             // adfree=USERNAME gives that player the server's ad_free preference; a number setting of the remote config
             // takes a new value (multiplayerMovesPerInterstitial-android=1); banner=, interstitial= or video=TIERS
-            // replaces that waterfall, tiers split by '/', providers in a tier by ',' (banner=lifestreet/mopub).
+            // replaces that waterfall, tiers split by '/', providers in a tier by ',' (banner=lifestreet/mopub);
+            // advisory=TEXT puts in an advisory with that message.
             foreach (string arg in args.Where(a => a.Contains('=')))
             {
                 string name = arg.Substring(0, arg.IndexOf('=')), value = arg.Substring(arg.IndexOf('=') + 1);
                 if (name == "adfree") Api.AdFreeUsernames.Add(value);
+                else if (name == "advisory") Ads.AddAdvisory(value);
                 else if (Ads.Config.ContainsKey(name)) Ads.Config[name] = double.Parse(value, CultureInfo.InvariantCulture);
                 else Ads.SetWaterfall(name, value);
             }

@@ -205,7 +205,7 @@ public class AccountTests
             device.See("\"Please enter a valid username\"", "tap SubmitButton");
             device.See("\"Username Taken\"", "tap _button", "wait 1", "type UsernameInput fay_plays", "tap SubmitButton");
 
-            again.See("view: WelcomeViewController", "tap _button", "wait 1");
+            again.See("view: WelcomeViewController");
             again.See("\"Please enter a username or email address.\"", "tap LoginButton", "wait 1", "tap EmailButton", "wait 1", "tap SubmitButton");
             again.See("\"No Player Found\"", "tap _button", "wait 1", "type EmailInput nobody@example.org", "type PasswordInput secret7", "tap SubmitButton");
             again.See("\"Invalid Password\"", "tap _button", "wait 1", "type EmailInput fay_plays", "type PasswordInput secret9", "tap SubmitButton");

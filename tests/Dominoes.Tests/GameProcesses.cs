@@ -63,12 +63,11 @@ public sealed class GameProcess : IDisposable
         return process.WaitFor(expected, seconds, from);
     }
 
-    /// <summary>A new device on Welcome with the server's advisory dismissed.</summary>
+    /// <summary>A new device on Welcome.</summary>
     public static GameProcess OnWelcome(ServerProcess server, string dataFolder = null)
     {
         var device = new GameProcess(server, dataFolder);
         Xunit.Assert.True(device.Type("view: WelcomeViewController", 40, "wait 6", "screen"), device.Output);
-        device.Type("", 0, "tap _button", "wait 1");
         return device;
     }
 

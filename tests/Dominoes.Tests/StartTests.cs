@@ -5,11 +5,14 @@ public class StartTests
     [Fact]
     public void NewDeviceLandsOnWelcomeAfterTheConfigIsFetched()
     {
-        using (var server = new ServerProcess())
+        using (var server = new ServerProcess("advisory=\"Servers restart at ten.\""))
         using (var device = new GameProcess(server))
         {
             Assert.True(device.Type("view: WelcomeViewController", 30, "wait 6", "screen"), device.Output);
             string screen = device.Screen();
+            Assert.Contains("label \"Servers restart at ten.\" _bodyLabel", screen);
+            Assert.Contains("button \"OK\" _button", screen);
+            Assert.Contains("button \"More\" _secondButton", screen);
             Assert.Contains("\"Play Now\"", screen);
             Assert.Contains("\"Sign Up\"", screen);
             Assert.Contains("\"Log In\"", screen);
