@@ -17,11 +17,13 @@ public class AIStrategy
 	public Play BestFirstPlay()
 	{
 		Player player = Game.CurrentPlayer;
-		if (Game.MustPlayHighestBoneThisTurn || player.Bones.Count == 0) {
+		if (Game.MustPlayHighestBoneThisTurn || player.Bones.Count == 0)
+		{
 			return new Play(Game.HighestBoneForPlayer(player), BranchSide.Spinner);
 		}
 		List<Play> plays = new List<Play>();
-		foreach (Bone bone in player.Bones) {
+		foreach (Bone bone in player.Bones)
+		{
 			plays.Add(new Play(bone, BranchSide.Spinner));
 		}
 		return BestOf(plays);
@@ -35,9 +37,12 @@ public class AIStrategy
 		Board board = Game.Board;
 		board.CalculateHeads();
 		List<Play> plays = new List<Play>();
-		foreach (Bone bone in Game.CurrentPlayer.Bones) {
-			board.ForEachBranchSide((side) => {
-				if (bone.MatchesHead(board.HeadAtBranchSide(side))) {
+		foreach (Bone bone in Game.CurrentPlayer.Bones)
+		{
+			board.ForEachBranchSide((side) =>
+			{
+				if (bone.MatchesHead(board.HeadAtBranchSide(side)))
+				{
 					plays.Add(new Play(bone, side));
 				}
 			});
@@ -48,9 +53,11 @@ public class AIStrategy
 	Play BestOf(List<Play> plays)
 	{
 		Play best = null;
-		foreach (Play play in plays) {
+		foreach (Play play in plays)
+		{
 			Rate(play);
-			if (best == null || play.Strength >= best.Strength) {
+			if (best == null || play.Strength >= best.Strength)
+			{
 				best = play;
 			}
 		}
@@ -69,14 +76,18 @@ public class AIStrategy
 		List<Bone> hand = new List<Bone>();
 		HashSet<BranchSide> sides = new HashSet<BranchSide>();
 		play.SuitHealth = 0;
-		foreach (Bone bone in player.Bones) {
-			if (bone == play.Bone) {
+		foreach (Bone bone in player.Bones)
+		{
+			if (bone == play.Bone)
+			{
 				continue;
 			}
 			hand.Add(bone);
 			bool matches = false;
-			board.ForEachBranchSide((side) => {
-				if (bone.MatchesHead(board.HeadAtBranchSide(side))) {
+			board.ForEachBranchSide((side) =>
+			{
+				if (bone.MatchesHead(board.HeadAtBranchSide(side)))
+				{
 					matches = true;
 					sides.Add(side);
 				}
@@ -91,31 +102,38 @@ public class AIStrategy
 		HashSet<Bone> seen = new HashSet<Bone>(hand);
 		board.ForEachBone((bone, side, index) => seen.Add(bone));
 		List<Bone> unseen = new List<Bone>();
-		foreach (Bone bone in Game.Bones.Values) {
-			if (!seen.Contains(bone)) {
+		foreach (Bone bone in Game.Bones.Values)
+		{
+			if (!seen.Contains(bone))
+			{
 				unseen.Add(bone);
 			}
 		}
 		int held = opponent.Bones.Count;
 		int playable = 0;
 		List<int> replies = new List<int>();
-		foreach (Bone bone in unseen) {
+		foreach (Bone bone in unseen)
+		{
 			int best = -1;
-			board.ForEachBranchSide((side) => {
-				if (bone.MatchesHead(board.HeadAtBranchSide(side))) {
+			board.ForEachBranchSide((side) =>
+			{
+				if (bone.MatchesHead(board.HeadAtBranchSide(side)))
+				{
 					Board reply = board.Clone();
 					reply.AddBoneToBranchSide(bone, side);
 					best = System.Math.Max(best, ScoreFor(reply));
 				}
 			});
-			if (best >= 0) {
+			if (best >= 0)
+			{
 				playable++;
 				replies.Add(best);
 			}
 		}
 		// The chance that at least one playable bone is among the opponent's.
 		float none = 1f;
-		for (int ix = 0; ix < held && unseen.Count - ix > 0; ix++) {
+		for (int ix = 0; ix < held && unseen.Count - ix > 0; ix++)
+		{
 			none *= (float)System.Math.Max(0, unseen.Count - playable - ix) / (unseen.Count - ix);
 		}
 		play.ChanceOfOpponentPlaying = 1f - none;
@@ -124,7 +142,8 @@ public class AIStrategy
 		float chance = unseen.Count > 0 ? System.Math.Min(1f, (float)held / unseen.Count) : 0f;
 		float notYet = 1f;
 		play.ProbableOpponentScore = 0f;
-		foreach (int score in replies) {
+		foreach (int score in replies)
+		{
 			play.ProbableOpponentScore += score * chance * notYet;
 			notYet *= 1f - chance;
 		}
@@ -132,7 +151,8 @@ public class AIStrategy
 		// Heavy bones cost points when the round ends; Block has no draws to make up for them.
 		bool isBlock = Game.Variant == Match.VariantType.Block;
 		float shed = play.Bone.ValueTotal * (isBlock ? 0.8f : 0.2f);
-		switch (Game.Difficulty) {
+		switch (Game.Difficulty)
+		{
 			case AIMatch.DifficultyType.Easy:
 				play.Strength = play.Score + play.Bone.ValueTotal * 0.1f;
 				break;
@@ -149,7 +169,8 @@ public class AIStrategy
 
 	int ScoreFor(Board board)
 	{
-		if (Game.Variant != Match.VariantType.Fives) {
+		if (Game.Variant != Match.VariantType.Fives)
+		{
 			return 0;
 		}
 		board.CalculateBoardCount();
