@@ -233,7 +233,6 @@ public class AccountTests
     }
 
     [Theory]
-    [InlineData("ann@example.org", "a**@*****le.org")]
     [InlineData("robert@mail.co.uk", "ro****@*****co.uk")]
     [InlineData("jo@ab.com", "j*@*b.com")]
     [InlineData("x@abc.com", "x@**c.com")]

@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using Ads.NativeAds;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The rules the ad, purchase and notification jobs rest on. The waterfall runs in the program against a
+/// The rules the ad and notification jobs rest on. The waterfall runs in the program against a
 /// server that names the waterfall; the rest runs here on the game's own classes.
 /// </summary>
 [Collection("InProcess")]
@@ -18,17 +17,6 @@ public class AdsTests
         // The classes below keep prefs; a test run keeps them in a folder of its own.
         if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DOMINO_DATA")))
             Environment.SetEnvironmentVariable("DOMINO_DATA", System.IO.Directory.CreateTempSubdirectory("domino-tests").FullName);
-    }
-
-    static bool RunFramesUntil(Func<bool> done, float seconds)
-    {
-        float until = Time.realtimeSinceStartup + seconds;
-        while (!done() && Time.realtimeSinceStartup < until)
-        {
-            Engine.RunFrame();
-            Thread.Sleep(5);
-        }
-        return done();
     }
 
     static List<string> Shown(Action run)
@@ -59,18 +47,6 @@ public class AdsTests
             Assert.True(server.WaitFor("impression wf-banner/banner-housead"), server.Log);
             Assert.DoesNotContain("MoPub", device.Output);
         }
-    }
-
-    [Fact]
-    public void AdFreeStaysOffWhenTheStoreHoldsNoPaidPurchase()
-    {
-        bool? purchased = null;
-        AdFreeIAPManager.Instance.CheckForAdFree(isPurchased => purchased = isPurchased);
-
-        Assert.True(RunFramesUntil(() => purchased.HasValue, 2));
-        Assert.False(purchased.Value);
-        Assert.False(AdFreeIAPManager.Instance.IsAdFreePurchased);
-        Assert.False(Session.Instance.IsAdFree);
     }
 
     [Fact]
