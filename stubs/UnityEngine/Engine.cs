@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: the player loop (lifecycle messages, coroutines, Invoke, Destroy, scenes).
+// Stand-in for Unity's engine: the player loop (lifecycle messages, coroutines, Destroy, scenes).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,7 +13,6 @@ namespace UnityEngine
     {
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
         static readonly List<KeyValuePair<float, Object>> destroyQueue = new List<KeyValuePair<float, Object>>();
         static readonly Dictionary<int, Func<IEnumerable<GameObject>>> scenes = new Dictionary<int, Func<IEnumerable<GameObject>>>();
         static readonly Dictionary<string, MethodInfo> methodCache = new Dictionary<string, MethodInfo>();
@@ -181,7 +180,6 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in live)
                 if (mb.started && !mb.isDestroyed && mb.isActiveAndEnabled) Send(mb, "Update");
             StepCoroutines(false);
-            RunInvokes();
             foreach (MonoBehaviour mb in live)
                 if (mb.started && !mb.isDestroyed && mb.isActiveAndEnabled) Send(mb, "LateUpdate");
             StepCoroutines(true);
@@ -244,7 +242,7 @@ namespace UnityEngine
             foreach (Component c in g.components.ToArray())
             {
                 var mb = c as MonoBehaviour;
-                if (mb != null) { StopCoroutines(mb, co => true); CancelInvoke(mb, null); if (mb.awoken) Send(mb, "OnDestroy"); }
+                if (mb != null) { StopCoroutines(mb, co => true); if (mb.awoken) Send(mb, "OnDestroy"); }
                 c.isDestroyed = true;
             }
             g.isDestroyed = true;
@@ -317,24 +315,6 @@ namespace UnityEngine
         {
             foreach (Coroutine co in coroutines.ToArray())
                 if (!co.done && !co.owner.isDestroyed && Ready(co, endOfFrame)) Step(co);
-        }
-
-        // ---------------------------------------------------------------- invoke
-        class InvokeEntry { public MonoBehaviour owner; public string method; public float at, repeat; }
-
-        internal static void CancelInvoke(MonoBehaviour owner, string method)
-        {
-            invokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
-        }
-        static void RunInvokes()
-        {
-            foreach (InvokeEntry i in invokes.ToArray())
-            {
-                if (i.owner.isDestroyed) { invokes.Remove(i); continue; }
-                if (Time.time < i.at || !invokes.Contains(i)) continue;
-                if (i.repeat > 0) i.at += i.repeat; else invokes.Remove(i);
-                Message(i.owner, i.method, null);
-            }
         }
     }
 
