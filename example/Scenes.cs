@@ -55,6 +55,7 @@ public static class Scenes
         GameObject rootObject = Make("RootView", null, typeof(ViewFrame), typeof(RootView));
         var rootView = rootObject.GetComponent<RootView>();
         rootView.MainView = Make("MainView", rootObject.transform, typeof(tk2dUIItem), typeof(BoxCollider2D), typeof(MainView)).GetComponent<MainView>();
+        rootView.MainView.houseVideoAdView = Make("houseVideoAdView", rootView.MainView.transform, typeof(Animator), typeof(HouseVideoAdView)).GetComponent<HouseVideoAdView>();
         rootView.AppNavController = Make("AppNavController", rootObject.transform, typeof(AppNavController)).GetComponent<AppNavController>();
         rootView.AppNavController.NavBar = Make("NavBar", rootView.AppNavController.transform, typeof(AppNavBar)).GetComponent<AppNavBar>();
         foreach (var field in typeof(NavBar).GetFields())
@@ -105,7 +106,7 @@ public static class Scenes
         UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/NextGameAdView"), cta.transform).name = "nextGameAdView";
         Make("closeCollider", cta.transform, typeof(tk2dUIItem), typeof(BoxCollider2D));
         Make("revealCTAView", cta.transform, typeof(Button), typeof(RevealCTAView));
-        foreach (string hidden in new[] { "nextGameCTAView", "challengeGameCTAView" }) Make(hidden, cta.transform).SetActive(false);
+        foreach (string hidden in new[] { "nextGameCTAView", "challengeGameCTAView" }) Make(hidden, cta.transform, typeof(Button)).SetActive(false);
         var matchType = Make("matchTypeView", view, typeof(ViewFrame), typeof(MatchTypeView)).GetComponent<MatchTypeView>();
         Make("blitzTimersViewController", view, typeof(BlitzTimers)).GetComponent<BlitzTimers>().matchTypeView = matchType;
         Make("juiceBox", view, typeof(AlphaGroup), typeof(BoxCollider2D), typeof(JuiceBox)).SetActive(false);

@@ -79,9 +79,8 @@ public class NotificationCenter {
 		{
 			return;
 		}
-		// Listeners must not add or remove for this type during the callback; changing the list
-		// mid-loop throws.
-		foreach (OnNotificationDelegate listenerDelegate in _listeners[typeIndex])
+		// A copy of the list, so listeners may add or remove themselves during the callback.
+		foreach (OnNotificationDelegate listenerDelegate in _listeners[typeIndex].ToArray())
 		{
 			listenerDelegate(note);
 		}

@@ -98,6 +98,23 @@ public class ServicesTests
     }
 
     [Fact]
+    public void TheHouseVideoUnlocksItsCloseButtonAfterItsCountdownThenRewardsOnce()
+    {
+        using (var server = new ServerProcess("video=lifestreet/housead"))
+        using (var device = SignedUp(server, "hal"))
+        {
+            device.See("label \".. 1", "tap RightNewButton", "wait 2", "tap blitzMultiplayerButton", "wait 2", "tap PlayRandomButton", "wait 2",
+                "tap StartGameButton", "wait 3");
+            // A tap during the 15-second countdown leaves the video playing; once it ends, the close gives the reward.
+            Assert.Contains("view: PrepareVideoAdViewController", device.See("label \".. ", "tap CancelButton", "wait 1"));
+            device.See("view: BlitzMatchingViewController", "wait 14", "tap CancelButton", "wait 2");
+            Assert.True(server.WaitFor("blitz/joinRandomMatch [hal]"), server.Log);
+            Assert.Contains("ad-display:video:housead", device.Output);
+            Assert.DoesNotContain("Exception", device.Log);
+        }
+    }
+
+    [Fact]
     public void Job23_PurchaseAnswersUnpaidAndAnAccountAdFreeOnTheServerHasNoAds()
     {
         using (var server = new ServerProcess("adfree=ada"))
