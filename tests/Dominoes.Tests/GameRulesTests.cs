@@ -291,6 +291,18 @@ public class GameRulesTests
     }
 
     [Fact]
+    public void AListenerThatRemovesItselfWhileNotifiedLeavesTheOthersNotified()
+    {
+        var heard = new List<string>();
+        OnNotificationDelegate leaving = null;
+        leaving = note => { heard.Add("leaving"); NotificationCenter.Instance.RemoveListener(leaving, NotificationType.InviteReceivedInGame); };
+        NotificationCenter.Instance.AddListener(leaving, NotificationType.InviteReceivedInGame);
+        Observe(note => heard.Add("staying"), new[] { NotificationType.InviteReceivedInGame },
+            () => NotificationCenter.Instance.PostNotification(NotificationType.InviteReceivedInGame));
+        Assert.Equal(new[] { "leaving", "staying" }, heard);
+    }
+
+    [Fact]
     public void GameDataTextRoundTripsAndMirrorsForTheOpponent()
     {
         Game game = Load(Match.VariantType.Fives, "r:3;t:0;u:1;l:1;g:35;b:20;m:5;z:41;p:66;n:62;s:61,10;e:65,54;w:64;o:44,30;a:33,20");

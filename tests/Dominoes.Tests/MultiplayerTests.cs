@@ -140,6 +140,34 @@ public class MultiplayerTests
     }
 
     [Fact]
+    public void AfterAMoveTheWaitingChallengeIsOfferedAndItsOfferOpensIt()
+    {
+        using (var server = new ServerProcess())
+        {
+            var devices = Two(server);
+            using (GameProcess a = devices[0], b = devices[1])
+            {
+                for (int game = 0; game < 2; game++)
+                {
+                    Challenge(b, "casual", "alice");
+                    b.See("label \"alice\" OpponentNameText");
+                    PlayATile(b);
+                    b.Type("", 0, "tap LeftBackButton", "wait 3");
+                }
+                a.See("\"Decline and Mute Player\"", Refresh, "wait 3", "tap GameCell(Clone)");
+                a.Type("", 0, "tap _secondButton", "wait 4");
+                PlayATile(a);
+                a.See("\"Decline and Mute Player\"", "wait 3", "tap challengeGameCTAView");
+                a.Type("", 0, "tap _secondButton");
+                for (int wait = 0; wait < 40 && Regex.Matches(server.Log, @"acceptMatch \[alice\] -> ok").Count < 2; wait++) System.Threading.Thread.Sleep(500);
+                Assert.Equal(2, Regex.Matches(server.Log, @"acceptMatch \[alice\] -> ok").Count);
+                a.See("label \"bob\" OpponentNameText", "wait 4");
+                Assert.DoesNotContain("Exception", a.Log);
+            }
+        }
+    }
+
+    [Fact]
     public void Job15_RandomMatchingFillsMyTurnAndTheirTurnAndADeclinedChallengeLeavesTheList()
     {
         using (var server = new ServerProcess())

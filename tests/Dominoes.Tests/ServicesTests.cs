@@ -63,8 +63,10 @@ public class ServicesTests
         using (var device = SignedUp(server, "nia"))
         {
             Assert.Contains("MoPub banner shown", device.Output);
-            Assert.Contains("label \"Play a friend\" HeadlineLabel", device.Screen());
+            Assert.Matches("button \"Play a friend\".* NativeAdCell", device.Screen());
             Assert.True(server.WaitFor("impression wf-native/native-abner"), server.Log);
+            // A tap on the native ad cell opens the ad's click address.
+            Assert.True(device.Type("/native/click/native-abner", 10, "tap NativeAdCell(Clone)"), device.Output);
 
             StartRandomGame(device);
             Assert.Contains("MoPub banner hidden", device.Output);
@@ -124,7 +126,7 @@ public class ServicesTests
             {
                 data = device.DataFolder;
                 Assert.True(device.Type("no_ads failed: not paid", 20, "tap LeftBurgerButton", "wait 1", "tap BuyAdFreeButton"), device.Output);
-                Assert.Contains("label \"Play a friend\"", device.Screen());
+                Assert.Contains("\"Play a friend\"", device.Screen());
             }
             using (var device = new GameProcess(server, data))
             {
