@@ -196,6 +196,9 @@ public class AccountSettingsViewController : ViewController {
       takenAlertString = "Phone # Taken";
       Successometer.Instance.Show("Loading...");
       validationUser.FetchByPhone(callback);
+    } else if (PhoneInput != null && String.IsNullOrEmpty(PhoneInput.Text) && !String.IsNullOrEmpty(LocalUser.Instance.phone)) {
+      Successometer.Instance.Show("Loading...");
+      UpdateUser();
     }
   }
 
