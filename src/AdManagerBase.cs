@@ -38,10 +38,14 @@ public abstract class AdManagerBase
     {
         get
         {
-            // An empty or missing campaign key falls back to the Android default on every
-            // platform; the iOS defaults are never read here.
+            // An empty or missing campaign key falls back to the default for the current platform, or
+            // to the Android default where that platform has none.
             if (string.IsNullOrEmpty(_bannerKey))
             {
+                if (Application.platform == RuntimePlatform.IPhonePlayer && !string.IsNullOrEmpty(_defaultIOSBannerKey))
+                {
+                    return _defaultIOSBannerKey;
+                }
                 return _defaultAndroidBannerKey;
             }
 
