@@ -214,10 +214,12 @@ public class AdWaterfall {
                 var data = entry as Dictionary<string, object>;
                 var exposureChecker = new RemoteConfigShouldShowParser(data);
                 if(exposureChecker.ShouldShow()) {
-                    // AdProviderFromDict can return null, and that null is still added to the
+                    // AdProviderFromDict can return null, and that null is not added to the
                     // tier.
                     AdProvider provider = AdProvider.AdProviderFromDict(data);
-                    tier.Add(provider);
+                    if (provider != null) {
+                        tier.Add(provider);
+                    }
                 }
             }
             // Tiers where every entry was filtered out are dropped, so tier numbering can shift.
@@ -281,8 +283,8 @@ public class AdWaterfall {
     }
     
     /// <summary>
-    /// Returns null when there are no tiers. The first tier's own list is used as the accumulator,
-    /// so the other tiers' providers are appended into it.
+    /// Returns null when there are no tiers. A copy of the first tier's list is used as the accumulator,
+    /// so the other tiers' providers are appended into that copy.
     /// </summary>
     public List<AdProvider> GetAllProviders() {
         List<AdProvider> providers = null;
@@ -292,7 +294,7 @@ public class AdWaterfall {
             
             if (temp != null) {
                 if (providers == null) {
-                    providers = temp;
+                    providers = new List<AdProvider>(temp);
                 } else {
                     foreach (AdProvider tempProvider in temp) {
                         providers.Add(tempProvider);
