@@ -130,11 +130,11 @@ namespace Ads.NativeAds
                 else
                 {
                     var jsonResponse = response.responseText;
-						// Deserialize gives back null for text it cannot parse, and the cast does
-						// not guard against that.
-						var dictionary = (Dictionary<string, object>)Json.Deserialize(jsonResponse);
+						// Deserialize gives back null for text it cannot parse; that, or a
+						// value that is not an object, ends in the default waterfall.
+						var dictionary = Json.Deserialize(jsonResponse) as Dictionary<string, object>;
 
-						if (dictionary.ContainsKey(AdNativeWaterfallKey))
+						if (dictionary != null && dictionary.ContainsKey(AdNativeWaterfallKey))
 						{
 							var dictionaryValue = dictionary[AdNativeWaterfallKey] as Dictionary<string, object>;
 							if (dictionaryValue != null)
