@@ -21,9 +21,9 @@ namespace Ads.NativeAds
                 {
                     var Texts = AdAssetsNode.Texts;
 
-                    // Texts is dereferenced without a null check, so an Assets node with no Text
-                    // list would throw here.
-                    if (Texts.Any())
+                    // Texts is checked for null first, so an Assets node with no Text
+                    // list is skipped here.
+                    if (Texts != null && Texts.Any())
                     {
 
                         // Only the first entry of each type is used; duplicates of the same type
@@ -58,7 +58,7 @@ namespace Ads.NativeAds
                 if (AdActionsNode != null)
                 {
                     var AdActions = AdActionsNode.AdActions;
-                    if (AdActions.Any())
+                    if (AdActions != null && AdActions.Any())
                     {
                         var clickAdAction = AdActions.FirstOrDefault(x => x.Type == "click");
                         if (clickAdAction != null)
@@ -75,7 +75,7 @@ namespace Ads.NativeAds
                 if (AdTrackersNode != null)
                 {
                     var Trackers = AdTrackersNode.Trackers;
-                    if (Trackers.Any())
+                    if (Trackers != null && Trackers.Any())
                     {
                         foreach (var Tracker in Trackers)
                         {
