@@ -70,7 +70,10 @@ public class Alert : MonoBehaviour
     {
       _alpha = value;
       _overlaySprite.Alpha = value;
-      _currentAlertView.Alpha = value;
+      if (_currentAlertView != null)
+      {
+        _currentAlertView.Alpha = value;
+      }
     }
   }
 
@@ -84,7 +87,10 @@ public class Alert : MonoBehaviour
     set
     {
       _scale = value;
-      _currentAlertView.Scale = value;
+      if (_currentAlertView != null)
+      {
+        _currentAlertView.Scale = value;
+      }
     }
   }
 
@@ -159,12 +165,9 @@ public class Alert : MonoBehaviour
     // A second alert while one is showing is dropped, with its callback never called.
     if (_isVisible) return;
 
-    // _doNotHide is only ever set to true here and never cleared, so once an alert asks not to
-    // hide, later alerts no longer hide or clear their callback on a press.
-    if (doNotHide)
-    {
-      _doNotHide = doNotHide;
-    }
+    // _doNotHide is set for each alert, so only an alert that asks not to hide keeps its
+    // callback on a press.
+    _doNotHide = doNotHide;
     
     _onPress = onPress;
     
