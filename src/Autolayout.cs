@@ -19,6 +19,7 @@ public class Autolayout : MidaVel
 	private Vector3 _originalPosition;
 	private Vector3 _originalSize;
 	private Vector2 _originalColliderSize;
+	private int _originalFontSize;
 	public ViewFrame _parentViewFrame;
 	private Rect _parentRect;
 	private tk2dBaseSprite __sprite;
@@ -68,10 +69,14 @@ public class Autolayout : MidaVel
 			else if (this._label != null)
 			{
 				this._label.maxSize = new Vector2(value.x, value.y);
-				// Font size is multiplied by the vertical ratio on every set, not taken from an
-				// original value, so repeated sets compound. For example, size 20 with y = 1.5
-				// becomes 30.
-				this._label.fontSize = Mathf.RoundToInt((float)this._label.fontSize * y);
+				// Font size is the original font size, captured on the first set, times the
+				// vertical ratio, so repeated sets do not compound. For example, size 20 with
+				// y = 1.5 becomes 30.
+				if (this._originalFontSize == 0)
+				{
+					this._originalFontSize = this._label.fontSize;
+				}
+				this._label.fontSize = Mathf.RoundToInt((float)this._originalFontSize * y);
 			}
 			else if (this._sprite != null)
 			{
@@ -213,7 +218,7 @@ public class Autolayout : MidaVel
 	}
 	public void RevertPosition()
 	{
-		this.CachedTransform.localPosition = this._originalPosition;
+		this._position = this._originalPosition;
 	}
 	public void RevertScale()
 	{
