@@ -28,6 +28,7 @@ public static class BestHTTPURLClient
         bool _hasTimedOut;
         bool _hasCompleted;
         bool _didRetry;
+        int _attempt;
 
         public Transaction(URLRequest urlRequest, Action<URLResponse> completion)
         {
@@ -45,8 +46,9 @@ public static class BestHTTPURLClient
         {
             _hasCompleted = false;
             _hasTimedOut = false;
+            _attempt++;
 
-            // A timer from an earlier attempt is still pending and sees the reset flags too.
+            // A timer from an earlier attempt may still be pending; it ignores later attempts.
             StartTimeout();
             _httpRequest.Send();
         }
@@ -116,9 +118,10 @@ public static class BestHTTPURLClient
         #region Timeout
         private void StartTimeout()
         {
+            int attempt = _attempt;
             AutoInstantiatingSingleton<CoroutineProxy>.Instance.DelayedLambda(URLClient.timeout, () =>
                 {
-                    if (_hasCompleted)
+                    if (_hasCompleted || attempt != _attempt)
                     {
                         return;
                     }
@@ -144,7 +147,7 @@ public static class BestHTTPURLClient
             string text = null;
 
             string error = GetErrorString(httpRequest, httpResponse);
-            if (error == null)
+            if (error == null && httpResponse != null)
             {
                 text = httpResponse.DataAsText;
             }
