@@ -6,8 +6,11 @@ public class BlitzMailboxMessage : MailboxMessage
     public BlitzMailboxMessage(MailboxMessageSignature signature)
         : base(signature)
     {
-        // Expects a remainder to be set. A key with four or fewer parts leaves it null.
-        ParseDomainKey(Remainder);
+        // A remainder may be unset: a key with four or fewer parts leaves it null.
+        if (Remainder != null)
+        {
+            ParseDomainKey(Remainder);
+        }
     }
 
     private void ParseDomainKey(string domainKey)
