@@ -208,7 +208,7 @@ public class BlitzMatchingViewController : ViewController
 
 	/// <summary>
 	/// Each pass fires a request and then waits, so replies can come in after the next request has
-	/// gone out; the stop flag is set by a callback and is only checked once the wait ends.
+	/// gone out; once a reply has set the stop flag, the replies still in flight are ignored.
 	/// </summary>
 	private IEnumerator PollForMatchStatus()
 	{
@@ -216,6 +216,9 @@ public class BlitzMatchingViewController : ViewController
 		while(continuePollingForMatchStatus)
 		{
 			match.FetchMatchStatus(delegate(ModelResponse response) {
+				if (!continuePollingForMatchStatus) {
+					return;
+				}
 				// A disabled view stops polling so it shows no alerts and starts no new work.
 				if (!this.Enabled) {
 					continuePollingForMatchStatus = false;
@@ -325,12 +328,15 @@ public class BlitzMatchingViewController : ViewController
 	{
 		bool exitPolling = false;
 		DateTime previousUpdateDate;
+		// The baseline is taken once; if no update date exists, any update date that appears
+		// counts.
+		previousUpdateDate = match.updatedDate != null ? (DateTime) match.updatedDate : DateTime.MinValue;
 		while (!exitPolling) 
 		{
-			// The baseline is taken each pass; if no update date exists, the current UTC time is
-			// used, so only updates newer than now count.
-			previousUpdateDate = match.updatedDate != null ? (DateTime) match.updatedDate : DateTime.UtcNow;
 			match.FetchLastUpdate(delegate(ModelResponse response) {
+				if (exitPolling) {
+					return;
+				}
 				if (!this.Enabled) {
 					exitPolling = true;
 					return;
