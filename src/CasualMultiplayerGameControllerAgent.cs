@@ -364,7 +364,7 @@ public class CasualMultiplayerGameControllerAgent : MultiplayerGameControllerAge
 					return;
 				}
 				FilterNextGameMatches();
-				if (_nextMatches.Count == 0) {
+				if (_nextMatches == null || _nextMatches.Count == 0) {
 					HandleNoNextMatch();
 				} else {
 					GetNextMatch(false);
@@ -390,9 +390,7 @@ public class CasualMultiplayerGameControllerAgent : MultiplayerGameControllerAge
 				GameView.ctaViewManager.Show(CTAViewManager.CTAView.NextGame, _nextMatch);
 			}
 
-			// Cleared after the CTA is shown; NextMatch asserts it is set and returns early while
-			// it is null.
-			_nextMatch = null;
+			// Kept set after the CTA is shown; NextMatch asserts it is set, loads it and clears it.
 		}
 	}
 
