@@ -71,7 +71,9 @@ public class DeviceKeyboard
 		// has no null check here and needs a listener.
 		if (_touchScreenKeyboard != null)
 		{
-			KeyboardDidComplete(_touchScreenKeyboard.text);
+			string completedText = _touchScreenKeyboard.text;
+			_touchScreenKeyboard = null;
+			KeyboardDidComplete(completedText);
 		}
 	}
 }
