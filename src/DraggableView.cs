@@ -144,12 +144,11 @@ public class DraggableView : MidaVel
 
 	public void OnRelease()
 	{
+		_isDragging = false;
 		if (!ShouldHandleTouchEvents())
 		{
 			return;
 		}
-	
-		_isDragging = false;
 
 		if (onDragFinished != null)
 		{
@@ -472,10 +471,10 @@ public class DraggableView : MidaVel
 		// Returns null when there are no UI cameras. Entries are null for hit colliders without a
 		// tk2dUIItem.
 		int allCameraCount = tk2dUIManager.allCameras.Count;
+		var itemList = new System.Collections.Generic.List<tk2dUIItem>();
 		for (int i = 0; i < allCameraCount; ++i)
 		{
 			tk2dUICamera cam = tk2dUIManager.allCameras[i];
-			var itemList = new System.Collections.Generic.List<tk2dUIItem>();
 			if (cam.RaycastType == tk2dUICamera.tk2dRaycastType.Physics3D)
 			{
 				Ray ray = cam.HostCamera.ScreenPointToRay(screenPos);
@@ -500,9 +499,8 @@ public class DraggableView : MidaVel
 					}
 				}
 			}
-			return itemList.ToArray();
 		}
-		return null;
+		return allCameraCount > 0 ? itemList.ToArray() : null;
 	}
 
 }
