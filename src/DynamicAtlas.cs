@@ -231,7 +231,7 @@ public class DynamicAtlas : MonoBehaviour
 			                                 (int)rect.width, 
 			                                 (int)rect.height);
 
-			var texture = new Texture2D((int)rect.width, (int)rect.height, TextureFormat.RGB24, false);
+			var texture = new Texture2D((int)rect.width, (int)rect.height, TextureFormat.RGBA32, false);
 			texture.SetPixels(pixels);
 			texture.Apply();
 

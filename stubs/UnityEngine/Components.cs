@@ -239,7 +239,7 @@ namespace UnityEngine
         public AndroidJavaClass(string className) : base(className) { }
     }
 
-    public enum TextureFormat { RGB24 = 3 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
     public enum FontStyle { Normal }
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
     public enum HideFlags { HideInHierarchy = 1, HideAndDontSave = 61 }
