@@ -73,6 +73,7 @@ public class EmailLoginViewController : EmailRegistrationViewController
 					}
 					else if (authCode == EmailAuthStatus.NoPasswordSet)
 					{     
+						Successometer.Instance.Hide();
 						Alert.Instance.Show("No Password", "This email belongs to a user who uses Facebook to log in. Go back and log in with Facebook?",
 							"Try Again", "Go Back", delegate(int index)
 							{
@@ -84,6 +85,7 @@ public class EmailLoginViewController : EmailRegistrationViewController
 					}
 					else
 					{
+						Successometer.Instance.Hide();
 						AlertFailoverError();	
 					}
 				}
