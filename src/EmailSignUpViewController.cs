@@ -42,6 +42,7 @@ public class EmailSignUpViewController : EmailRegistrationViewController
 				}
 				else if (authCode == EmailAuthStatus.BadPasswordForEmail || authCode == EmailAuthStatus.NoPasswordSet)
 				{     
+					Successometer.Instance.Hide();
 					Alert.Instance.Show("Whoops", "Someone is already using this email address.",
 						"Try Again", "Go Back", delegate(int index)
 						{
@@ -53,6 +54,7 @@ public class EmailSignUpViewController : EmailRegistrationViewController
 				}
 				else
 				{
+					Successometer.Instance.Hide();
 					AlertFailoverError();		
 				}
 			}
