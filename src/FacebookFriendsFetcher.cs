@@ -61,9 +61,9 @@ public class FacebookFriendsFetcher
             if (CompleteIfNoNext(hasNext))
                 return;
 
-            // The next offset is the number of kept friends, not of records requested; with
-            // filtering, e.g. 50 requested and 30 kept, the next request starts at 30.
-            _offset = _facebookFriends.Count;
+            // The next offset advances by the number of records requested, not of kept friends; with
+            // filtering, e.g. 50 requested and 30 kept, the next request starts at 50.
+            _offset += BatchLimit;
             FetchRecursive();
         });
     }
