@@ -273,7 +273,11 @@ public class FacebookFriendsTableController : TableController
 		if (_connectedUsers.Count > 1)
 		{
 			// Case is ignored by lowering both names, so "adam" and "Bob" sort as a, b.
-			_connectedUsers.Sort((x, y) => String.Compare(x.LongDisplayName.ToLower(), y.LongDisplayName.ToLower()));
+			_connectedUsers.Sort((x, y) =>
+			{
+				if (x == null || y == null) return (x == null).CompareTo(y == null);
+				return String.Compare(x.LongDisplayName.ToLower(), y.LongDisplayName.ToLower());
+			});
 		}
 	}
 }
