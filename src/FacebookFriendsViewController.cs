@@ -282,6 +282,7 @@ public class FacebookFriendsViewController : ViewController
 			if (matchSetupViewController != null)
 			{
 				// The shared match object is mutated, so the opponent persists on it after setup.
+				match.isRandom = false;
 				match.opponentParticipant = new Participant(opponent);
 				matchSetupViewController.match = match;
 			}
