@@ -221,9 +221,9 @@ public static class FacebookManager
 			LogFacebookState("FB.Init() Completion (OnInit)");
 		}
 
-		// If initialisation fails, the queued handlers are kept and _isIniting stays true, so
-		// later Init calls only queue more.
-		if (FB.IsInitialized)
+		// If initialisation fails, the queued handlers are answered with false and _isIniting is
+		// cleared, so a later Init call can try again.
+		if (_isIniting)
 		{
 			_hasInited = FB.IsInitialized;
 			_isIniting = false;
