@@ -72,8 +72,7 @@ public class FakeFacebookManager
 
 	static string _usersResponse = 
 @"{
-	""data"": [
-    }],
+	""data"": [],
 	""paging"": {
 	""next"": """"
 	},
