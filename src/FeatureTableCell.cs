@@ -19,6 +19,8 @@ public class FeatureTableCell : TableCell
     public event Action<FeatureTableCell> FeatureImageDidLoad;
 	
 	private Feature _feature;
+	private Feature _actionFeature;
+	private bool _actionHandlerAdded;
 	
 	public override void Awake()
     {
@@ -49,6 +51,7 @@ public class FeatureTableCell : TableCell
 	private IEnumerator SetFeatureCoroutine(Feature feature)
 	{
 		DeleteOldSprite();
+		_actionFeature = null;
 		
 		String url = feature.imageURLString;
 		// The HD image is used when the sprite platform is "2x".
@@ -65,6 +68,13 @@ public class FeatureTableCell : TableCell
 			// On a failed download the cell keeps no image and no tap action.
 			yield break;
 		}
+		
+		if (_feature != feature)
+		{
+			yield break;
+		}
+		
+		DeleteOldSprite();
 			
 		// The pivot is half the texture size, so the sprite is anchored at its centre.
 		GameObject spriteObject = tk2dSprite.CreateFromTexture(imageRequest.texture, tk2dSpriteCollectionSize.PixelsPerMeter(1.0f), 
@@ -83,12 +93,20 @@ public class FeatureTableCell : TableCell
 			FeatureImageDidLoad(this);
 		}
 						
-		// Each successful load adds another handler, so a cell given several features fires every
-		// earlier action on tap.
-		CellPressed += delegate
+		// One handler is added on the first successful load; it runs the action of the feature whose
+		// image is shown, and nothing while a new image loads or after it fails.
+		_actionFeature = feature;
+		if (!_actionHandlerAdded)
 		{
-			CalloutAction.DoAction(feature.action, feature.actionURLString);
-		};
+			_actionHandlerAdded = true;
+			CellPressed += delegate
+			{
+				if (_actionFeature != null)
+				{
+					CalloutAction.DoAction(_actionFeature.action, _actionFeature.actionURLString);
+				}
+			};
+		}
 
 	}
 	
