@@ -63,6 +63,7 @@ public class GameBlocker : MidaVel
   /// </summary>
   public void Start()
   {
+    _isOn = this.CachedGameObject.activeSelf;
     this.IsOn = false;
   }
 }
