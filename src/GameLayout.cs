@@ -127,9 +127,9 @@ public static class GameLayout  {
 		// The hidden boneyard sits a full screen width to the right, which is off screen. It keeps
 		// the same y and z as the visible position so the slide is horizontal only.
 		BoneyardHiddenPos				= new Vector3 (screenRect.width, 12, -10);
-		// The boneyard's left edge is placed so its 276-unit width is centred on the screen. This
-		// depends on the screen origin being at the centre.
-		BoneyardVisiblePos				= new Vector3 (screenRect.width / 2 - BoneyardWidth / 2, BoneyardHiddenPos.y, -10);
+		// The boneyard's origin is its centre (BoneyardRect and the tile slots lie around it), so
+		// its 276-unit width is centred on the screen at the screen rect's centre.
+		BoneyardVisiblePos				= new Vector3 (screenRect.center.x, BoneyardHiddenPos.y, -10);
 		BoneyardRect					= new Rect 	 (-BoneyardWidth/2, 
 															-BoneyardHeight/2,
 															BoneyardWidth,
