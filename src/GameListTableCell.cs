@@ -286,6 +286,7 @@ public class GameListTableCell : LargeSkinnedTableCell
 		{
 			if (enable)
 			{
+				nudgeButton.OnTap -= HandleNudgeButton;
 				nudgeButton.OnTap += HandleNudgeButton;
 			}
 			else
@@ -326,17 +327,16 @@ public class GameListTableCell : LargeSkinnedTableCell
     {
         if (isChallenge)
         {
-			FormatForCellType(CellType.Challenge);
+			Type = CellType.Challenge;
         }
         else
         {
-			FormatForCellType(CellType.Match);
+			Type = CellType.Match;
         }
     }
     
     /// <summary>
-    /// Sets visibility of every label for the given type; it does not store the type in _type, so
-    /// Layout sees the old value when called via SetIsChallenge.
+    /// Sets visibility of every label for the given type; it does not store the type in _type.
     /// </summary>
     public void FormatForCellType(CellType type)
     {
