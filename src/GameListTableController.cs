@@ -235,7 +235,7 @@ public class GameListTableController : TableController
         }
         else if (sectionType == GameSectionType.Social)
         {
-            return Global.Platform == Platform.Mobile ? section.WebSectionHeight : section.SectionHeight;
+            return Global.Platform == Platform.Mobile ? section.SectionHeight : section.WebSectionHeight;
         }
         else if (sectionType == GameSectionType.MyTurn)
         {
