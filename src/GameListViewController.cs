@@ -193,6 +193,7 @@ public class GameListViewController : ViewController {
                 LocalFacebookUser.Instance.FetchFriends((ModelResponse response) => {
                     // NOTE: Something weird happens when we have Successometer up and transition to another page, so we need to ensure this page is still active and this code is still relevant.
                      if (!Enabled) {
+                        Successometer.Instance.Hide();
                         return;
                     }
 
