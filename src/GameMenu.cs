@@ -234,6 +234,9 @@ public class GameMenu : MidaVel {
 				MuteButton.CachedTransform.localPosition = new Vector3(MuteButton.CachedTransform.localPosition.x, buttonYPosition - 2 * _buttonHeight, MuteButton.CachedTransform.localPosition.z);
 			}
 			MuteButton.CachedGameObject.SetActive(true);
+		} else if (_multiplayerMatch.isMuted && hasOpponent) {
+			UnMuteButton.CachedTransform.localPosition = new Vector3(UnMuteButton.CachedTransform.localPosition.x, buttonYPosition - 1 * _buttonHeight, UnMuteButton.CachedTransform.localPosition.z);
+			UnMuteButton.CachedGameObject.SetActive(true);
 		}
 	}
 
