@@ -39,13 +39,15 @@ public class GameSetupViewController : ViewController
 
   private float _initialSartGameButtonYPosition = 134;
 
+  private Match _matchBeforeDisappear;
+
 	private static string VariantKey = "GameSetupViewController.VariantKey";
 	private static string WinScoreKey = "GameSetupViewController.WinScoreKey";
 	private static string DifficultyKey = "GameSetupViewController.DifficultyKey";
 
   /// <summary>
-  /// The match being set up is handed in through matchToStart before the view appears and cleared
-  /// when this view disappears.
+  /// The match being set up is handed in through matchToStart before the view appears, cleared
+  /// when this view disappears and restored when it returns by the back button.
   /// </summary>
   [HideInInspector] public Match matchToStart;
   private Match Match
@@ -96,6 +98,9 @@ public class GameSetupViewController : ViewController
 	{
 		base.ViewDidAppear(fromBackButton);
 
+		if (fromBackButton && this.Match == null)
+			this.Match = _matchBeforeDisappear;
+
 		SetRightNavBarButtonAction(() => this.ShowHelp());
 
 		SetToggles();
@@ -106,6 +111,7 @@ public class GameSetupViewController : ViewController
 	public override void ViewDidDisappear()
 	{
 		base.ViewDidDisappear();
+    _matchBeforeDisappear = this.Match;
     this.Match = null;
 	}
 
