@@ -95,9 +95,12 @@ public class Label : MidaVel
 
 	public Vector2 PredictSize(string text)
 	{
+		int _liveFontSize = fontSize;
 		string _t = Process(text);
 		DynamicTextFormatter formatter = new DynamicTextFormatter(this, DText);
-		return formatter.CalculatePrintedSize(_t);
+		Vector2 size = formatter.CalculatePrintedSize(_t);
+		if (fontSize != _liveFontSize) fontSize = _liveFontSize;
+		return size;
 	}
 
 	public void Awake()
