@@ -17,13 +17,13 @@ public class LockedRoundModal : EndRoundModal
 		if(whoScoredTitle != null){
 			whoScoredTitle.SetActive(true);
 		}
-		if(scoreText != null){
+		if(whoScoredText != null){
 		// The same name goes to the front and back labels so both layers match; the default is an
 		// empty name.
-		scoreText.text = name;
+		whoScoredText.text = name;
 		}
-		if(scoreBackText != null){
-		scoreBackText.text = name;
+		if(whoScoredBackText != null){
+		whoScoredBackText.text = name;
 		}
 	}
 }
