@@ -281,9 +281,8 @@ public class Match : ModelBase
     private void SetWinScoreLevelFromMask()
     {
         int winScoreLevelMask = MatchTypeMask & 0xFF00;
-        // The loop stops at Blitz, so a Tutorial bit is never decoded and the previous level
-        // stays. With no break, the highest matching bit among Low to Blitz wins.
-        for (Match.WinScoreLevelType t = Match.WinScoreLevelType.Low; t <= Match.WinScoreLevelType.Blitz; t = (Match.WinScoreLevelType) ((int) t + 1))
+        // With no break, the highest matching bit among Low to Tutorial wins.
+        for (Match.WinScoreLevelType t = Match.WinScoreLevelType.Low; t <= Match.WinScoreLevelType.Tutorial; t = (Match.WinScoreLevelType) ((int) t + 1))
         {
             if ((winScoreLevelMask & MaskForWinScoreLevel(t)) != 0)
             {
