@@ -52,30 +52,20 @@ public class MatchTypeSelectViewController : ViewController
     {
         System.Action<LanroRia.JsonResponse> callback = delegate(LanroRia.JsonResponse response)
         {
-            // A reply that arrives while the screen is disabled is dropped and never sets the
-            // checked flag, so a Blitz tap waiting on it would keep waiting.
-            if (Enabled)
+            // A reply that arrives while the screen is disabled is still read, so a Blitz tap
+            // waiting on it goes on; only the button is left alone then.
+            ModelResponse modelResponse = new ModelResponse(response as LanroRia.Response);
+            _hasCheckedBlitzAvailability = true;
+
+            // A successful reply without an "available" entry leaves Blitz unavailable.
+            if (modelResponse.IsSuccess && response.Data != null && response.Data.ContainsKey("available"))
             {
-                ModelResponse modelResponse = new ModelResponse(response as LanroRia.Response);
-                _hasCheckedBlitzAvailability = true;
+                _isBlitzAvailable = (bool) response.Data["available"];
+            }
 
-                if (modelResponse.IsSuccess)
-                {
-                    // A successful reply without an "available" entry leaves Blitz unavailable.
-                    if (response.Data != null && response.Data.ContainsKey("available"))
-                    {
-                        _isBlitzAvailable = (bool) response.Data["available"];
-                    }
-
-                    if (_isBlitzAvailable == false)
-                    {
-                        DisableBlitzAvailability();
-                    }
-                }
-                else
-                {
-                    DisableBlitzAvailability();
-                }
+            if (Enabled && _isBlitzAvailable == false)
+            {
+                DisableBlitzAvailability();
             }
         };
 
@@ -141,8 +131,7 @@ public class MatchTypeSelectViewController : ViewController
             Alert.Instance.Show("Blitz Challenge", "You have a pending blitz challenge!", "Decline", "Accept",
                 delegate(int buttonIndex)
                 {
-                    // Button index 1 is "Accept"; the accepted match is built without the pending
-                    // match ID.
+                    // Button index 1 is "Accept"; the matching screen picks up the pending match ID.
                     if (buttonIndex == 1)
                     {
                         BlitzMultiplayerMatch match = new BlitzMultiplayerMatch();
