@@ -82,11 +82,11 @@ public static class MathMeldarex
         }
 
         // When K exceeds N - n, every draw holds at least K - (N - n) hits, and the lower bound is
-        // set to that. For example, N=10, n=8, K=5 gives 3.
+        // raised to that if it is lower. For example, N=10, n=8, K=5 gives 3.
         int maxValueForMin = populationSize - sampleSize;
         if(numberOfOccurencesInPopulation > maxValueForMin)
         {
-            minNumberOfOccurencesInSample = numberOfOccurencesInPopulation - maxValueForMin;
+            minNumberOfOccurencesInSample = Math.Max(minNumberOfOccurencesInSample, numberOfOccurencesInPopulation - maxValueForMin);
         }
 
         double n_total = MathMeldarex.Factorial(numberOfOccurencesInPopulation);
