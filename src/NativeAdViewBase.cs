@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -251,7 +252,7 @@ public class NativeAdViewBase : MonoBehaviour
     private void RenderRating(string value, tk2dSprite[] ratingSprites)
     {
         var rating = 0.0;
-        double.TryParse(value, out rating);
+        double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out rating);
 
         for (var i = 4; i >= 0; i--)
         {
