@@ -181,6 +181,7 @@ public class NavBar : MonoBehaviour
         set
         {
             ClearRightContextButtonAction();
+            ClearRightContextButtonDisabledAction();
 
             _rightContextButtonMode = value;
 
