@@ -86,17 +86,18 @@ public class NavigationController : MidaVel
 			return;
 		}
 
-		// At least one screen must remain. For example, with 5 screens and amount 3, two are
-		// destroyed at once, the third slides out, and 2 remain.
+		// At least one screen must remain. For example, with 5 screens and amount 3, the top
+		// slides out, the two beneath it are destroyed at once, and 2 remain.
 		if (_stack.Count > amount && CurrentViewController.ShouldGoBack() == true)
 		{
+			ViewController top = _stack.Pop();
 			for (int i = 0; i < amount-1; i++)
 			{
 				ViewController old = _stack.Pop();
 				GameObject.Destroy(old.CachedGameObject);
                 UnloadUnusedAssets();
 			}
-            TransitionToViewController(_stack.Pop(), _stack.Peek(), ViewController.TransitionStyle.SlideFromLeft, true);
+            TransitionToViewController(top, _stack.Peek(), ViewController.TransitionStyle.SlideFromLeft, true);
 		}
 	}
 
@@ -137,15 +138,18 @@ public class NavigationController : MidaVel
         }
         else
         {
-            oldViewController.ViewWillDisappear();
-            oldViewController.Enabled = false;
-
-            // On a push the old screen stays on the stack beneath the new one, so here it is only
-            // disabled.
-            if (!_stack.Contains(oldViewController))
+            if (oldViewController != null)
             {
-                GameObject.Destroy(oldViewController.CachedGameObject);
-                UnloadUnusedAssets();
+                oldViewController.ViewWillDisappear();
+                oldViewController.Enabled = false;
+
+                // On a push the old screen stays on the stack beneath the new one, so here it is only
+                // disabled.
+                if (!_stack.Contains(oldViewController))
+                {
+                    GameObject.Destroy(oldViewController.CachedGameObject);
+                    UnloadUnusedAssets();
+                }
             }
 
             newViewController.Enabled = true;
