@@ -25,16 +25,18 @@ public class OperationQueue : MonoBehaviour
     
     /// <summary>
     /// The queue is assigned before the coroutine starts because completion reports back through
-    /// it. Only an operation that is alone after canceled ones are dropped starts here; later ones
+    /// it. Only an operation added to an idle queue, and not already canceled, starts here; later ones
     /// wait for OperationCompleted.
     /// </summary>
     public void Add(BaseOperation op)
     {
+        bool idle = _operations.Count == 0;
         _operations.Add(op);
         op.Queue = this;
         
-        RemoveCanceled();
-        if (_operations.Count == 1)
+        if (idle)
+            RemoveCanceled();
+        if (idle && _operations.Count == 1)
         {
             NotificationCenter.Instance.PostNotification(NotificationType.OperationQueueStarted, this);
             StartCoroutine(op.Start());
