@@ -4,8 +4,8 @@ public class PrepareVideoAdViewController : ViewController
 
 	public void Awake()
 	{
-		// Subscribed in Awake but removed in ViewDidDisappear, so after one disappearance this
-		// screen no longer hears ad results.
+		// Subscribed in Awake, renewed in ViewDidAppear and removed in ViewDidDisappear, so this
+		// screen hears ad results whenever it is shown.
 		BrivaVexManager.FinishedWatchingVideoAd += FinishedWatchingVideoAdEventHandler;
 		BrivaVexManager.DidNotFinishWatchingVideoAd += DidNotFinishWatchingVideoAdEventHandler;
 	}
@@ -13,6 +13,11 @@ public class PrepareVideoAdViewController : ViewController
 	public override void ViewDidAppear(bool fromBackButton)
 	{
 		base.ViewDidAppear(fromBackButton);
+
+		BrivaVexManager.FinishedWatchingVideoAd -= FinishedWatchingVideoAdEventHandler;
+		BrivaVexManager.DidNotFinishWatchingVideoAd -= DidNotFinishWatchingVideoAdEventHandler;
+		BrivaVexManager.FinishedWatchingVideoAd += FinishedWatchingVideoAdEventHandler;
+		BrivaVexManager.DidNotFinishWatchingVideoAd += DidNotFinishWatchingVideoAdEventHandler;
 
 		if (fromBackButton)
 		{
