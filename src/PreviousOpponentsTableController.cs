@@ -153,6 +153,7 @@ public class PreviousOpponentsTableController : TableController
 			// player's most frequent opponents come first.
 			_opponents.Sort(delegate(User x, User y)
 			{
+				if (x == null || y == null) return (x == null).CompareTo(y == null);
 				return y.Stats.LocalUserStatsAgainst.TotalMatchesCompleted.CompareTo(
 					x.Stats.LocalUserStatsAgainst.TotalMatchesCompleted);
 			});
@@ -162,6 +163,7 @@ public class PreviousOpponentsTableController : TableController
 
 		_opponents.Sort(delegate(User x, User y)
 		{
+			if (x == null || y == null) return (x == null).CompareTo(y == null);
 			// Lowercasing before comparing makes the name order ignore case.
 			return x.ShortDisplayName.ToLower().CompareTo(y.ShortDisplayName.ToLower());
 		});
