@@ -202,7 +202,11 @@ public static class RatePrompt
 	{
 		if (ObscuredPrefs.HasKey(_updateOrLastPromptDateKey))
 		{
-			_updateOrLastPromptDate = DateTime.Parse(ObscuredPrefs.GetString(_updateOrLastPromptDateKey));
+			if (!DateTime.TryParse(ObscuredPrefs.GetString(_updateOrLastPromptDateKey), out _updateOrLastPromptDate))
+			{
+				// A saved date that no longer parses restarts the waiting period at this launch.
+				_updateOrLastPromptDate = DateTime.Now;
+			}
 		} else {
 			// With no saved date, the waiting period starts at this launch.
 			_updateOrLastPromptDate = DateTime.Now;
@@ -215,7 +219,7 @@ public static class RatePrompt
 
 	private static void SaveToPlayerPrefs()
 	{
-		// The date is written with ToString and read with DateTime.Parse, both using the current
+		// The date is written with ToString and read with DateTime.TryParse, both using the current
 		// culture's format.
 		ObscuredPrefs.SetString(_updateOrLastPromptDateKey, _updateOrLastPromptDate.ToString());
 		ObscuredPrefs.SetInt(_currentBuildKey, _currentBuild);

@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 public class StartTests
@@ -18,6 +19,21 @@ public class StartTests
             Assert.Contains("\"Log In\"", screen);
             Assert.True(server.WaitFor("GET /config/v1.0/domino/config"), server.Log);
             Assert.DoesNotContain("Exception", device.Log);
+        }
+    }
+
+    [Fact]
+    public void ARatePromptDateSavedInAnotherRegionsFormatStillStarts()
+    {
+        using (var server = new ServerProcess())
+        {
+            string data = Directory.CreateTempSubdirectory("domino-device").FullName;
+            File.WriteAllText(Path.Combine(data, "playerprefs.json"),
+                "{\"RatePrompt._updateOrLastPromptDate\":{\"t\":\"s\",\"v\":\"25/12/2025 22:00:00\"}}");
+            using (var device = GameProcess.OnWelcome(server, data))
+            {
+                Assert.DoesNotContain("Exception", device.Log);
+            }
         }
     }
 }
