@@ -399,8 +399,8 @@ public class RemoteConfigService : BaseConfigService
                 // An empty object leaves the existing banner waterfall unchanged. Unlike
                 // AdWaterfallConfigService, an empty entries list is stored as is, with no
                 // fallback to defaults.
-                if (bannerSettingsDict.Keys.Any()) {				
-                    List<object> adDictList = bannerSettingsDict[AdWaterfallEntries] as List<object>;
+                if (bannerSettingsDict != null && bannerSettingsDict.Keys.Any()) {				
+                    List<object> adDictList = bannerSettingsDict.ContainsKey(AdWaterfallEntries) ? bannerSettingsDict[AdWaterfallEntries] as List<object> : null;
                     var adWaterfall = CreateAdWaterfall(adDictList);
                     
                     // WFID
@@ -416,8 +416,8 @@ public class RemoteConfigService : BaseConfigService
                 // Grab the settings
                 var interstitialSettingsDict = configPayload[AdInterstitialWaterfallKey] as Dictionary<string, object>;
 
-                if (interstitialSettingsDict.Keys.Any()) {				
-                    List<object> adDictList = interstitialSettingsDict[AdWaterfallEntries] as List<object>;
+                if (interstitialSettingsDict != null && interstitialSettingsDict.Keys.Any()) {				
+                    List<object> adDictList = interstitialSettingsDict.ContainsKey(AdWaterfallEntries) ? interstitialSettingsDict[AdWaterfallEntries] as List<object> : null;
                     var adWaterfall = CreateAdWaterfall(adDictList);
                     
                     // WFID
@@ -433,8 +433,8 @@ public class RemoteConfigService : BaseConfigService
                 // Grab the settings
                 var videoSettingsDict = configPayload[AdVideoWaterfallKey] as Dictionary<string, object>;
 
-                if (videoSettingsDict.Keys.Any()) {               
-                    List<object> adDictList = videoSettingsDict[AdWaterfallEntries] as List<object>;
+                if (videoSettingsDict != null && videoSettingsDict.Keys.Any()) {               
+                    List<object> adDictList = videoSettingsDict.ContainsKey(AdWaterfallEntries) ? videoSettingsDict[AdWaterfallEntries] as List<object> : null;
                     var adWaterfall = CreateAdWaterfall(adDictList);
                     
                     // WFID
