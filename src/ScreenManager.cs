@@ -61,7 +61,10 @@ public class ScreenManager : MonoBehaviour
 
 	public void Update()
 	{
-		CompensateForAndroidKeyboard();
+		if (Global.Platform != Platform.Web)
+		{
+			CompensateForAndroidKeyboard();
+		}
 	}
 
 	private void SetSpriteResolution()
