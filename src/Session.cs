@@ -253,7 +253,6 @@ public class Session
                     if (success.IsSuccess && authStatus == FacebookAuthStatus.OK)
                     {
                         AnalyticsManager.Instance.TrackEvent(AnalyticsKey.Login, AnalyticsKey.AuthType, AnalyticsKey.AuthTypeFacebook);
-                        CompleteSuccessfulRegisteredUserLogin();
                     }
 
                     // SessionDidOpen and completion run whether or not the login succeeded.
