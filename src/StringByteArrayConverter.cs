@@ -13,12 +13,12 @@ public static class StringByteArrayConverter {
         try
         {
             dataToSend = Encoding.UTF8.GetBytes(message);        // converts the string to byte array
-            // Encoding to Base64 and decoding again gives back the same bytes, so the result
-            // equals the plain UTF-8 bytes either way.
+            // With the Base64 flag set, the message itself is decoded from Base64 instead,
+            // so the result is the decoded payload.
             if (isBase64)
             {
-                // converts the byte array to base 64 string
-                string base64String = Convert.ToBase64String(dataToSend);
+                // takes the message as a base 64 string
+                string base64String = message;
                 // converts the base 64 string to byte array
                 dataToSend = Convert.FromBase64String(base64String);
             }
