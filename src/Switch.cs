@@ -73,6 +73,7 @@ public class Switch : MonoBehaviour {
 	public void Start () 
 	{
 		button.OnTap += HandleOnTap;
+		IsOn = _isOn;
 	}
 	
 	#endregion
