@@ -438,6 +438,7 @@ public abstract class TableController : MidaVel {
 			footer = (GameObject)Instantiate(footer, Vector3.zero, Quaternion.identity);
 			footer.transform.parent = sectionInfo.Section.Transform;
 			footer.transform.localPosition = new Vector3(0, sectionInfo.FooterYPosition, footer.transform.localPosition.z);
+			ConfigureFooter(footer, sectionIndex);
 		}
 	}
 	
