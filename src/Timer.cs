@@ -13,6 +13,7 @@ public class Timer
 
     private bool _isRunning;
     private float _elapsed;
+    private int _generation;
 
     /// <summary>
     /// Initializes a new instance of the <see cref="Timer"/> class.
@@ -50,6 +51,7 @@ public class Timer
             return;
 
         _isRunning = true;
+        _generation++;
         AutoInstantiatingSingleton<CoroutineProxy>.Instance.StartCoroutine(Run());
     }
 
@@ -79,7 +81,8 @@ public class Timer
     /// <returns>The run.</returns>
     public IEnumerator Run()
     {
-        while (_isRunning)
+        int generation = _generation;
+        while (_isRunning && generation == _generation)
         {
             // Counts scaled frame time, so the timer slows or stops with Time.timeScale.
             _elapsed += Time.deltaTime;
@@ -87,6 +90,8 @@ public class Timer
             // several intervals. Lambda must not be null.
             if (_elapsed > Interval)
             {
+                if (!Repeats)
+                    _isRunning = false;
                 Lambda();
                 // Subtracting keeps the overshoot: Interval 1 and frames of 0.4 give 0.4, 0.8,
                 // 1.2, then fire with 0.2 carried.
