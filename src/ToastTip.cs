@@ -186,19 +186,20 @@ public class ToastTip : ToastBase
 	{
 		Alpha = 0;
 		RemoveHighlights();
-		CallDismissHandler();
-		
 		CachedGameObject.SetActive(false);
+		
+		CallDismissHandler();
 	}
 	
 	/// <summary>
-	/// Cleared after the call so a second Dismiss does not run the handler again.
+	/// Cleared before the call so a second Dismiss does not run the handler again.
 	/// </summary>
 	private void CallDismissHandler()
 	{
 		if (_dismissHandler == null) return;
 		
-		_dismissHandler();
+		Action handler = _dismissHandler;
 		_dismissHandler = null;
+		handler();
 	}
 }
