@@ -8,9 +8,9 @@ public static class UITableExtensions
     /// </summary>
     public static Vector2 Size(this UITable table) 
     {
-        // With columns 0, every child sits in one row. With 5 children and 2 columns, rows = 5/2+1
+        // With columns 0, every child sits in one row. With 5 children and 2 columns, rows = (5+1)/2
         // = 3.
-        int rows = table.columns > 0 ? table.children.Count / table.columns + 1 : 1;
+        int rows = table.columns > 0 ? Mathf.Max(1, (table.children.Count + table.columns - 1) / table.columns) : 1;
         int columns = table.columns > 0 ? table.columns : table.children.Count;
 
         Bounds[] bounds = new Bounds[columns];
