@@ -106,8 +106,9 @@ public static class UnityURLClient
 
         private void StartTimeout()
         {
+            bool isRetry = _didRetry;
             AutoInstantiatingSingleton<CoroutineProxy>.Instance.DelayedLambda(URLClient.timeout, () => {
-                if(_hasCompleted) {
+                if(_hasCompleted || (_didRetry && ! isRetry)) {
                     return;
                 } else if(retryOnTimeout) {
                     bool shouldCancel = Retry();
