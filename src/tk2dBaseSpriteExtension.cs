@@ -24,11 +24,11 @@ public static class tk2dBaseSpriteExtension
         }
         else if (slicedSprite != null)
         {                        
-            slicedSprite.dimensions = expectedRenderSize;
+            slicedSprite.dimensions = new UnityEngine.Vector2(pixelSize.x, pixelSize.y);
         }
         else if (tiledSprite != null)
         {
-            tiledSprite.dimensions = expectedRenderSize;
+            tiledSprite.dimensions = new UnityEngine.Vector2(pixelSize.x, pixelSize.y);
         }
     }
 
