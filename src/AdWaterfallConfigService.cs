@@ -65,10 +65,13 @@ public class AdWaterfallConfigService : BaseConfigService
             else
             {
                 var responseText = response.responseText;
-                // A direct cast, so a non-object JSON root throws InvalidCastException instead of
-                // failing softly. A null deserialize result would then fail inside
-                // PopulateFromDictionary.
-                var responseDict = (Dictionary<string, object>)MiniJSON.Json.Deserialize(responseText);
+                // Text that does not parse, or a JSON root that is not an object, fails softly.
+                var responseDict = MiniJSON.Json.Deserialize(responseText) as Dictionary<string, object>;
+                if (responseDict == null)
+                {
+                    completion(ModelResponse.Fail);
+                    return;
+                }
                 PopulateFromDictionary(adType, responseDict);
                 completion(ModelResponse.Success);
                 return;
