@@ -592,9 +592,8 @@ public abstract class MultiplayerGameControllerAgent : IGameControllerAgent
             StopPollingForUpdate();
             return;
         }
-        // With no known update date, the current time is the baseline, so only updates newer than
-        // now start a reload.
-        DateTime previousUpdate = MultiplayerMatch.updatedDate ?? DateTime.UtcNow;
+        // With no known update date, any update date the server reports starts a reload.
+        DateTime previousUpdate = MultiplayerMatch.updatedDate ?? DateTime.MinValue;
         MultiplayerMatch.FetchLastUpdate(response =>
         {
             if (!Melvenex.Assert.IsNotNull(MultiplayerMatch, "Polling: MultiplayerMatch.FetchLastUpdate: Match==null"))
