@@ -105,8 +105,8 @@ public class PushNotificationSettingsController : MonoBehaviour
 	
 	public void EnabledSwitchChanged(Switch buttonSwitch, bool isOn)
 	{
-		// The preference changes before the server answers; on failure only the switch is turned
-		// back, and the stored value stays on and dirty.
+		// The preference changes before the server answers; on failure the switch is turned back
+		// off, and its change event turns the stored value back too.
 		Preferences.AreEnabled = isOn;
 		
 		if(!isOn)
