@@ -73,8 +73,8 @@ public class SearchUsersViewController : ViewController
 				{
 					if (searchState == SearchState.Found)
 					{
-						// Compares object references, so the match depends on the fetched user
-						// being the same instance as the local user.
+						// User's == compares uuids, so the fetched user, a separate instance,
+						// matches the local user when it is the same player.
 						if (_user == LocalUser.Instance)
 						{
                             Alert.OnPress alertDelegate 
