@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// Sign-up/login prompt that reports one choice and then destroys itself.
 /// </summary>
-public class AccountValuePrompt : MidaVel {
+public class AccountValuePrompt : BehaviourBase {
   public StandardButton signupButton;
   public StandardButton cancelButton;
   public StandardButton loginButton;

@@ -8,7 +8,7 @@ public class AlertViewData
   public string[] buttonTexts;
 }
 
-public class AlertView : MidaVel
+public class AlertView : BehaviourBase
 {
   public delegate void OnPress(int buttonIndex);
 

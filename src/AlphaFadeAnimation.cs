@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [RequireComponent(typeof(AlphaGroup))]
-public class AlphaFadeAnimation : MidaVel
+public class AlphaFadeAnimation : BehaviourBase
 {
   private AlphaGroup _fadeAlpha;
   

@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Fades and shrinks the rematch buttons while shortening the background panel beneath them.
 /// </summary>
-public class AnimateRematchButtons : MidaVel
+public class AnimateRematchButtons : BehaviourBase
 {
     public tk2dSlicedSprite background;
 

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
 
-public class AppController : MidaVel {
+public class AppController : BehaviourBase {
 
 	public static AppController Instance;
 

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// Plays game sounds through the AudioSources on this object. Instance is set in Awake and cleared
 /// on destroy.
 /// </summary>
-public class AudioManager : MidaVel
+public class AudioManager : BehaviourBase
 {
 	public static AudioManager Instance;
 	

@@ -6,7 +6,7 @@ using UnityEngine;
 /// ancestor ViewFrame. Each axis either keeps its size, keeps a left/bottom or right/top margin, or
 /// scales with the parent.
 /// </summary>
-public class Autolayout : MidaVel
+public class Autolayout : BehaviourBase
 {
 	public bool FixedWidth;
 	public bool FixedLeftMargin;

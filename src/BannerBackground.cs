@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Holds the tiled background sprite for banner ads; it does nothing at start.
 /// </summary>
-public class BannerBackground : MidaVel
+public class BannerBackground : BehaviourBase
 {
     public tk2dTiledSprite TiledSprite;
 

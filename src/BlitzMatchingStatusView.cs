@@ -5,7 +5,7 @@ using System;
 /// Label text for the matching screen. A joined status is held back until a challenged status has
 /// shown for at least 2 seconds.
 /// </summary>
-public class BlitzMatchingStatusView : MidaVel {
+public class BlitzMatchingStatusView : BehaviourBase {
 
   public Label matchingStatusLabel;
 

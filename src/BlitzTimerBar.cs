@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class BlitzTimerBar : MidaVel
+public class BlitzTimerBar : BehaviourBase
 {
 	public tk2dSlicedSprite bar;
 	public tk2dSlicedSprite background;

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class BlitzTimers : MidaVel
+public class BlitzTimers : BehaviourBase
 {
     public BlitzTimerBar playerTimerBar; // player bar
     public BlitzTimerBar opponentTimerBar; // opponent bar

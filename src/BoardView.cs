@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class BoardView : MidaVel
+public class BoardView : BehaviourBase
 {
     [HideInInspector]
     public Vector2 Center;

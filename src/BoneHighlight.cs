@@ -5,7 +5,7 @@ using System;
 /// A one-shot flash: the highlight grows and fades out while the glow fades in, pulses, and then
 /// fades out. After that it hides itself and calls completion.
 /// </summary>
-public class BoneHighlight : MidaVel
+public class BoneHighlight : BehaviourBase
 {
     public tk2dSprite highlight;
     public tk2dSlicedSprite glow;

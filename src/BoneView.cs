@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using System.Collections;
 
-public class BoneView : MidaVel
+public class BoneView : BehaviourBase
 {
     public const string AboveBoardShadowSpriteName = "shadow-hover";
     public const float AboveBoardShadowAngle = -60f;

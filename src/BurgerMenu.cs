@@ -4,7 +4,7 @@ using UnityEngine;
 /// Side menu controller. Wires each optional button to its action and repositions rows whenever the
 /// session, ad-free state or autolayout changes.
 /// </summary>
-public class BurgerMenu : MidaVel {
+public class BurgerMenu : BehaviourBase {
 	public Button BetaFeedbackButton;
 	public Button BuyAdFreeButton;
 	public Label BuyAdFreeLabel;

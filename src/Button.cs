@@ -4,7 +4,7 @@ using UnityEngine;
 
 [RequireComponent(typeof(tk2dUIItem))]
 [RequireComponent(typeof(BoxCollider2D))]
-public class Button : MidaVel
+public class Button : BehaviourBase
 {
 	public event Action<Button> OnTap;
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class ButtonNameChange : MidaVel
+public class ButtonNameChange : BehaviourBase
 {
 	public Label buttonLabel;
 	public Label pressedButtonLabel;

@@ -6,7 +6,7 @@ using Ads.NativeAds;
 /// Coordinates the post-turn prompts (next game or challenge), the native ad beside them and the
 /// reveal button that brings them back after the player closes them.
 /// </summary>
-public class CTAViewManager : MidaVel
+public class CTAViewManager : BehaviourBase
 {
     /// <summary>
     /// Named flags for the animated and keepHidden arguments of HideAll, so call sites read as

@@ -4,7 +4,7 @@ using UnityEngine;
 /// One object that survives scene loads, for code that is not a MonoBehaviour to run coroutines
 /// and delayed lambdas on.
 /// </summary>
-public class CoroutineProxy : MidaVel
+public class CoroutineProxy : BehaviourBase
 {
 	public static CoroutineProxy Instance
 	{

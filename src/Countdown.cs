@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Holds the name labels shown in the pre-match countdown.
 /// </summary>
-public class Countdown : MidaVel
+public class Countdown : BehaviourBase
 {
     public DoubleLabel playerNameDoubleLabel;
     public DoubleLabel opponentNameDoubleLabel;

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class DoubleLabel : MidaVel
+public class DoubleLabel : BehaviourBase
 {
 	public Label label1;
 	public Label label2;

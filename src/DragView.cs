@@ -5,7 +5,7 @@ using UnityEngine;
 /// while enabled and linked. OnDrag passes no delta.
 /// </summary>
 [RequireComponent(typeof(BoxCollider))]
-public class DragView : MidaVel 
+public class DragView : BehaviourBase 
 {
 	public DraggableView DraggableView;
 	

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [RequireComponent(typeof(tk2dUIItem))]
-public class Draggable : MidaVel
+public class Draggable : BehaviourBase
 {
     public Transform TransformToDrag;
     public bool SendEvents;

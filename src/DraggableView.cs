@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 [RequireComponent(typeof(tk2dUIItem))]
 [RequireComponent(typeof(BoxCollider2D))]
-public class DraggableView : MidaVel
+public class DraggableView : BehaviourBase
 {
 	/// <summary>
 	/// This constraint applies during momentum movement or scroll wheel

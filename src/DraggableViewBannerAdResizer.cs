@@ -5,7 +5,7 @@ using UnityEngine;
 /// keeping the top edge fixed. A 400-tall constraint at center 0 with a 50 banner becomes 350 tall
 /// at 25, with the bottom edge moving from -200 to -150.
 /// </summary>
-public class DraggableViewBannerAdResizer : MidaVel
+public class DraggableViewBannerAdResizer : BehaviourBase
 {
 	private DraggableView _draggableView;
 	private Autolayout _autolayout;

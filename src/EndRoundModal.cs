@@ -5,7 +5,7 @@ using Melvenex;
 /// <summary>
 /// Round-end score panel. Alpha needs an AlphaGroup on the same object.
 /// </summary>
-public class EndRoundModal : MidaVel
+public class EndRoundModal : BehaviourBase
 {
     public float Alpha {
         get { return _alpha.Alpha; }

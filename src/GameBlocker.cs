@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class GameBlocker : MidaVel
+public class GameBlocker : BehaviourBase
 {
 
   #region Singleton

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public class GameController : MidaVel
+public class GameController : BehaviourBase
 {
     public static GameController Instance;
     public event Action AnimationQueueHasCompleted;

@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Holds the section title label for list headers.
 /// </summary>
-public class GameListHeader : MidaVel
+public class GameListHeader : BehaviourBase
 {
 	public Label titleLabel;
 }

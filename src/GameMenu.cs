@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// In-game menu. Shows a different set of buttons for AI, casual, blitz and muted matches.
 /// </summary>
-public class GameMenu : MidaVel {
+public class GameMenu : BehaviourBase {
 	public StandardButton StatsButton;
 	public StandardButton ResignGameButton;
 	public StandardButton MuteButton;

@@ -4,7 +4,7 @@ using UnityEngine;
 /// End-of-game panel. Setting PlayerWon recolours the names and scores. The result text changes
 /// only when SetResultText is called.
 /// </summary>
-public class GameOverModal : MidaVel {
+public class GameOverModal : BehaviourBase {
 
     public Label resultText,
                  resultBackText,

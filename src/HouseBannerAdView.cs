@@ -3,7 +3,7 @@ using System;
 using UnityEngine;
 
 [RequireComponent (typeof(BoxCollider2D))]
-public class HouseBannerAdView : MidaVel
+public class HouseBannerAdView : BehaviourBase
 {
 	public Button UpgradeButton;
 

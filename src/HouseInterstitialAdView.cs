@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 [RequireComponent (typeof(BoxCollider2D))]
-public class HouseInterstitialAdView : MidaVel
+public class HouseInterstitialAdView : BehaviourBase
 {
 	public Label cancelLabel;
 	public Label cancelPressedLabel;

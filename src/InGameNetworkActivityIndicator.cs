@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class InGameNetworkActivityIndicator : MidaVel
+public class InGameNetworkActivityIndicator : BehaviourBase
 {
 	/// <summary>
 	/// The indicator stays visible at least this many seconds after the latest Show.

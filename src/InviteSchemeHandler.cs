@@ -6,7 +6,7 @@ using com.branchmetrics;
 /// Opens the invited opponent's profile once a player is logged in and a deep link holding a player
 /// uuid is present.
 /// </summary>
-public class InviteSchemeHandler : MidaVel
+public class InviteSchemeHandler : BehaviourBase
 {
 	void Start()
 	{

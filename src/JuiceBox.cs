@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class JuiceBox : MidaVel
+public class JuiceBox : BehaviourBase
 {
 	public Label juiceBoxText;
 	public Label juiceBoxBackText;

@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 [RequireComponent(typeof(DynamicText))]
 [ExecuteInEditMode]
-public class Label : MidaVel
+public class Label : BehaviourBase
 {
 	[Multiline]
 	public string text;

@@ -6,7 +6,7 @@ using UnityEngine;
 /// Intro sequence: background, then logos and domino, then bones, shake and loading text. Finished
 /// fires only after the animation, the scene load and a minimum time have all completed.
 /// </summary>
-public class LoadingAnimation : MidaVel {
+public class LoadingAnimation : BehaviourBase {
 	public LoadingView loadingView;
 	public AlphaGroup bg;
 	public Transform centerBone;

@@ -6,7 +6,7 @@ using UnityEngine;
 /// previous tween's onComplete, so reordering means rewiring those callbacks rather than changing
 /// delays.
 /// </summary>
-public class LoadingAnimationAlt : MidaVel
+public class LoadingAnimationAlt : BehaviourBase
 {
     #region Public properties
 

@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Tapping the main view's background closes any open burger or game menu.
 /// </summary>
-public class MainView : MidaVel
+public class MainView : BehaviourBase
 {
     public void Awake()
     {

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class MatchSetupToggleGroup : MidaVel {
+public class MatchSetupToggleGroup : BehaviourBase {
     public Toggle toggle;
     public Label label;
 

@@ -2,7 +2,7 @@ using System;
 
 using UnityEngine;
 
-public class MatchTypeView : MidaVel
+public class MatchTypeView : BehaviourBase
 {
 	public tk2dSprite classicMatchTypeSprite;
 	public tk2dSprite blitzMatchTypeSprite;

@@ -6,7 +6,7 @@ using System.Collections;
 /// Keeps a stack of view controllers whose top entry is the visible screen. Only one slide runs at
 /// a time, and every navigation call made during a slide is ignored.
 /// </summary>
-public class NavigationController : MidaVel
+public class NavigationController : BehaviourBase
 {
 	public NavBar NavBar;
 

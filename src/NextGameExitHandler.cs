@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [RequireComponent(typeof(BoxCollider))]
-public class NextGameExitHandler : MidaVel
+public class NextGameExitHandler : BehaviourBase
 {
 
     public BoxCollider ExitCollider;

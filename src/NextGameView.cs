@@ -4,7 +4,7 @@ using UnityEngine;
 /// Bottom-docked popup showing the next multiplayer game: opponent name, match type, last-played
 /// time, both scores, avatar and online status.
 /// </summary>
-public class NextGameView : MidaVel
+public class NextGameView : BehaviourBase
 {
     private TruncatedText _truncatedNameLabel;
     private TruncatedText _truncatedPressedNameLabel;

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class NumberedBadge : MidaVel
+public class NumberedBadge : BehaviourBase
 {
     public tk2dSlicedSprite BGSprite;
     public Label label;

@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Maintain the player's hand of bones.
 /// </summary>
-public class PlayerHand : MidaVel
+public class PlayerHand : BehaviourBase
 {	
 	private System.Collections.Generic.List<BoneView> _boneViews;
 	

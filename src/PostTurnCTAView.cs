@@ -2,7 +2,7 @@ using System;
 
 using UnityEngine;
 
-public class PostTurnCTAView : MidaVel
+public class PostTurnCTAView : BehaviourBase
 {
 	public Button closeButton;
 	public ViewFrame viewFrame;

@@ -5,7 +5,7 @@ using UnityEngine;
 /// Pull-down control that flips its arrow past YToRefresh and raises RefreshTriggered on release
 /// below it.
 /// </summary>
-public class PullToRefresh : MidaVel {
+public class PullToRefresh : BehaviourBase {
     public event Action RefreshTriggered;
 
     enum State {

@@ -5,7 +5,7 @@ using UnityEngine;
 /// Instance is set in Awake. Show takes a callback that gets the tapped choice, then the dialog
 /// fades out.
 /// </summary>
-public class RatePromptView : MidaVel 
+public class RatePromptView : BehaviourBase 
 {
 	#region Singleton
 

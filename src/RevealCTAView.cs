@@ -2,7 +2,7 @@ using System;
 
 using UnityEngine;
 
-public class RevealCTAView : MidaVel
+public class RevealCTAView : BehaviourBase
 {
 	public event Action DidTap;
 	public float animationTime = 0.2f;

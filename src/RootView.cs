@@ -5,7 +5,7 @@ using UnityEngine;
 
 /* Root View is now the parent class that holds the AppNavController & Now GameViewController */
 
-public class RootView : MidaVel
+public class RootView : BehaviourBase
 {
 	/// <summary>
 	/// Set in Awake and cleared in OnDestroy, so it is null before Awake and after this object is

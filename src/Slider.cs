@@ -8,7 +8,7 @@ using System;
 [RequireComponent(typeof(BoxCollider2D))]
 [RequireComponent(typeof(ViewFrame))]
 [RequireComponent(typeof(tk2dUIItem))]
-public class Slider : MidaVel 
+public class Slider : BehaviourBase 
 {
 	public float MinValue = 0f;
 	public float MaxValue = 1f;

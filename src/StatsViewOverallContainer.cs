@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class StatsViewOverallContainer : MidaVel
+public class StatsViewOverallContainer : BehaviourBase
 {
   [SerializeField] protected Label _winsLabel;
   [SerializeField] protected Label _lossesLabel;

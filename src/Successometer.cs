@@ -4,7 +4,7 @@ using UnityEngine;
 /// Pop-up activity indicator reached through the static Instance; Awake sets it and OnDestroy
 /// clears it, so callers must check for null after the object is gone.
 /// </summary>
-public class Successometer : MidaVel {
+public class Successometer : BehaviourBase {
 	
 	#region State enum
 	

@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Row view for TableController; IsBeingUsed and ReuseId are kept by the table for recycling.
 /// </summary>
-public class TableCell : MidaVel {
+public class TableCell : BehaviourBase {
 	
 	[HideInInspector]
 	public bool IsBeingUsed;

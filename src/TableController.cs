@@ -6,7 +6,7 @@ using UnityEngine;
 /// Scrolling table laid out top to bottom in local Y, with sections, headers, footers and cells;
 /// subclasses give counts, sizes and prefabs through the virtual methods below.
 /// </summary>
-public abstract class TableController : MidaVel {
+public abstract class TableController : BehaviourBase {
 	#region Public structs
 	
 	public struct TableIndex {

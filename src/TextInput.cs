@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 
 [ExecuteInEditMode]
-public class TextInput : MidaVel
+public class TextInput : BehaviourBase
 {
 	public enum TextInputState
 	{

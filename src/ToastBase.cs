@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Shared look for pop-up messages: label, background sized to the text, alpha and scale.
 /// </summary>
-public class ToastBase : MidaVel 
+public class ToastBase : BehaviourBase 
 {
 	public Label label;
 	public tk2dSlicedSprite backgroundSprite;

@@ -1,5 +1,5 @@
 using UnityEngine;
-public class ToastTipHighlightAnimation : MidaVel
+public class ToastTipHighlightAnimation : BehaviourBase
 {
 	public bool animateScale;
 	public float scalePeriod = 1.0f;

@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// Button group in which only the button at State is ToggledOn.
 /// </summary>
-public class Toggle : MidaVel
+public class Toggle : BehaviourBase
 {
 	public event Action<Toggle, int> OnToggleChanged;
 

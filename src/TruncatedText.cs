@@ -2,7 +2,7 @@ using UnityEngine;
 
 [RequireComponent(typeof(UILabel))]
 [ExecuteInEditMode]
-public class TruncatedText : MidaVel 
+public class TruncatedText : BehaviourBase 
 {
     public string OriginalText;
     public bool DeleteTrailingWhiteSpaces;

@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// One screen managed by NavigationController, with appear and disappear events and nav bar setup.
 /// </summary>
-public class ViewController : MidaVel
+public class ViewController : BehaviourBase
 {
 	public enum TransitionStyle
 	{

@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// Rectangle that re-lays out Autolayout children whenever Size or Offset changes.
 /// </summary>
-public class ViewFrame : MidaVel
+public class ViewFrame : BehaviourBase
 {
 	public Vector2 Size;
 	public Vector2 Offset;

@@ -4,7 +4,7 @@ using UnityEngine;
 
 [RequireComponent(typeof(tk2dUIItem))]
 [RequireComponent(typeof(BoxCollider2D))]
-public class Zoomable : MidaVel
+public class Zoomable : BehaviourBase
 {
     ////////////////////////////////////////////////////////
     // Fields & Properties

@@ -5,7 +5,7 @@ using System.Collections;
 /// Base for components that caches common component lookups on first use and runs callbacks later
 /// through coroutines.
 /// </summary>
-public class MidaVel : MonoBehaviour
+public class BehaviourBase : MonoBehaviour
 {
 	private GameObject _cachedGameObject;
     public GameObject CachedGameObject
