@@ -37,7 +37,7 @@ public class AIGameControllerAgent : BaseAIGameControllerAgent
 	{
 		if (!Session.Instance.IsAdFree)
 		{ 
-			if (BrivaVexManager.Instance.NeedToShowPreviousInterstitialAd)
+			if (AdsManager.Instance.NeedToShowPreviousInterstitialAd)
 			{
 				SetFlagsToShowInterstitialAd();
 			}
@@ -46,8 +46,8 @@ public class AIGameControllerAgent : BaseAIGameControllerAgent
 
 	void SetFlagsToShowInterstitialAd()
 	{
-		BrivaVexManager.Instance.NeedToShowPreviousInterstitialAd = true;
-		BrivaVexManager.Instance.SetShowInterstitial(true);
+		AdsManager.Instance.NeedToShowPreviousInterstitialAd = true;
+		AdsManager.Instance.SetShowInterstitial(true);
 	}
 
 	#endregion
@@ -111,7 +111,7 @@ public class AIGameControllerAgent : BaseAIGameControllerAgent
 			// round ends.
 			if(AIGame.GoodGuy.Bones.Count == 1 || AIGame.BadGuy.Bones.Count == 1)
 			{
-				BrivaVexManager.Instance.CacheInterstitialAd();
+				AdsManager.Instance.CacheInterstitialAd();
 			}
 		}       
 	}

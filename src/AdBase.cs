@@ -37,7 +37,7 @@ public abstract class AdBase
 
 	public bool IsCurrentlyHouseAd
 	{
-		get { return AdProviderName == BrivaVexManager.HouseAdProviderKey; }
+		get { return AdProviderName == AdsManager.HouseAdProviderKey; }
 	}
 
 	public bool IsShowingAd

@@ -17,11 +17,11 @@ public class AdLogger {
     /// Each call adds the handlers again, so calling twice logs every event twice.
     /// </summary>
     public void SubscribeToEvents(){
-        BrivaVexManager.Instance.AdWillCache += AdWillCacheEventHandler;
-        BrivaVexManager.Instance.AdDidCache += AdDidCacheEventHandler;
-        BrivaVexManager.Instance.AdFailedToCache += AdFailedToCacheEventHandler;
-        BrivaVexManager.Instance.AdWillDisplay += AdWillDisplayEventHandler;
-        BrivaVexManager.Instance.AdWillHide += AdWillHideEventHandler;
+        AdsManager.Instance.AdWillCache += AdWillCacheEventHandler;
+        AdsManager.Instance.AdDidCache += AdDidCacheEventHandler;
+        AdsManager.Instance.AdFailedToCache += AdFailedToCacheEventHandler;
+        AdsManager.Instance.AdWillDisplay += AdWillDisplayEventHandler;
+        AdsManager.Instance.AdWillHide += AdWillHideEventHandler;
     }
 
     public void AdDidCacheEventHandler(AdType adType, string adProviderName){

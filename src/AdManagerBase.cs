@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Base for provider adapters. Caching is tried synchronously first, then checked once after
 /// RequestTimeoutInSeconds (5 s). The _isCaching flags make sure only one success or failure report
-/// reaches BrivaVexManager per request.
+/// reaches AdsManager per request.
 /// </summary>
 public abstract class AdManagerBase
 {
@@ -108,7 +108,7 @@ public abstract class AdManagerBase
         }
         else
         {
-            CoroutineProxy.Instance.DelayedLambda(BrivaVexManager.RequestTimeoutInSeconds, () => 
+            CoroutineProxy.Instance.DelayedLambda(AdsManager.RequestTimeoutInSeconds, () => 
             {
                 // If a provider callback already reported the result, the flag is cleared and this
                 // delayed check does nothing.
@@ -138,7 +138,7 @@ public abstract class AdManagerBase
         }
         else
         {
-            CoroutineProxy.Instance.DelayedLambda(BrivaVexManager.RequestTimeoutInSeconds, () => 
+            CoroutineProxy.Instance.DelayedLambda(AdsManager.RequestTimeoutInSeconds, () => 
             {
                 if(_isCachingInterstitialAd)
                 {
@@ -166,7 +166,7 @@ public abstract class AdManagerBase
         }
         else
         {
-            CoroutineProxy.Instance.DelayedLambda(BrivaVexManager.RequestTimeoutInSeconds, () => 
+            CoroutineProxy.Instance.DelayedLambda(AdsManager.RequestTimeoutInSeconds, () => 
             {
                 if(_isCachingVideoAd)
                 {
@@ -190,7 +190,7 @@ public abstract class AdManagerBase
             _hasCachedBannerAd = true;
             _isCachingBannerAd = false;
             
-            BrivaVexManager.Instance.BannerAdDidLoad(this);
+            AdsManager.Instance.BannerAdDidLoad(this);
         }
     }
 
@@ -203,7 +203,7 @@ public abstract class AdManagerBase
             CancelBannerAd();
             _isCachingBannerAd = false;
             
-            BrivaVexManager.Instance.BannerAdFailedToLoad(this);
+            AdsManager.Instance.BannerAdFailedToLoad(this);
         }
     }
 
@@ -214,7 +214,7 @@ public abstract class AdManagerBase
             _hasCachedInterstitialAd = true;
             _isCachingInterstitialAd = false;
             
-            BrivaVexManager.Instance.InterstitialAdDidLoad(this);
+            AdsManager.Instance.InterstitialAdDidLoad(this);
         }
     }
 
@@ -225,7 +225,7 @@ public abstract class AdManagerBase
             _hasCachedInterstitialAd = false;
             _isCachingInterstitialAd = false;
             
-            BrivaVexManager.Instance.InterstitialAdFailedToLoad(this);
+            AdsManager.Instance.InterstitialAdFailedToLoad(this);
         }
     }
 
@@ -235,7 +235,7 @@ public abstract class AdManagerBase
         {
             _isInterstitialAdShowing = false;
             
-            BrivaVexManager.Instance.InterstitialAdDismissed();
+            AdsManager.Instance.InterstitialAdDismissed();
         }
     }
 
@@ -246,7 +246,7 @@ public abstract class AdManagerBase
             _hasCachedVideoAd = true;
             _isCachingVideoAd = false;
             
-            BrivaVexManager.Instance.VideoAdDidLoad(this);
+            AdsManager.Instance.VideoAdDidLoad(this);
         }
     }
 
@@ -257,7 +257,7 @@ public abstract class AdManagerBase
             _hasCachedVideoAd = false;
             _isCachingVideoAd = false;
             
-            BrivaVexManager.Instance.VideoAdFailedToLoad(this);
+            AdsManager.Instance.VideoAdFailedToLoad(this);
         }
     }
 
@@ -267,7 +267,7 @@ public abstract class AdManagerBase
         {
             _isVideoAdShowing = false;
             
-            BrivaVexManager.Instance.CompletedWatchingVideoAd(finishedWithoutExitingEarly);
+            AdsManager.Instance.CompletedWatchingVideoAd(finishedWithoutExitingEarly);
         }
     }
 

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Base for per-network ad wrappers. Subclasses override the Try/IsAvailable hooks, and each cache
-/// attempt reports exactly one load or failure to BrivaVexManager.
+/// attempt reports exactly one load or failure to AdsManager.
 /// </summary>
 public class AdWrapper : AdManagerBase
 {
@@ -74,7 +74,7 @@ public class AdWrapper : AdManagerBase
         if (_isCachingBannerAd)
         {
             _isCachingBannerAd = false;
-            BrivaVexManager.Instance.BannerAdDidLoad(this);            
+            AdsManager.Instance.BannerAdDidLoad(this);            
         }
     }
     protected void BannerAdFailed()
@@ -82,7 +82,7 @@ public class AdWrapper : AdManagerBase
         if (_isCachingBannerAd)
         {
             _isCachingBannerAd = false; 
-            BrivaVexManager.Instance.BannerAdFailedToLoad(this);
+            AdsManager.Instance.BannerAdFailedToLoad(this);
         }
     }
     protected void InterstitialAdDidLoad()
@@ -90,7 +90,7 @@ public class AdWrapper : AdManagerBase
         if (_isCachingInterstitialAd)
         {
             _isCachingInterstitialAd = false;
-            BrivaVexManager.Instance.InterstitialAdDidLoad(this);
+            AdsManager.Instance.InterstitialAdDidLoad(this);
         }
     }    
     protected void InterstitialAdFailed()
@@ -98,7 +98,7 @@ public class AdWrapper : AdManagerBase
         if (_isCachingInterstitialAd)
         {
             _isCachingInterstitialAd = false; 
-            BrivaVexManager.Instance.InterstitialAdFailedToLoad(this);
+            AdsManager.Instance.InterstitialAdFailedToLoad(this);
         }
     }
     

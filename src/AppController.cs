@@ -54,7 +54,7 @@ public class AppController : BehaviourBase {
 		videoRewardsManager = new VideoRewardsManager ();
 		URLClient.userAgentString = Global.UserAgentString;
 		SetInitialVolume();
-		BrivaVexManager.Instance.Init();
+		AdsManager.Instance.Init();
 		// Analytics must start before the session opens so that SessionStatusDidChange is
 		// subscribed in time for the first status change.
 		AnalyticsManager.Instance.StartSession();
@@ -149,12 +149,12 @@ public class AppController : BehaviourBase {
 			if (!ShowMandatoryUpdateIfNeeded()) {
 				Advisory.ShowAdvisoryIfAvailable();
 			}
-			BrivaVexManager.Instance.IsRemoteConfigFinishedLoading = true;
-			BrivaVexManager.Instance.ResetBannerAdProvider();
+			AdsManager.Instance.IsRemoteConfigFinishedLoading = true;
+			AdsManager.Instance.ResetBannerAdProvider();
             Ads.NativeAds.NativeAdService.Instance.RequestAdsCache();
-			BrivaVexManager.Instance.CacheVideoAdIfNotAdFree();
+			AdsManager.Instance.CacheVideoAdIfNotAdFree();
 			if (!RootView.Instance.isInGame && _remoteConfigService.Config.BannerAdsEnabled) {
-				BrivaVexManager.Instance.SetShowBannerAd(true);
+				AdsManager.Instance.SetShowBannerAd(true);
 			}
 			if (completion != null) {
 				completion();

@@ -36,7 +36,7 @@ public class BannerAd : AdBase
 
 	protected override AdManagerBase FindManagerForSpecificProvider(AdProvider adProvider)
 	{
-		return BrivaVexManager.Instance.ManagerForProviderAndSetKeys(adProvider, AdType);
+		return AdsManager.Instance.ManagerForProviderAndSetKeys(adProvider, AdType);
 	}
 
 	protected override void DisplayAdFromCurrentAdManager()

@@ -12,7 +12,7 @@ public class BlitzChallengeAlertHandler {
 
 	public BlitzChallengeAlertHandler () {
 		_pastChallenges = new List<BlitzMultiplayerMatch> ();
-		BrivaVexManager.DidNotFinishWatchingVideoAd += DidNotFinishWatchingVideoAdEventHandler;
+		AdsManager.DidNotFinishWatchingVideoAd += DidNotFinishWatchingVideoAdEventHandler;
 	}
 
 	/// <summary>

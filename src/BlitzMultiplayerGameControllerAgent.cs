@@ -43,7 +43,7 @@ public class BlitzMultiplayerGameControllerAgent : MultiplayerGameControllerAgen
     }
 
     public override void GameDidAppear () {
-        BrivaVexManager.Instance.RemoveBannerAd ();
+        AdsManager.Instance.RemoveBannerAd ();
 
         // When a countdown is queued, the timers wait for BlitzCountdownComplete. Otherwise
         // HandleGameLoaded may start them directly.

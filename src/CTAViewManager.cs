@@ -153,13 +153,13 @@ public class CTAViewManager : BehaviourBase
 
             if (ctaView == CTAView.NextGame) {
                 nextGameCTAView.Show(match);
-                if (BrivaVexManager.Instance.AreNativeAdsEnabled) {
+                if (AdsManager.Instance.AreNativeAdsEnabled) {
                     nextGameAdView.Show();
                     _nativeAdService.SendAdImpression();
                 }
             } else if (ctaView == CTAView.ChallengeGame) {
                 challengeGameCTAView.Show(match);
-                if (BrivaVexManager.Instance.AreNativeAdsEnabled) {
+                if (AdsManager.Instance.AreNativeAdsEnabled) {
                     nextGameAdView.Show();
                     _nativeAdService.SendAdImpression();
                 }

@@ -415,7 +415,7 @@ public class CasualMultiplayerGameControllerAgent : MultiplayerGameControllerAge
 		ShowNewGameCTAIfNeeded();
 		// The rate prompt is skipped when an interstitial ad is due, so the two never show
 		// together.
-		if (!BrivaVexManager.Instance.ShouldShowInterstitialAd) {
+		if (!AdsManager.Instance.ShouldShowInterstitialAd) {
 			RatePrompt.PromptIfNeeded();
 		}
 	}

@@ -27,12 +27,12 @@ public class DraggableViewBannerAdResizer : BehaviourBase
 
 	public void OnEnable()
 	{
-		BrivaVexManager.Instance.IsBannerAdShowingChanged += SetConstraints;
+		AdsManager.Instance.IsBannerAdShowingChanged += SetConstraints;
 	}
 
 	public void OnDisable()
 	{
-		BrivaVexManager.Instance.IsBannerAdShowingChanged -= SetConstraints;
+		AdsManager.Instance.IsBannerAdShowingChanged -= SetConstraints;
 	}
 
 	private void LayoutComplete()
@@ -57,14 +57,14 @@ public class DraggableViewBannerAdResizer : BehaviourBase
 			return;
 		}
 
-		if (BrivaVexManager.Instance.IsBannerAdShowing)
+		if (AdsManager.Instance.IsBannerAdShowing)
 		{
 			_draggableView.constraintSize = new Vector2(
 				originalConstraintSize.x, 
-				originalConstraintSize.y - BrivaVexManager.CurrentBannerAdHeight);
+				originalConstraintSize.y - AdsManager.CurrentBannerAdHeight);
 			_draggableView.constraintCenter = new Vector2(
 				originalConstraintCenter.x,
-				originalConstraintCenter.y + BrivaVexManager.CurrentBannerAdHeight / 2
+				originalConstraintCenter.y + AdsManager.CurrentBannerAdHeight / 2
 			);
 		}
 		else

@@ -7,7 +7,7 @@ using UnityEngine;
 public class FlurryAdManager : AdManagerBase
 {
 	const string ApiKey = "FLURRY_ANDROID_API_KEY";
-	const long DisplayTimeout = BrivaVexManager.RequestTimeoutInSeconds * 1000;
+	const long DisplayTimeout = AdsManager.RequestTimeoutInSeconds * 1000;
 
 	private static FlurryAdManager _instance;
 	private static object _syncRoot = new System.Object();

@@ -193,7 +193,7 @@ public static class GameLayout  {
 		NextGameCTAHiddenPos 			= new Vector3 (0, (screenRect.yMin - boardButtonsHeight) + compensateForSlideToggle, 0);
 		// The ad positions only change when native ads are on. Otherwise they keep their earlier
 		// values.
-		if (BrivaVexManager.Instance.AreNativeAdsEnabled)
+		if (AdsManager.Instance.AreNativeAdsEnabled)
 		{
 			NextGameAdVisiblePos 			= new Vector3 (0, (screenRect.yMin + boardAdHeight) + compensateForSlideToggle, 0);
 			NextGameAdHiddenPos 			= new Vector3 (0, (screenRect.yMin - boardAdHeight) + compensateForSlideToggle, 0);

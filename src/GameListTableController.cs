@@ -48,7 +48,7 @@ public class GameListTableController : TableController
     private float? _nativeAdCellHeight;
     private NativeAdService _nativeAdService;
     private RemoteConfigService _remoteConfigService;
-    private BrivaVexManager _brivaVexManager;
+    private AdsManager _adsManager;
 
     public List<Match> MyTurnMatches { get; set; }
 
@@ -67,7 +67,7 @@ public class GameListTableController : TableController
     {
         _nativeAdService = NativeAdService.Instance;
         _remoteConfigService = RemoteConfigService.Instance;
-        _brivaVexManager = BrivaVexManager.Instance;
+        _adsManager = AdsManager.Instance;
         SetUpSections();
         base.Awake();
         _viewController = GetComponent<GameListViewController>();
@@ -123,7 +123,7 @@ public class GameListTableController : TableController
     /// </summary>
     public void Refresh()
     {
-        if(_brivaVexManager.AreNativeAdsEnabled)
+        if(_adsManager.AreNativeAdsEnabled)
         {
             ResetNativeAdCellHeight();
             ShowNativeAdLoading();
@@ -161,7 +161,7 @@ public class GameListTableController : TableController
         }
         // The standalone ad row appears only when My Turns is empty. Otherwise the ad sits inline
         // inside My Turns.
-        if (sectionType == GameSectionType.NativeAdThumbnail && _brivaVexManager.AreNativeAdsEnabled)
+        if (sectionType == GameSectionType.NativeAdThumbnail && _adsManager.AreNativeAdsEnabled)
         {
             var matches = MatchesForSection(GameSectionType.MyTurn);
             return (matches == null || !matches.Any()) ? 1 : 0;
@@ -242,7 +242,7 @@ public class GameListTableController : TableController
             var matches = MatchesForSection(sectionType);
             bool isMyTurnMatches = matches != null && matches.Any();
 
-            bool hasNativeAdEnabled = _brivaVexManager.AreNativeAdsEnabled;
+            bool hasNativeAdEnabled = _adsManager.AreNativeAdsEnabled;
             // Row 0 takes the section height when there are no matches (start-game cell) and on
             // non-mobile platforms (inline start-game cell). All other rows use the height of the
             // skinned cell mode.
@@ -323,7 +323,7 @@ public class GameListTableController : TableController
         {
             var matches = MatchesForSection(sectionType);
             bool isMyTurnMatches = matches != null && matches.Any();
-            bool hasNativeAdEnabled = _brivaVexManager.AreNativeAdsEnabled;
+            bool hasNativeAdEnabled = _adsManager.AreNativeAdsEnabled;
             if (!isMyTurnMatches && index.Row == 0)
             {
                 result = ReuseID.StartGame;
@@ -469,7 +469,7 @@ public class GameListTableController : TableController
         MyTurnMatches.Sort((x, y) => Comparators.CompareByNullableDateTime(x.updatedDate, y.updatedDate));
 
         //Add Native ads item in the list of turns.
-        if (_brivaVexManager.AreNativeAdsEnabled && MyTurnMatches.Any())
+        if (_adsManager.AreNativeAdsEnabled && MyTurnMatches.Any())
         {
             // The list is known to be non-empty here, so inserting at index 1 cannot go out of
             // range.

@@ -203,7 +203,7 @@ public class GameView : MonoBehaviour {
 		GameLayout.NextGameCTAHeight = ctaViewManager.NextGameCTAHeight;
 		// The ad height is written only when native ads are enabled; otherwise it keeps its
 		// earlier value.
-		if (BrivaVexManager.Instance.AreNativeAdsEnabled) {
+		if (AdsManager.Instance.AreNativeAdsEnabled) {
 			GameLayout.NextGameAdHeight = ctaViewManager.NextGameAdHeight;
 		}
 		GameLayout.SetupNextGame();

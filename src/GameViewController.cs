@@ -14,12 +14,12 @@ public class GameViewController : ViewController {
         NavBar.RightChatButton.CachedGameObject.SetActive(false);
 
         // Banner ads are off while a game is shown and back on once the view has gone.
-        BrivaVexManager.Instance.SetShowBannerAd(false);
+        AdsManager.Instance.SetShowBannerAd(false);
     }
 
     public override void ViewDidDisappear() {
         base.ViewDidDisappear();
-        BrivaVexManager.Instance.SetShowBannerAd(true);
+        AdsManager.Instance.SetShowBannerAd(true);
     }
     
     public override void SetNavBarButtons() {

@@ -118,9 +118,9 @@ public class HouseInterstitialAdView : BehaviourBase
 	{
 		// Clears the flag only when it is set, so the banner can show again once the interstitial
 		// is gone.
-		if (BrivaVexManager.Instance.IsHidingBannerAdBecauseShowingHouseInterstitialAd)
+		if (AdsManager.Instance.IsHidingBannerAdBecauseShowingHouseInterstitialAd)
 		{
-			BrivaVexManager.Instance.IsHidingBannerAdBecauseShowingHouseInterstitialAd = false;
+			AdsManager.Instance.IsHidingBannerAdBecauseShowingHouseInterstitialAd = false;
 		}
 	}
 

@@ -46,7 +46,7 @@ public class HouseVideoAdView : HouseInterstitialAdView
 		AdFreeIAPManager.Instance.PromptForPurchaseOrRestoreAdFree();
 		// Flagged before the ad is removed, so handling of the removal can see that a purchase is
 		// under way.
-		BrivaVexManager.Instance.IsPurchasingAdFree = true;
+		AdsManager.Instance.IsPurchasingAdFree = true;
 		DismissViaPurchaseButton();
 	}
 

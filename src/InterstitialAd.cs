@@ -35,7 +35,7 @@ public class InterstitialAd : AdBase
 
 	protected override AdManagerBase FindManagerForSpecificProvider(AdProvider adProvider)
 	{
-		return BrivaVexManager.Instance.ManagerForProviderAndSetKeys(adProvider, AdType);
+		return AdsManager.Instance.ManagerForProviderAndSetKeys(adProvider, AdType);
 	}
 
 	/// <summary>

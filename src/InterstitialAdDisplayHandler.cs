@@ -46,7 +46,7 @@ public class InterstitialAdDisplayHandler
 	{
 		// If this is true, it means we just entered the game, there is still a pending interstitial from the last game, 
 		// we are now about to cache a new one and the game cannot wait for it to cache before showing the previous one.
-		if(BrivaVexManager.Instance.NeedToShowPreviousInterstitialAd)
+		if(AdsManager.Instance.NeedToShowPreviousInterstitialAd)
 		{
 			SetFlagsToShow();
 		}
@@ -58,7 +58,7 @@ public class InterstitialAdDisplayHandler
 			// 5.
 			if(MultiplayerMovesCounter == (maxMoves - 1)) // 1 before the threshold so it gives us time to cache the interstitial
 			{
-				BrivaVexManager.Instance.CacheInterstitialAd(); 
+				AdsManager.Instance.CacheInterstitialAd(); 
 			}
 			else if (MultiplayerMovesCounter >= maxMoves) 
 			{
@@ -75,7 +75,7 @@ public class InterstitialAdDisplayHandler
 		
 		if(MultiplayerMovesCounter == (maxMoves - 1)) // 1 before the threshold so it gives us time to cache the interstitial
 		{
-			BrivaVexManager.Instance.CacheInterstitialAd(); 
+			AdsManager.Instance.CacheInterstitialAd(); 
 		}
 		else if (MultiplayerMovesCounter >= maxMoves) 
 		{
@@ -88,8 +88,8 @@ public class InterstitialAdDisplayHandler
 
 	private void SetFlagsToShow()
 	{
-		BrivaVexManager.Instance.NeedToShowPreviousInterstitialAd = true;
-		BrivaVexManager.Instance.SetShowInterstitial(true);
+		AdsManager.Instance.NeedToShowPreviousInterstitialAd = true;
+		AdsManager.Instance.SetShowInterstitial(true);
 	}
 
 	private void ResetMultiplayerMovesCounter(int maxMoves)

@@ -126,7 +126,7 @@ public class NextGameView : BehaviourBase
 
     public void Start()
     {
-        BrivaVexManager.Instance.IsBannerAdShowingChanged += BannerAdShowingChanged;
+        AdsManager.Instance.IsBannerAdShowingChanged += BannerAdShowingChanged;
     }
 
     /// <summary>
@@ -151,9 +151,9 @@ public class NextGameView : BehaviourBase
 
         ConfigureView(match);
 
-        if (!BrivaVexManager.Instance.IsAdFree)
+        if (!AdsManager.Instance.IsAdFree)
         {
-            BrivaVexManager.Instance.SetShowBannerAd(true);
+            AdsManager.Instance.SetShowBannerAd(true);
         }
         SetViewVisible(true, true);
     }
@@ -169,9 +169,9 @@ public class NextGameView : BehaviourBase
             _keepHidden = true;
         }
 
-        if (!BrivaVexManager.Instance.IsAdFree)
+        if (!AdsManager.Instance.IsAdFree)
         {
-            BrivaVexManager.Instance.SetShowBannerAd(false);
+            AdsManager.Instance.SetShowBannerAd(false);
         }
         SetViewVisible(false, animated);
 
@@ -242,9 +242,9 @@ public class NextGameView : BehaviourBase
         if (visible)
         {
           pos = GameLayout.NextGameCTAVisiblePos;
-          if (BrivaVexManager.Instance.IsBannerAdShowing)
+          if (AdsManager.Instance.IsBannerAdShowing)
           {
-              pos.y += BrivaVexManager.CurrentBannerAdHeight;
+              pos.y += AdsManager.CurrentBannerAdHeight;
           }
         }
         else

@@ -18,14 +18,14 @@ public class PostTurnCTAView : BehaviourBase
 
 	public virtual void Start()
 	{
-		BrivaVexManager.Instance.IsBannerAdShowingChanged += BannerAdShowingChanged;
+		AdsManager.Instance.IsBannerAdShowingChanged += BannerAdShowingChanged;
 	}
 
 	public virtual void Show()
 	{
 		this.CachedGameObject.SetActive(true);
 		// The banner is requested before the view positions itself, and its height lifts the view.
-		BrivaVexManager.Instance.SetShowBannerAd(true);
+		AdsManager.Instance.SetShowBannerAd(true);
 		if (WillShow != null) WillShow();
 		SetViewVisible(true, true);
 	}
@@ -36,7 +36,7 @@ public class PostTurnCTAView : BehaviourBase
 		if (!_isVisible) return;
 		
 		if (WillHide != null) WillHide();
-		BrivaVexManager.Instance.SetShowBannerAd(false);
+		AdsManager.Instance.SetShowBannerAd(false);
 		SetViewVisible(false, animated);
 	}
 
@@ -64,9 +64,9 @@ public class PostTurnCTAView : BehaviourBase
 		{
 			endPos = _visiblePos;
 
-			if (BrivaVexManager.Instance.IsBannerAdShowing)
+			if (AdsManager.Instance.IsBannerAdShowing)
 			{
-				endPos.y += BrivaVexManager.CurrentBannerAdHeight;
+				endPos.y += AdsManager.CurrentBannerAdHeight;
 			}
 		}
 		else

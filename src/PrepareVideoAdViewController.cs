@@ -6,18 +6,18 @@ public class PrepareVideoAdViewController : ViewController
 	{
 		// Subscribed in Awake, renewed in ViewDidAppear and removed in ViewDidDisappear, so this
 		// screen hears ad results whenever it is shown.
-		BrivaVexManager.FinishedWatchingVideoAd += FinishedWatchingVideoAdEventHandler;
-		BrivaVexManager.DidNotFinishWatchingVideoAd += DidNotFinishWatchingVideoAdEventHandler;
+		AdsManager.FinishedWatchingVideoAd += FinishedWatchingVideoAdEventHandler;
+		AdsManager.DidNotFinishWatchingVideoAd += DidNotFinishWatchingVideoAdEventHandler;
 	}
 
 	public override void ViewDidAppear(bool fromBackButton)
 	{
 		base.ViewDidAppear(fromBackButton);
 
-		BrivaVexManager.FinishedWatchingVideoAd -= FinishedWatchingVideoAdEventHandler;
-		BrivaVexManager.DidNotFinishWatchingVideoAd -= DidNotFinishWatchingVideoAdEventHandler;
-		BrivaVexManager.FinishedWatchingVideoAd += FinishedWatchingVideoAdEventHandler;
-		BrivaVexManager.DidNotFinishWatchingVideoAd += DidNotFinishWatchingVideoAdEventHandler;
+		AdsManager.FinishedWatchingVideoAd -= FinishedWatchingVideoAdEventHandler;
+		AdsManager.DidNotFinishWatchingVideoAd -= DidNotFinishWatchingVideoAdEventHandler;
+		AdsManager.FinishedWatchingVideoAd += FinishedWatchingVideoAdEventHandler;
+		AdsManager.DidNotFinishWatchingVideoAd += DidNotFinishWatchingVideoAdEventHandler;
 
 		if (fromBackButton)
 		{
@@ -33,8 +33,8 @@ public class PrepareVideoAdViewController : ViewController
 
 	public override void ViewDidDisappear()
 	{
-		BrivaVexManager.FinishedWatchingVideoAd -= FinishedWatchingVideoAdEventHandler;
-		BrivaVexManager.DidNotFinishWatchingVideoAd -= DidNotFinishWatchingVideoAdEventHandler;
+		AdsManager.FinishedWatchingVideoAd -= FinishedWatchingVideoAdEventHandler;
+		AdsManager.DidNotFinishWatchingVideoAd -= DidNotFinishWatchingVideoAdEventHandler;
 		RootView.Instance.adsColliderBlocker.SetActive( false );
 		base.ViewDidDisappear();
 	}
@@ -51,14 +51,14 @@ public class PrepareVideoAdViewController : ViewController
 	{
 		Successometer.Instance.Show("Loading...");
 		// Setting this flag asks the ad manager to play the video; ShouldGoBack clears it.
-		BrivaVexManager.Instance.ShowVideoAd = true;
+		AdsManager.Instance.ShowVideoAd = true;
 	}
 
 	private void FinishedWatchingVideoAdEventHandler()
 	{
 		// The next video is cached as soon as this one finishes, so it is ready for the following
 		// match.
-		BrivaVexManager.Instance.CacheVideoAdIfNotAdFree();
+		AdsManager.Instance.CacheVideoAdIfNotAdFree();
 		GoToBlitzMatchingView();
 	}
 
@@ -94,7 +94,7 @@ public class PrepareVideoAdViewController : ViewController
 		// Hides the loading indicator and cancels the ad request, so leaving the screen never
 		// leaves an ad pending.
 		Successometer.Instance.Hide(0);
-		BrivaVexManager.Instance.ShowVideoAd = false;
+		AdsManager.Instance.ShowVideoAd = false;
 		return true;
 	}
 }

@@ -103,9 +103,9 @@ public class RootView : BehaviourBase
 		_viewFrame.Size = ScreenManager.instance.screenSize;
 		houseAdsViewFrame.Size = ScreenManager.instance.screenSize;
 
-		BrivaVexManager.Instance.IsBannerAdShowingChanged += BannerAdShowingChanged;
-		BrivaVexManager.Instance.WillShowInterstitialAdWithOrWithoutAdBlocker += WillShowInterstitialAdWithOrWithoutAdBlockerEventHandler;
-		BrivaVexManager.Instance.FinishedShowingInterstitialAd += FinishedShowingInterstitialAdEventHandler;
+		AdsManager.Instance.IsBannerAdShowingChanged += BannerAdShowingChanged;
+		AdsManager.Instance.WillShowInterstitialAdWithOrWithoutAdBlocker += WillShowInterstitialAdWithOrWithoutAdBlockerEventHandler;
+		AdsManager.Instance.FinishedShowingInterstitialAd += FinishedShowingInterstitialAdEventHandler;
 
 		TextInput.KeyboardWillOpen  	+= KeyboardWillOpen;
 		TextInput.KeyboardDidClose  	+= KeyboardDidClose;
@@ -706,7 +706,7 @@ public class RootView : BehaviourBase
 	
 	public void BannerAdShowingChanged()
 	{
-		bool isAdShowing = BrivaVexManager.Instance.IsBannerAdShowing;
+		bool isAdShowing = AdsManager.Instance.IsBannerAdShowing;
 
 		float animationDuration = 0.4f;
 		if (isAdShowing) {

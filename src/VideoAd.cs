@@ -24,7 +24,7 @@ public class VideoAd : InterstitialAd {
 
 	protected override AdManagerBase FindManagerForSpecificProvider (AdProvider adProvider)
 	{
-		return BrivaVexManager.Instance.ManagerForProviderAndSetKeys(adProvider, AdType);
+		return AdsManager.Instance.ManagerForProviderAndSetKeys(adProvider, AdType);
 	}
 
 	/// <summary>

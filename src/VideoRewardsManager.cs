@@ -14,7 +14,7 @@ public class VideoRewardsManager {
     public VideoRewardsManager() {
         // Subscribes to a static event and never unsubscribes, so every instance keeps counting
         // for the life of the app.
-        BrivaVexManager.FinishedWatchingVideoAd += FinishedWatchingVideoAd;
+        AdsManager.FinishedWatchingVideoAd += FinishedWatchingVideoAd;
     }
 
     public ObscuredBool HasEarnedReward {

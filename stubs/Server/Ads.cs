@@ -42,7 +42,7 @@ namespace DominoServer
 
         /// <summary>
         /// A waterfall as AdWaterfallParser reads it: tiers of providers, tried in order, each provider a key that
-        /// BrivaVexManager knows (or "abner", the native ad server), a campaign and the entry id impressions report.
+        /// AdsManager knows (or "abner", the native ad server), a campaign and the entry id impressions report.
         /// </summary>
         static D Waterfall(string type)
         {

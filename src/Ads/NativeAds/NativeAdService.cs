@@ -65,7 +65,7 @@ namespace Ads.NativeAds
 
         public void RequestAdsCache(AdLocation adLocation)
         {
-            if (BrivaVexManager.Instance.AreNativeAdsEnabled == false)
+            if (AdsManager.Instance.AreNativeAdsEnabled == false)
             {
                 if (AdLoadingDisabled != null)
                 {

@@ -8,10 +8,10 @@ using CodeStage.AntiCheat.ObscuredTypes;
 /// relays provider results to listeners. Init must run before any ad call, because the slot objects
 /// are created there.
 /// </summary>
-public class BrivaVexManager
+public class AdsManager
 {
 
-  	private static BrivaVexManager _instance;
+  	private static AdsManager _instance;
     public const int RequestTimeoutInSeconds = 5;
 
     public const string MoPubProviderKey = "mopub";
@@ -60,7 +60,7 @@ public class BrivaVexManager
     #endregion
 
     #region Public Properties
-    public static BrivaVexManager Instance
+    public static AdsManager Instance
     {
         get
         {
@@ -72,7 +72,7 @@ public class BrivaVexManager
                     // Double-check locking for thread safety
                     if (_instance == null)
                     {
-                        _instance = new BrivaVexManager();
+                        _instance = new AdsManager();
                     }
                 }
             }
@@ -213,7 +213,7 @@ public class BrivaVexManager
 
     #endregion
 
-    public BrivaVexManager()
+    public AdsManager()
     {
         _remoteConfigService = RemoteConfigService.Instance;
     }
