@@ -376,7 +376,7 @@ public class AccountSettingsViewController : ViewController {
 
       Alert.Instance.Show("No Email", "Please enter an email", "OK", index => { });
       return false;
-    } else if (!RegexMeldarex.IsValidEmail(email)) {
+    } else if (!RegexHelper.IsValidEmail(email)) {
       Alert.Instance.Show("Invalid Email", "Please enter a valid email", "OK", index => { });
       return false;
     }
@@ -393,7 +393,7 @@ public class AccountSettingsViewController : ViewController {
     if (String.IsNullOrEmpty(phone)) {
       // The phone is optional, so an empty value passes.
       return true;
-    } else if (!RegexMeldarex.IsValidPhone(phone)) {
+    } else if (!RegexHelper.IsValidPhone(phone)) {
       Alert.Instance.Show("Invalid Phone", "The (optional) phone number you entered appears invalid.", "OK", index => { });
       return false;
     }

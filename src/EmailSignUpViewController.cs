@@ -137,7 +137,7 @@ public class EmailSignUpViewController : EmailRegistrationViewController
 
 		// Format is checked before the emoji check, so an email that fails both gets the
 		// invalid-format alert.
-		if (!RegexMeldarex.IsValidEmail(EmailInput.Text))
+		if (!RegexHelper.IsValidEmail(EmailInput.Text))
 		{
 			Alert.Instance.Show("Invalid Email", "Please enter a valid email address.", "OK", delegate(int index) { }, false);
 			return false;

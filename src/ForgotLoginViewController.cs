@@ -104,7 +104,7 @@ public class ForgotLoginViewController : ViewController
 
 	private void HandleDoubleAuthedUser(string email)
 	{
-		if (RegexMeldarex.IsValidEmail(email))
+		if (RegexHelper.IsValidEmail(email))
 		{
 			PromptToLoginToFacebookWithUsernameMessage(GetMaskedEmail(email));
 		}
@@ -237,7 +237,7 @@ public class ForgotLoginViewController : ViewController
 	{
 		// An email that fails validation is not masked or shown; the user is sent to support
 		// instead.
-		if (RegexMeldarex.IsValidEmail(user.email))
+		if (RegexHelper.IsValidEmail(user.email))
 		{
 			PromptEmailFound(user.email);
 		}

@@ -181,7 +181,7 @@ public class LayoutGameOperation : DataDependentGameViewOperation
 	{	
 		// A bone that already matches (same parent, within 1 unit, same orientation and scale)
 		// only gets its depth set and no tween is made.
-		if (parent == boneView.CachedTransform.parent && Vector2.Distance(startingPosition, endPosition) < 1.0f && boneView.Orientation == orientation && MathMeldarex.Approximately(boneView.Scale, scale, 0.0001f)) {
+		if (parent == boneView.CachedTransform.parent && Vector2.Distance(startingPosition, endPosition) < 1.0f && boneView.Orientation == orientation && MathHelper.Approximately(boneView.Scale, scale, 0.0001f)) {
 			if (facingInt == -1 || (int)boneView.Facing == facingInt) {
 				boneView.Depth = depth;
 				return;

@@ -66,7 +66,7 @@ public class UserInfoValidator {
 			return true;
 		}
 		
-		return RegexMeldarex.IsValidEmail(_user.email);
+		return RegexHelper.IsValidEmail(_user.email);
 	}
 		
 	void AlertAboutBadEmail() {

@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 
-[AddComponentMenu("Melvenex/UIMeldarex/InputMeldarex Validator")]
-[RequireComponent(typeof(InputMeldarex))]
-public class InputValidatorMeldarex : MonoBehaviour {
+[AddComponentMenu("Melvenex/UIHelper/InputHelper Validator")]
+[RequireComponent(typeof(InputHelper))]
+public class InputValidatorHelper : MonoBehaviour {
     public enum Validation {
         None,
         Email,
@@ -21,8 +21,8 @@ public class InputValidatorMeldarex : MonoBehaviour {
     public UnicodeCategory[] allowedUnicodeCategories;
 
     void Start() {
-        // Replaces any validator already set on this InputMeldarex.
-        GetComponent<InputMeldarex>().validator = Validate;
+        // Replaces any validator already set on this InputHelper.
+        GetComponent<InputHelper>().validator = Validate;
 
         // cache the allowed categories for the different Validations
         #region caching allowedUnicodeCategories

@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Sets the target frame rate once at startup from the inspector value.
 /// </summary>
-public class ForceFrameRateMeldarex : MonoBehaviour {
+public class ForceFrameRateHelper : MonoBehaviour {
 	public int frameRate = 60;
 
 	public void Awake() {

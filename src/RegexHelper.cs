@@ -1,7 +1,7 @@
 using System.Text.RegularExpressions;
 using UnityEngine;
 
-public class RegexMeldarex
+public class RegexHelper
 {
     public static bool IsValidEmail(string email)
     {

@@ -2,7 +2,7 @@ using System.Collections;
 using UnityEngine;
 
 [ExecuteInEditMode]
-public class InputMeldarex : MonoBehaviour
+public class InputHelper : MonoBehaviour
 {
     /// <summary>
     /// Returns the character to append, or (char)0 to drop it.
@@ -37,7 +37,7 @@ public class InputMeldarex : MonoBehaviour
             if (text != value)
             {
                 text = value;
-                if (text == null) { text = string.Empty; } // convert null into empty string, for InputMeldarex.Text == null won't return true
+                if (text == null) { text = string.Empty; } // convert null into empty string, for InputHelper.Text == null won't return true
                 if (maxCharacterLength != 0 && text.Length > maxCharacterLength)
                 {
                     text = text.Substring(0, maxCharacterLength);
@@ -50,7 +50,7 @@ public class InputMeldarex : MonoBehaviour
     bool isSelected;
     bool wasStartedCalled = false;
     bool wasOnAnyPressEventAttached = false;
-    // InputMeldarex is cross platform, so sometimes we want to fire up the native keyboard.
+    // InputHelper is cross platform, so sometimes we want to fire up the native keyboard.
     TouchScreenKeyboard keyboard = null;
     bool listenForKeyboardText = false;
 

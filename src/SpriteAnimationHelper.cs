@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// This allows you to easily animate a sprite using frames from its sprite collection.
 /// </summary>
 [ExecuteInEditMode]
-public class SpriteAnimationMeldarex : MonoBehaviour
+public class SpriteAnimationHelper : MonoBehaviour
 {
     int _lastRandomIndex;
     tk2dSprite _sprite;

@@ -1,6 +1,6 @@
 using System;
 
-public static class MathMeldarex
+public static class MathHelper
 {
     public static float ClampValue(float v, float min, float max)
     {
@@ -47,18 +47,18 @@ public static class MathMeldarex
             return 0f;
         }
 
-        double n_total = MathMeldarex.Factorial(numberOfOccurencesInPopulation);
-        double N_total = MathMeldarex.Factorial(sampleSize);
-        double M_total = MathMeldarex.Factorial(populationSize);
-        double nMinN_total = MathMeldarex.Factorial(populationSize - numberOfOccurencesInPopulation);
-        double MminN_total = MathMeldarex.Factorial(populationSize - sampleSize);
+        double n_total = MathHelper.Factorial(numberOfOccurencesInPopulation);
+        double N_total = MathHelper.Factorial(sampleSize);
+        double M_total = MathHelper.Factorial(populationSize);
+        double nMinN_total = MathHelper.Factorial(populationSize - numberOfOccurencesInPopulation);
+        double MminN_total = MathHelper.Factorial(populationSize - sampleSize);
 
         double top = n_total*N_total*nMinN_total*MminN_total;
 
-        double n = MathMeldarex.Factorial(numberOfOccurencesInSample);
-        double nMinn = MathMeldarex.Factorial(numberOfOccurencesInPopulation - numberOfOccurencesInSample);
-        double NminN = MathMeldarex.Factorial(sampleSize - numberOfOccurencesInSample);
-        double MminN_nminn_NminN = MathMeldarex.Factorial(populationSize - numberOfOccurencesInPopulation - (sampleSize -  numberOfOccurencesInSample));
+        double n = MathHelper.Factorial(numberOfOccurencesInSample);
+        double nMinn = MathHelper.Factorial(numberOfOccurencesInPopulation - numberOfOccurencesInSample);
+        double NminN = MathHelper.Factorial(sampleSize - numberOfOccurencesInSample);
+        double MminN_nminn_NminN = MathHelper.Factorial(populationSize - numberOfOccurencesInPopulation - (sampleSize -  numberOfOccurencesInSample));
 
         double bottom = n*M_total*nMinn*MminN_nminn_NminN*NminN;
 
@@ -89,11 +89,11 @@ public static class MathMeldarex
             minNumberOfOccurencesInSample = Math.Max(minNumberOfOccurencesInSample, numberOfOccurencesInPopulation - maxValueForMin);
         }
 
-        double n_total = MathMeldarex.Factorial(numberOfOccurencesInPopulation);
-        double N_total = MathMeldarex.Factorial(sampleSize);
-        double M_total = MathMeldarex.Factorial(populationSize);
-        double nMinN_total = MathMeldarex.Factorial(populationSize - numberOfOccurencesInPopulation);
-        double MminN_total = MathMeldarex.Factorial(populationSize - sampleSize);
+        double n_total = MathHelper.Factorial(numberOfOccurencesInPopulation);
+        double N_total = MathHelper.Factorial(sampleSize);
+        double M_total = MathHelper.Factorial(populationSize);
+        double nMinN_total = MathHelper.Factorial(populationSize - numberOfOccurencesInPopulation);
+        double MminN_total = MathHelper.Factorial(populationSize - sampleSize);
 
         // The numerator does not depend on k, so it is computed once outside the loop.
         double top = n_total*N_total*nMinN_total*MminN_total;
@@ -101,10 +101,10 @@ public static class MathMeldarex
         float totalProbability = 0f;
         for(int numberOfOccurencesInSample = minNumberOfOccurencesInSample; numberOfOccurencesInSample <= maxNumberOfOccurencesInSample; numberOfOccurencesInSample++)
         {
-            double n = MathMeldarex.Factorial(numberOfOccurencesInSample);
-            double nMinn = MathMeldarex.Factorial(numberOfOccurencesInPopulation - numberOfOccurencesInSample);
-            double NminN = MathMeldarex.Factorial(sampleSize - numberOfOccurencesInSample);
-            double MminN_nminn_NminN = MathMeldarex.Factorial(populationSize - numberOfOccurencesInPopulation - (sampleSize -  numberOfOccurencesInSample));
+            double n = MathHelper.Factorial(numberOfOccurencesInSample);
+            double nMinn = MathHelper.Factorial(numberOfOccurencesInPopulation - numberOfOccurencesInSample);
+            double NminN = MathHelper.Factorial(sampleSize - numberOfOccurencesInSample);
+            double MminN_nminn_NminN = MathHelper.Factorial(populationSize - numberOfOccurencesInPopulation - (sampleSize -  numberOfOccurencesInSample));
 
             double bottom = n*M_total*nMinn*MminN_nminn_NminN*NminN;
 
@@ -138,7 +138,7 @@ public static class MathMeldarex
             return (double)1;
         }
 
-        return n * MathMeldarex.Factorial(n - 1);
+        return n * MathHelper.Factorial(n - 1);
     }
 
     public static bool Approximately(float a, float b, float tolerance = 0.0001f)
