@@ -189,16 +189,16 @@ public class GameMenu : BehaviourBase {
 		bool hasOpponent = false;
 		bool casualAndUnmuted = false;
 		bool blitzOrMuted = false;
-		bool navBarIsMuted = false;
+		bool canOfferMute = false;
 		if (_multiplayerMatch != null) {
 			hasOpponent = _multiplayerMatch.Opponent != null;
 			casualAndUnmuted = isMatchCasual && !_multiplayerMatch.isMuted && hasOpponent;
 			// Without an opponent or in blitz, there is no stats row, so Resign moves up into its
 			// slot.
 			blitzOrMuted = isMatchBlitz || _multiplayerMatch.isMuted || !hasOpponent;
-			// Despite its name, this is true when the mute option should be offered: an unmuted
-			// match with a named opponent where neither side uses a temporary identity.
-			navBarIsMuted = isMatchMultiplayer && !_multiplayerMatch.isMuted && hasOpponent && !LocalUser.Instance.hasTemporaryIdentity && !_multiplayerMatch.Opponent.HasTemporaryIdentity;
+			// The mute option is offered for an unmuted match with a named opponent where neither
+			// side uses a temporary identity.
+			canOfferMute = isMatchMultiplayer && !_multiplayerMatch.isMuted && hasOpponent && !LocalUser.Instance.hasTemporaryIdentity && !_multiplayerMatch.Opponent.HasTemporaryIdentity;
 		}
 
 		DisableAllButtons();
@@ -225,7 +225,7 @@ public class GameMenu : BehaviourBase {
 		ShowCorrectEndGameButton();
 			
 		
-		if (navBarIsMuted) {
+		if (canOfferMute) {
 			if (blitzOrMuted) {
 				// Goes one row below the top or two rows below it, depending on whether the stats
 				// row is present. With a top row at 0 that is -60 or -120.
