@@ -756,7 +756,7 @@ public class AdsManager
 
     private bool GetCorrectNeedToShowPreviousInterstitialAdKey()
     {
-        GetLegacyNeedToShowPreviousIntersitialAdPrefs();
+        MigrateLegacyNeedToShowPreviousInterstitialAdPrefs();
 
         if (GameController.Instance.IsAI)
         {
@@ -772,7 +772,7 @@ public class AdsManager
 
     private void SetCorrectNeedToShowPreviousInterstitialAdKey(bool value)
     {
-        GetLegacyNeedToShowPreviousIntersitialAdPrefs();
+        MigrateLegacyNeedToShowPreviousInterstitialAdPrefs();
 
         if (GameController.Instance.IsAI)
         {
@@ -788,7 +788,7 @@ public class AdsManager
     /// Moves values from the older pref key names to the current ones and deletes the old keys.
     /// Every read and write runs this first, so the old values are never lost.
     /// </summary>
-    private void GetLegacyNeedToShowPreviousIntersitialAdPrefs()
+    private void MigrateLegacyNeedToShowPreviousInterstitialAdPrefs()
     {
         const string legacyNeedToShowPreviousInterstitialAdForAIKey = "NeedToShowPreviousInterstitialAdAI";
         const string legacyNeedToShowPreviousInterstitialAdForCasualMultiplayerKey = "NeedToShowPreviousInterstitialAdMultiplayer";
@@ -836,11 +836,11 @@ public class AdsManager
                 return;
             }
 
-            IsAllowedToShowOrCacheInterstitialAdIfPossible();
+            AllowInterstitialAdAndCacheIfPossible();
         }
 	}
 
-    private void IsAllowedToShowOrCacheInterstitialAdIfPossible()
+    private void AllowInterstitialAdAndCacheIfPossible()
     {
         _isAllowedToShowInterstitialAd = true;
 
