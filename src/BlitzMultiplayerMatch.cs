@@ -131,7 +131,7 @@ public class BlitzMultiplayerMatch : MultiplayerMatch {
 		// in as the local participant so later code can read it before any server data arrives.
 		if (localParticipant == null)
         {
-			localParticipant = new Participant((User)LocalUser.Instance);
+			localParticipant = new Participant(LocalUser.Instance);
 		}
 	}
 

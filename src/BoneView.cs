@@ -610,11 +610,11 @@ public class BoneView : BehaviourBase
 
             if (CachedBoxCollider != null)
             {
-                bounds.size = (Vector2)new Vector2(bounds.size.x, bounds.size.y);
-                bounds.center = (Vector2)new Vector2(bounds.center.x, bounds.center.y);
+                bounds.size = new Vector2(bounds.size.x, bounds.size.y);
+                bounds.center = new Vector2(bounds.center.x, bounds.center.y);
 
                 CachedBoxCollider.size = bounds.size;
-                CachedBoxCollider.offset = (Vector2)bounds.center;
+                CachedBoxCollider.offset = bounds.center;
             }
 
             // Each highlight sits just in front of its pips (z -0.001) so it draws above them.

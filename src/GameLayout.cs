@@ -145,10 +145,10 @@ public static class GameLayout  {
 
 		// ***************************************
 		// count
-		BoardCountPvpX 					= (float)menuXLeft - (BoardCountWidth / 2 + 5);
+		BoardCountPvpX 					= menuXLeft - (BoardCountWidth / 2 + 5);
 		BoardCountPvcX					= BoardCountPvpX;
 
-		ScoreTextPvpNonFivesX			= (float)menuXLeft - 8;
+		ScoreTextPvpNonFivesX			= menuXLeft - 8;
 		ScoreTextPvpFivesX				= BoardCountPvpX - BoardCountWidth / 2 - 5;
 
 		ScoreTextPvcNonFivesX			= ScoreTextPvpFivesX;

@@ -135,7 +135,7 @@ public static class MathHelper
         //and so on...
         if (n <= 1) {
             // Negative values and fractions below 1 also return 1.
-            return (double)1;
+            return 1;
         }
 
         return n * MathHelper.Factorial(n - 1);

@@ -215,7 +215,7 @@ public class PushNotificationPreferences
 		postData.Add("udid", Device.Instance.UDID);
 		
 		Dictionary<string, object> preferences = ToDictionary();
-		postData.Add(NotificationAPIKey, (object)preferences);
+		postData.Add(NotificationAPIKey, preferences);
 		
 		System.Action<JsonResponse> requestCompletion = 
 			(JsonResponse response) => 
