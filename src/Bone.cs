@@ -119,7 +119,7 @@ public struct Bone {
   // ===========================================================================
   private void Format() {
     // Values outside 0..6 throw, so no real bone is built outside the double-six set.
-    if (TopValue < 0 || TopValue > 6 || BottomValue < 0 || BottomValue > 6) {
+    if (TopValue < 0 || TopValue > Domino.MaxNumberPips || BottomValue < 0 || BottomValue > Domino.MaxNumberPips) {
       throw new Exception();
     }
     IsDouble = TopValue == BottomValue;

@@ -17,10 +17,10 @@ public class BoneSet {
     Populate();
   }
   void Populate() {
-    _bones = new Dictionary<string, Bone>(28);
+    _bones = new Dictionary<string, Bone>(Domino.NumberBonesInSet);
     // E X P A N D
     // A L L   C O M B I N A T I O N S
-    for (int ix = 0; ix <= 6; ix++) {
+    for (int ix = 0; ix <= Domino.MaxNumberPips; ix++) {
       // jx <= ix keeps only TopValue >= BottomValue, so each bone appears once, as "53" and never
       // as "35". Keys from other sources must use that same order to be found.
       for (int jx = 0; jx <= ix; jx++) {

@@ -42,7 +42,7 @@ public class BoneViews : MonoBehaviour, IEnumerable
 
         // A double-six set has exactly 28 bones. The children are given pips in the order they are
         // found.
-        if(da.Length != 28)
+        if(da.Length != Domino.NumberBonesInSet)
         {
             throw new Exception("Couldn't find all BoneViews on setup.");
         }
@@ -51,11 +51,11 @@ public class BoneViews : MonoBehaviour, IEnumerable
         var n = 0;
         // Only pairs where top is at least bottom are made, which gives 28 keys such as "00",
         // "10", "11" up to "66".
-        for (var topPips = 0; topPips <= 6; topPips++)
+        for (var topPips = 0; topPips <= Domino.MaxNumberPips; topPips++)
         {
             for (var bottomPips = 0; bottomPips <= topPips; bottomPips++)
             {
-                if (n >= 28)
+                if (n >= Domino.NumberBonesInSet)
                 {
                     throw new Exception("Too many pip combos when setting up BoneViews");
                 }

@@ -31,9 +31,9 @@ public class Boneyard : BoneList {
     if (Count <= 0) {
       return -1;
     }
-    List<int> indices = new List<int>(14);
+    List<int> indices = new List<int>(Domino.BoneyardSize);
     // Assumes at least 14 slots, since it indexes 0..13 without checking _bones.Count.
-    for (int ix = 0; ix < 14; ix++) {
+    for (int ix = 0; ix < Domino.BoneyardSize; ix++) {
       indices.Add(ix);
     }
     indices.Shuffle();
@@ -51,7 +51,7 @@ public class Boneyard : BoneList {
   /// </summary>
   public void Scramble() {
     Random rand = new Random();
-    List<int> indices = new List<int>(14);
+    List<int> indices = new List<int>(Domino.BoneyardSize);
     for (int ix = 0; ix < _bones.Count; ix++) {
       Bone bone = _bones[ix];
       if (!bone.IsABoneyardSpace) {

@@ -107,8 +107,8 @@ public class Game : GameData {
 
     // The first 14 shuffled bones leave play. In Block they become spaces, so the boneyard holds
     // no bones.
-    Boneyard = new Boneyard(14);
-    for (int ix = 0; ix < 14; ix++) {
+    Boneyard = new Boneyard(Domino.BoneyardSize);
+    for (int ix = 0; ix < Domino.BoneyardSize; ix++) {
       Bone nextBone = bones[0];
       if (Variant == Match.VariantType.Block) {
         Boneyard.Add(Bone.BoneyardSpace);
@@ -126,7 +126,7 @@ public class Game : GameData {
     int doubles1, doubles2;
     doubles1 = doubles2 = 0;
 
-    for (int ix = 0; ix < 7; ix++) {
+    for (int ix = 0; ix < Domino.HandSize; ix++) {
       Bone nextBone = bones[0];
       if (nextBone.IsDouble) {
         doubles1++;

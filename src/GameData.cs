@@ -53,7 +53,7 @@ public class GameData {
     GoodGuy = new Player();
     BadGuy = new Player();
     Board = new Board();
-    Boneyard = new Boneyard(14);
+    Boneyard = new Boneyard(Domino.BoneyardSize);
     Bones = new BoneSet();
   }
 
@@ -66,7 +66,7 @@ public class GameData {
     GoodGuy = new Player();
     BadGuy = new Player();
     Board = new Board();
-    Boneyard = new Boneyard(14);
+    Boneyard = new Boneyard(Domino.BoneyardSize);
     Bones = new BoneSet();
 
     // The Format

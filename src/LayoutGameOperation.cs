@@ -123,7 +123,7 @@ public class LayoutGameOperation : DataDependentGameViewOperation
 		if (_layoutBoneyard && _gameData.Boneyard.Count != 0) {
 			// This assumes the boneyard list holds at least 14 entries whenever it is non-empty.
 			// Placeholder spaces keep each slot's index fixed.
-			for (int i = 0; i < 14; i++) {
+			for (int i = 0; i < Domino.BoneyardSize; i++) {
 				Bone bone = _gameData.Boneyard[i];
 
 				// don't attempt to display a BoneView for this placeholder

@@ -36,7 +36,7 @@ public class TutorialGame : AIGame
        
         // The boneyard takes every bone not dealt to either hand, so the two fixed hands must not
         // share a key or a bone is lost from play.
-        Boneyard = new Boneyard(14);
+        Boneyard = new Boneyard(Domino.BoneyardSize);
         foreach (var bone in Bones.Values)
         {
             if (!handDeal.GoodGuyHand.Contains(bone.Key) && !handDeal.BadGuyHand.Contains(bone.Key))
