@@ -9,8 +9,7 @@ public static class CacheableFileUtilities
   /// </summary>
   public static string CachedFilePath(string filename)
   {
-    string path = string.Format("{0}/{1}/{2}", Application.persistentDataPath, "cacheable", filename);
-    return path;
+    return string.Format("{0}/{1}/{2}", Application.persistentDataPath, "cacheable", filename);
   }
 
   public static string GetCachedFileContentsFromCache(string filename)

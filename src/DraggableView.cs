@@ -376,8 +376,7 @@ public class DraggableView : BehaviourBase
 
 	private Vector3 GetTouchPosition()
 	{
-		Vector3 worldTouchPos = _camera.ScreenToWorldPoint(_uiItem.Touch.position);
-		return worldTouchPos;
+		return _camera.ScreenToWorldPoint(_uiItem.Touch.position);
 	} 
 	
 	private void ApplyMomentum()

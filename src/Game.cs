@@ -355,8 +355,7 @@ public class Game : GameData {
   }
 
   public bool PlayerCanPlay(Player player) {
-    bool matches = Board.MatchBonesToHeads(player.Bones);
-    return matches;
+    return Board.MatchBonesToHeads(player.Bones);
   }
 
   public void PlayerDrawBoneFromBoneyard(

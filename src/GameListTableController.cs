@@ -266,8 +266,7 @@ public class GameListTableController : TableController
             }
             
         }
-        var height = LargeSkinnedTableCell.HeightForMode(mode);
-        return height;
+        return LargeSkinnedTableCell.HeightForMode(mode);
     }
 
     protected override TableCell CellPrefabForReuseId(int reuseId)
@@ -827,13 +826,11 @@ public class GameListTableController : TableController
     private GameTableSection GetSectionTypeByIndex(int index)
     {
         var sectionType = (GameSectionType) index;
-        var section = GetSection(sectionType);
-        return section;
+        return GetSection(sectionType);
     }
     
     private GameTableSection GetSection(GameSectionType sectionType)
     {
-        var section = _gameTableSource.Sections[sectionType];
-        return section;
+        return _gameTableSource.Sections[sectionType];
     }
 }

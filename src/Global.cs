@@ -54,8 +54,7 @@ using System;
 	
 	public static string AppID {
 		get {
-			string id = AppReverseURL + ".android";
-			return id;
+			return AppReverseURL + ".android";
 		}
 	}
 	

@@ -25,8 +25,7 @@ public class NativeAdFullView : NativeAdViewBase
 
 		nativeAdGo.transform.parent = parent.transform;
 		nativeAdGo.transform.localPosition = this.NativeSizerSprite.transform.localPosition;
-		var nativeAd = nativeAdGo.GetComponent<tk2dSprite>();
-		return nativeAd;
+		return nativeAdGo.GetComponent<tk2dSprite>();
 	}
 
 	protected override void UpdateNativeAd(NativeAdSection section)

@@ -24,8 +24,7 @@ public class NativeAdThumbnailView : NativeAdViewBase
 
 		iconGo.transform.parent = parent.transform;
 		iconGo.transform.localPosition = this.NativeSizerSprite.transform.localPosition;
-		var icon = iconGo.GetComponent<tk2dSprite>();
-		return icon;
+		return iconGo.GetComponent<tk2dSprite>();
 	}
 
 	protected override void UpdateNativeAd(NativeAdSection section)

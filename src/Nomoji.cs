@@ -31,8 +31,7 @@ public class Nomoji : MonoBehaviour
     public static string AllowOnlyCategories(string s, UnicodeCategory[] allowed)
     {
         var charsWithoutEmoji = s.ToCharArray().Where(c => IsOfCategory(c, allowed));
-        var result = new string(charsWithoutEmoji.ToArray());
-        return result;
+        return new string(charsWithoutEmoji.ToArray());
     }
 
     /// <summary>
@@ -41,8 +40,7 @@ public class Nomoji : MonoBehaviour
     public static string CleanBlockedCategories(string s, UnicodeCategory[] blocked)
     {
         var charsWithoutEmoji = s.ToCharArray().Where(c => !IsOfCategory(c, blocked));
-        var result = new string(charsWithoutEmoji.ToArray());
-        return result;
+        return new string(charsWithoutEmoji.ToArray());
     }
 
     public static bool IsOfCategory(char c, UnicodeCategory[] categories)
@@ -70,8 +68,7 @@ public class Nomoji : MonoBehaviour
         var charsWithoutEmoji = s.ToCharArray().Where(c => !IsEmoji(c));
 
         //// Change the previous character back into a string.
-        var result = new string(charsWithoutEmoji.ToArray());
-        return result;
+        return new string(charsWithoutEmoji.ToArray());
     }
 
     /// <summary>

@@ -19,7 +19,6 @@ public class OAuthHeader
         string signature = oAuthBase.GenerateSignature(url, key, secret, string.Empty, string.Empty, "GET", timestamp, nonce, OAuth.OAuthBase.SignatureTypes.HMACSHA1, out noParams, out noExtraHeaders);
 
         // The extra OAuth parameters come from the out value, followed by the signature.
-        string header = "OAuth " + noExtraHeaders + ",oauth_signature=\"" + signature + "\"";
-        return header;
+        return "OAuth " + noExtraHeaders + ",oauth_signature=\"" + signature + "\"";
     }
 }

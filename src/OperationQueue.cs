@@ -14,8 +14,7 @@ public class OperationQueue : MonoBehaviour
     public static OperationQueue Instantiate()
     {
         var go = new GameObject("Operation Queue");
-        var queue = go.AddComponent<OperationQueue>();
-        return queue;
+        return go.AddComponent<OperationQueue>();
     }
     
     public static void Destroy(OperationQueue queue)

@@ -131,8 +131,7 @@ public class RemoteConfigService : BaseConfigService
 
     private string GetCachedConfig()
     {
-        string cachedConfig = ObscuredPrefs.GetString(CachedConfigKey, string.Empty);
-        return cachedConfig;
+        return ObscuredPrefs.GetString(CachedConfigKey, string.Empty);
     }
 	
 	private void LoadFromServer(Action completion)

@@ -38,8 +38,7 @@ public static class tk2dBaseSpriteExtension
         var currentSourceSize = currentSprite.untrimmedBoundsData[1];
         // This is the pixel size of the untrimmed source, ignoring the current scale. z is always
         // 1.
-        UnityEngine.Vector3 sourcePixelSize = new UnityEngine.Vector3(currentSourceSize.x / currentSprite.texelSize.x, currentSourceSize.y / currentSprite.texelSize.y, 1);
-        return sourcePixelSize;
+        return new UnityEngine.Vector3(currentSourceSize.x / currentSprite.texelSize.x, currentSourceSize.y / currentSprite.texelSize.y, 1);
     }
 
     public static UnityEngine.Vector3 GetCurrentPixelSize(this tk2dBaseSprite sprite)
@@ -68,8 +67,7 @@ public static class tk2dBaseSpriteExtension
             ySize = sprite.scale.y * currentSourceSize.y / currentSprite.texelSize.y;
         }
 
-        UnityEngine.Vector3 newPixelSize = new UnityEngine.Vector3(xSize, ySize, 1);
-        return newPixelSize;
+        return new UnityEngine.Vector3(xSize, ySize, 1);
     }
 
     /// <summary>

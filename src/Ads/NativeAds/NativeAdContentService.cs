@@ -167,8 +167,7 @@ namespace Ads.NativeAds
 
 		private NASTContent ProcessResponse(string xmlResponse)
 		{
-			NASTContent result = NativeAdDeserializer.Deserialize(xmlResponse);
-			return result;
+			return NativeAdDeserializer.Deserialize(xmlResponse);
 		}
 
 		#endregion

@@ -94,8 +94,7 @@ namespace Ads.NativeAds
 		{
 			get
 			{
-				NativeAdImage adImage = GetImage(NativeAdImage.AdImageType.Main);
-				return adImage;
+				return GetImage(NativeAdImage.AdImageType.Main);
 			}
 		}
 
@@ -103,8 +102,7 @@ namespace Ads.NativeAds
 		{
 			get
 			{
-				NativeAdImage adImage = GetImage(NativeAdImage.AdImageType.Icon);
-				return adImage;
+				return GetImage(NativeAdImage.AdImageType.Icon);
 			}
 		}
 
@@ -128,8 +126,7 @@ namespace Ads.NativeAds
 		{
 			if (LoadingFinished && _images.ContainsKey(adImageType))
 			{
-				NativeAdImage adImage = _images[adImageType];
-				return adImage;
+				return _images[adImageType];
 			}
 			return null;
 		}

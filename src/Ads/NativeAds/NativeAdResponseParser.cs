@@ -98,8 +98,7 @@ namespace Ads.NativeAds
                 var AdAssetsNode = Ad.AdAsset;
                 if (AdAssetsNode != null)
                 {
-                    var Images = AdAssetsNode.Images;
-                    return Images;
+                    return AdAssetsNode.Images;
                 }
             }
             return null;
