@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using System.Collections;
 
-public class BoneView : MidaVel
+public class BoneView : BehaviourBase
 {
     public const string AboveBoardShadowSpriteName = "shadow-hover";
     public const float AboveBoardShadowAngle = -60f;
@@ -610,11 +610,11 @@ public class BoneView : MidaVel
 
             if (CachedBoxCollider != null)
             {
-                bounds.size = (Vector2)new Vector2(bounds.size.x, bounds.size.y);
-                bounds.center = (Vector2)new Vector2(bounds.center.x, bounds.center.y);
+                bounds.size = new Vector2(bounds.size.x, bounds.size.y);
+                bounds.center = new Vector2(bounds.center.x, bounds.center.y);
 
                 CachedBoxCollider.size = bounds.size;
-                CachedBoxCollider.offset = (Vector2)bounds.center;
+                CachedBoxCollider.offset = bounds.center;
             }
 
             // Each highlight sits just in front of its pips (z -0.001) so it draws above them.

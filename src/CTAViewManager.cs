@@ -6,7 +6,7 @@ using Ads.NativeAds;
 /// Coordinates the post-turn prompts (next game or challenge), the native ad beside them and the
 /// reveal button that brings them back after the player closes them.
 /// </summary>
-public class CTAViewManager : MidaVel
+public class CTAViewManager : BehaviourBase
 {
     /// <summary>
     /// Named flags for the animated and keepHidden arguments of HideAll, so call sites read as
@@ -153,13 +153,13 @@ public class CTAViewManager : MidaVel
 
             if (ctaView == CTAView.NextGame) {
                 nextGameCTAView.Show(match);
-                if (BrivaVexManager.Instance.AreNativeAdsEnabled) {
+                if (AdsManager.Instance.AreNativeAdsEnabled) {
                     nextGameAdView.Show();
                     _nativeAdService.SendAdImpression();
                 }
             } else if (ctaView == CTAView.ChallengeGame) {
                 challengeGameCTAView.Show(match);
-                if (BrivaVexManager.Instance.AreNativeAdsEnabled) {
+                if (AdsManager.Instance.AreNativeAdsEnabled) {
                     nextGameAdView.Show();
                     _nativeAdService.SendAdImpression();
                 }

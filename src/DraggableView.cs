@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 [RequireComponent(typeof(tk2dUIItem))]
 [RequireComponent(typeof(BoxCollider2D))]
-public class DraggableView : MidaVel
+public class DraggableView : BehaviourBase
 {
 	/// <summary>
 	/// This constraint applies during momentum movement or scroll wheel
@@ -144,12 +144,11 @@ public class DraggableView : MidaVel
 
 	public void OnRelease()
 	{
+		_isDragging = false;
 		if (!ShouldHandleTouchEvents())
 		{
 			return;
 		}
-	
-		_isDragging = false;
 
 		if (onDragFinished != null)
 		{
@@ -377,8 +376,7 @@ public class DraggableView : MidaVel
 
 	private Vector3 GetTouchPosition()
 	{
-		Vector3 worldTouchPos = _camera.ScreenToWorldPoint(_uiItem.Touch.position);
-		return worldTouchPos;
+		return _camera.ScreenToWorldPoint(_uiItem.Touch.position);
 	} 
 	
 	private void ApplyMomentum()
@@ -472,10 +470,10 @@ public class DraggableView : MidaVel
 		// Returns null when there are no UI cameras. Entries are null for hit colliders without a
 		// tk2dUIItem.
 		int allCameraCount = tk2dUIManager.allCameras.Count;
+		var itemList = new System.Collections.Generic.List<tk2dUIItem>();
 		for (int i = 0; i < allCameraCount; ++i)
 		{
 			tk2dUICamera cam = tk2dUIManager.allCameras[i];
-			var itemList = new System.Collections.Generic.List<tk2dUIItem>();
 			if (cam.RaycastType == tk2dUICamera.tk2dRaycastType.Physics3D)
 			{
 				Ray ray = cam.HostCamera.ScreenPointToRay(screenPos);
@@ -500,9 +498,8 @@ public class DraggableView : MidaVel
 					}
 				}
 			}
-			return itemList.ToArray();
 		}
-		return null;
+		return allCameraCount > 0 ? itemList.ToArray() : null;
 	}
 
 }

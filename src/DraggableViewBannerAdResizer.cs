@@ -5,7 +5,7 @@ using UnityEngine;
 /// keeping the top edge fixed. A 400-tall constraint at center 0 with a 50 banner becomes 350 tall
 /// at 25, with the bottom edge moving from -200 to -150.
 /// </summary>
-public class DraggableViewBannerAdResizer : MidaVel
+public class DraggableViewBannerAdResizer : BehaviourBase
 {
 	private DraggableView _draggableView;
 	private Autolayout _autolayout;
@@ -27,12 +27,12 @@ public class DraggableViewBannerAdResizer : MidaVel
 
 	public void OnEnable()
 	{
-		BrivaVexManager.Instance.IsBannerAdShowingChanged += SetConstraints;
+		AdsManager.Instance.IsBannerAdShowingChanged += SetConstraints;
 	}
 
 	public void OnDisable()
 	{
-		BrivaVexManager.Instance.IsBannerAdShowingChanged -= SetConstraints;
+		AdsManager.Instance.IsBannerAdShowingChanged -= SetConstraints;
 	}
 
 	private void LayoutComplete()
@@ -57,14 +57,14 @@ public class DraggableViewBannerAdResizer : MidaVel
 			return;
 		}
 
-		if (BrivaVexManager.Instance.IsBannerAdShowing)
+		if (AdsManager.Instance.IsBannerAdShowing)
 		{
 			_draggableView.constraintSize = new Vector2(
 				originalConstraintSize.x, 
-				originalConstraintSize.y - BrivaVexManager.CurrentBannerAdHeight);
+				originalConstraintSize.y - AdsManager.CurrentBannerAdHeight);
 			_draggableView.constraintCenter = new Vector2(
 				originalConstraintCenter.x,
-				originalConstraintCenter.y + BrivaVexManager.CurrentBannerAdHeight / 2
+				originalConstraintCenter.y + AdsManager.CurrentBannerAdHeight / 2
 			);
 		}
 		else

@@ -42,6 +42,7 @@ public class EmailSignUpViewController : EmailRegistrationViewController
 				}
 				else if (authCode == EmailAuthStatus.BadPasswordForEmail || authCode == EmailAuthStatus.NoPasswordSet)
 				{     
+					Successometer.Instance.Hide();
 					Alert.Instance.Show("Whoops", "Someone is already using this email address.",
 						"Try Again", "Go Back", delegate(int index)
 						{
@@ -53,6 +54,7 @@ public class EmailSignUpViewController : EmailRegistrationViewController
 				}
 				else
 				{
+					Successometer.Instance.Hide();
 					AlertFailoverError();		
 				}
 			}
@@ -135,7 +137,7 @@ public class EmailSignUpViewController : EmailRegistrationViewController
 
 		// Format is checked before the emoji check, so an email that fails both gets the
 		// invalid-format alert.
-		if (!RegexMeldarex.IsValidEmail(EmailInput.Text))
+		if (!RegexHelper.IsValidEmail(EmailInput.Text))
 		{
 			Alert.Instance.Show("Invalid Email", "Please enter a valid email address.", "OK", delegate(int index) { }, false);
 			return false;

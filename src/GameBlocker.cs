@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class GameBlocker : MidaVel
+public class GameBlocker : BehaviourBase
 {
 
   #region Singleton
@@ -63,6 +63,7 @@ public class GameBlocker : MidaVel
   /// </summary>
   public void Start()
   {
+    _isOn = this.CachedGameObject.activeSelf;
     this.IsOn = false;
   }
 }

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 [RequireComponent (typeof(BoxCollider2D))]
-public class HouseInterstitialAdView : MidaVel
+public class HouseInterstitialAdView : BehaviourBase
 {
 	public Label cancelLabel;
 	public Label cancelPressedLabel;
@@ -118,9 +118,9 @@ public class HouseInterstitialAdView : MidaVel
 	{
 		// Clears the flag only when it is set, so the banner can show again once the interstitial
 		// is gone.
-		if (BrivaVexManager.Instance.IsHidingBannerAdBecauseShowingHouseInterstitialAd)
+		if (AdsManager.Instance.IsHidingBannerAdBecauseShowingHouseInterstitialAd)
 		{
-			BrivaVexManager.Instance.IsHidingBannerAdBecauseShowingHouseInterstitialAd = false;
+			AdsManager.Instance.IsHidingBannerAdBecauseShowingHouseInterstitialAd = false;
 		}
 	}
 

@@ -123,7 +123,7 @@ public class LayoutGameOperation : DataDependentGameViewOperation
 		if (_layoutBoneyard && _gameData.Boneyard.Count != 0) {
 			// This assumes the boneyard list holds at least 14 entries whenever it is non-empty.
 			// Placeholder spaces keep each slot's index fixed.
-			for (int i = 0; i < 14; i++) {
+			for (int i = 0; i < Domino.BoneyardSize; i++) {
 				Bone bone = _gameData.Boneyard[i];
 
 				// don't attempt to display a BoneView for this placeholder
@@ -181,7 +181,7 @@ public class LayoutGameOperation : DataDependentGameViewOperation
 	{	
 		// A bone that already matches (same parent, within 1 unit, same orientation and scale)
 		// only gets its depth set and no tween is made.
-		if (parent == boneView.CachedTransform.parent && Vector2.Distance(startingPosition, endPosition) < 1.0f && boneView.Orientation == orientation && MathMeldarex.Approximately(boneView.Scale, scale, 0.0001f)) {
+		if (parent == boneView.CachedTransform.parent && Vector2.Distance(startingPosition, endPosition) < 1.0f && boneView.Orientation == orientation && MathHelper.Approximately(boneView.Scale, scale, 0.0001f)) {
 			if (facingInt == -1 || (int)boneView.Facing == facingInt) {
 				boneView.Depth = depth;
 				return;

@@ -8,10 +8,10 @@ using CodeStage.AntiCheat.ObscuredTypes;
 /// relays provider results to listeners. Init must run before any ad call, because the slot objects
 /// are created there.
 /// </summary>
-public class BrivaVexManager
+public class AdsManager
 {
 
-  	private static BrivaVexManager _instance;
+  	private static AdsManager _instance;
     public const int RequestTimeoutInSeconds = 5;
 
     public const string MoPubProviderKey = "mopub";
@@ -60,7 +60,7 @@ public class BrivaVexManager
     #endregion
 
     #region Public Properties
-    public static BrivaVexManager Instance
+    public static AdsManager Instance
     {
         get
         {
@@ -72,7 +72,7 @@ public class BrivaVexManager
                     // Double-check locking for thread safety
                     if (_instance == null)
                     {
-                        _instance = new BrivaVexManager();
+                        _instance = new AdsManager();
                     }
                 }
             }
@@ -213,7 +213,7 @@ public class BrivaVexManager
 
     #endregion
 
-    public BrivaVexManager()
+    public AdsManager()
     {
         _remoteConfigService = RemoteConfigService.Instance;
     }
@@ -756,7 +756,7 @@ public class BrivaVexManager
 
     private bool GetCorrectNeedToShowPreviousInterstitialAdKey()
     {
-        GetLegacyNeedToShowPreviousIntersitialAdPrefs();
+        MigrateLegacyNeedToShowPreviousInterstitialAdPrefs();
 
         if (GameController.Instance.IsAI)
         {
@@ -772,7 +772,7 @@ public class BrivaVexManager
 
     private void SetCorrectNeedToShowPreviousInterstitialAdKey(bool value)
     {
-        GetLegacyNeedToShowPreviousIntersitialAdPrefs();
+        MigrateLegacyNeedToShowPreviousInterstitialAdPrefs();
 
         if (GameController.Instance.IsAI)
         {
@@ -788,7 +788,7 @@ public class BrivaVexManager
     /// Moves values from the older pref key names to the current ones and deletes the old keys.
     /// Every read and write runs this first, so the old values are never lost.
     /// </summary>
-    private void GetLegacyNeedToShowPreviousIntersitialAdPrefs()
+    private void MigrateLegacyNeedToShowPreviousInterstitialAdPrefs()
     {
         const string legacyNeedToShowPreviousInterstitialAdForAIKey = "NeedToShowPreviousInterstitialAdAI";
         const string legacyNeedToShowPreviousInterstitialAdForCasualMultiplayerKey = "NeedToShowPreviousInterstitialAdMultiplayer";
@@ -836,11 +836,11 @@ public class BrivaVexManager
                 return;
             }
 
-            IsAllowedToShowOrCacheInterstitialAdIfPossible();
+            AllowInterstitialAdAndCacheIfPossible();
         }
 	}
 
-    private void IsAllowedToShowOrCacheInterstitialAdIfPossible()
+    private void AllowInterstitialAdAndCacheIfPossible()
     {
         _isAllowedToShowInterstitialAd = true;
 
