@@ -27,8 +27,7 @@ public class ShowGameQuitOrExpiredOperation : GameViewOperation
 	private void Layout()
 	{
 		_gameOverModal.SetPlayerName(_gameView.PlayerNameText.text);
-		// The opponent's name goes into the score field here, as the code stands.
-		_gameOverModal.SetOpponentScore(_gameView.OpponentNameText.text);
+		_gameOverModal.SetOpponentName(_gameView.OpponentNameText.text);
 	}
 
 	private void StartTween()
