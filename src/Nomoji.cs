@@ -4,14 +4,14 @@ using System.Linq;
 using UnityEngine;
 
 /// <summary>
-/// Extension method over a string; the filtered result is assigned only to the local parameter.
+/// Extension method over a string; strings cannot change, so the filtered text is returned.
 /// </summary>
 public static class NomojiExtension
 {
-    public static void RemoveEmoji(this string s)
+    public static string RemoveEmoji(this string s)
     {
         var charsWithoutEmoji = s.ToCharArray().Where(c => !Nomoji.IsEmoji(c));
-        s =  new string(charsWithoutEmoji.ToArray());
+        return new string(charsWithoutEmoji.ToArray());
     }
 
     public static bool IsOfCategory(this char c, UnicodeCategory[] categories)
