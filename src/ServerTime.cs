@@ -43,12 +43,12 @@ public class ServerTime
 			{
                 string dateString = (string)response["datetime"];
 
-				// A failed parse resets _time to default(DateTime), because the out parameter
-				// writes the field directly.
-				if (DateTime.TryParse(dateString, out this._time))
+				// Parsed into a local first, so a failed parse keeps the last parsed value.
+				DateTime parsedTime;
+				if (DateTime.TryParse(dateString, out parsedTime))
 				{
                     // Converted to local time, so callers can compare it with local DateTime.Now.
-                    this._time = this._time.ToLocalTime();
+                    this._time = parsedTime.ToLocalTime();
 				}
 			}
 		}
