@@ -42,12 +42,12 @@ public class ToastItem
 	}
 	
 	/// <summary>
-	/// Placement stays Top here, so the position passed in is stored but ignored by Position.
+	/// Placement is None here, so Position gives the position passed in.
 	/// </summary>
 	public ToastItem(string aMessage, Vector3 aPosition)
 	{
 		message = aMessage;
-		placement = Placement.Top;
+		placement = Placement.None;
 		Position = aPosition;
 	}
 	
