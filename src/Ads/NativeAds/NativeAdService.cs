@@ -194,8 +194,8 @@ namespace Ads.NativeAds
             _adResources.SetImage(adImageType, adImage);
 
             // Finished only once every expected image has been stored; e.g. with 2 images the
-            // first callback leaves it false and the second sets it true. A failed download never
-            // calls back, so that ad never finishes.
+            // first callback leaves it false and the second sets it true. A failed download
+            // reports the ad as failed instead.
             _adResources.LoadingFinished = (_adResources.ImagesCount == _totalImages);
 
             if (_adResources.LoadingFinished && AdLoadingSuccessful != null)
@@ -238,6 +238,10 @@ namespace Ads.NativeAds
             else
             {
                 Debug.LogErrorFormat(" NativeAdService failed to retrieve image {0} {1}", imageRequest.url, imageRequest.error);
+                if (AdLoadingFailed != null)
+                {
+                    AdLoadingFailed.Invoke();
+                }
             }
         }
 
