@@ -10,8 +10,7 @@ public static class NomojiExtension
 {
     public static string RemoveEmoji(this string s)
     {
-        var charsWithoutEmoji = s.ToCharArray().Where(c => !Nomoji.IsEmoji(c));
-        return new string(charsWithoutEmoji.ToArray());
+        return Nomoji.CleanString(s);
     }
 
     public static bool IsOfCategory(this char c, UnicodeCategory[] categories)
